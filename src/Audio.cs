@@ -18,6 +18,7 @@ namespace AvatarGrandPrix {
             SoundEffect.MasterVolume = (float)value / 100f*(Game1.mainStorage.gameSaveData.soundEffectVolume/100f);
         }
         public static void playSoundEffect(SoundEffect s) { playSoundEffect(s, 1f, 0f);  }
+        public static void playSoundEffect(SoundEffect s, float volume) { playSoundEffect(s, volume, 0f);  }
         public static void playSoundEffect(SoundEffect s, float volume, float pitch) {
             // Reapplies the saved volume, overriding any earlier relative setting before every
             // play.

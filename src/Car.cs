@@ -426,7 +426,7 @@ namespace AvatarGrandPrix
                 }
                 else if (testDriveProgress == 1)
                 {
-                    Game1.message.setMessage("If You Get Bored...", "You can quit the test drive at any time by pressing Start (to pause),", "then selecting the Return to Main Menu option.", "Press the Y button at any time to repeat the last Test Drive instruction.", "OK", "", 0, false, false);
+                    Game1.message.setMessage("If You Get Bored...", "You can quit the test drive at any time by pressing Start (to pause),", "then selecting the Return to Main Menu option.", "Press the X button at any time to repeat the last Test Drive instruction.", "OK", "", 0, false, false);
                     testDriveProgress++;
                     return;
                 }

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 namespace AvatarGrandPrix
@@ -34,6 +33,7 @@ namespace AvatarGrandPrix
 
         BasicEffect effect;
         BasicEffect ghostCarEffect;
+        AlphaTestEffect shadowEffect;
         VertexDeclaration vertexDeclaration;
         bool usingBuffer1 = true;
         VertexBuffer carVertexBuffer1;
@@ -70,23 +70,23 @@ namespace AvatarGrandPrix
 
             // Model vertices are read as raw floats, 8 per vertex: position (0-2), normal (3-5)
             // and texture coordinate (6-7). Every later "/ 8" and "+ 6" depends on this stride.
-            carVertexData = new float[carModel.Meshes[0].VertexBuffer.SizeInBytes / 4];
-            carModel.Meshes[0].VertexBuffer.GetData<float>(carVertexData);
-            steeringWheelVertexData = new float[steeringWheelModel.Meshes[0].VertexBuffer.SizeInBytes / 4];
-            steeringWheelModel.Meshes[0].VertexBuffer.GetData<float>(steeringWheelVertexData);
-            carShadowVertexData = new float[carShadowModel.Meshes[0].VertexBuffer.SizeInBytes / 4];
-            carShadowModel.Meshes[0].VertexBuffer.GetData<float>(carShadowVertexData);
-            wheelVertexData = new float[wheelModel.Meshes[0].VertexBuffer.SizeInBytes / 4];
-            wheelModel.Meshes[0].VertexBuffer.GetData<float>(wheelVertexData);
+            carVertexData = new float[carModel.Meshes[0].MeshParts[0].VertexBuffer.VertexCount * carModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4];
+            carModel.Meshes[0].MeshParts[0].VertexBuffer.GetData<float>(carVertexData);
+            steeringWheelVertexData = new float[steeringWheelModel.Meshes[0].MeshParts[0].VertexBuffer.VertexCount * steeringWheelModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4];
+            steeringWheelModel.Meshes[0].MeshParts[0].VertexBuffer.GetData<float>(steeringWheelVertexData);
+            carShadowVertexData = new float[carShadowModel.Meshes[0].MeshParts[0].VertexBuffer.VertexCount * carShadowModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4];
+            carShadowModel.Meshes[0].MeshParts[0].VertexBuffer.GetData<float>(carShadowVertexData);
+            wheelVertexData = new float[wheelModel.Meshes[0].MeshParts[0].VertexBuffer.VertexCount * wheelModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4];
+            wheelModel.Meshes[0].MeshParts[0].VertexBuffer.GetData<float>(wheelVertexData);
 
-            short[] carIndices = new short[carModel.Meshes[0].IndexBuffer.SizeInBytes / 2];
-            carModel.Meshes[0].IndexBuffer.GetData<short>(carIndices);
-            short[] steeringWheelIndices = new short[steeringWheelModel.Meshes[0].IndexBuffer.SizeInBytes / 2];
-            steeringWheelModel.Meshes[0].IndexBuffer.GetData<short>(steeringWheelIndices);
-            short[] wheelIndices = new short[wheelModel.Meshes[0].IndexBuffer.SizeInBytes / 2];
-            wheelModel.Meshes[0].IndexBuffer.GetData<short>(wheelIndices);
-            short[] carShadowIndices = new short[carShadowModel.Meshes[0].IndexBuffer.SizeInBytes / 2];
-            carShadowModel.Meshes[0].IndexBuffer.GetData<short>(carShadowIndices);
+            short[] carIndices = new short[carModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount];
+            carModel.Meshes[0].MeshParts[0].IndexBuffer.GetData<short>(carIndices);
+            short[] steeringWheelIndices = new short[steeringWheelModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount];
+            steeringWheelModel.Meshes[0].MeshParts[0].IndexBuffer.GetData<short>(steeringWheelIndices);
+            short[] wheelIndices = new short[wheelModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount];
+            wheelModel.Meshes[0].MeshParts[0].IndexBuffer.GetData<short>(wheelIndices);
+            short[] carShadowIndices = new short[carShadowModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount];
+            carShadowModel.Meshes[0].MeshParts[0].IndexBuffer.GetData<short>(carShadowIndices);
 
             // Car, steering-wheel and shadow indices are repeated for 8 cars, and wheel indices
             // for 8 cars times 4 wheels.
@@ -145,27 +145,32 @@ namespace AvatarGrandPrix
                 for (int j = 0; j < carShadowVertexData.Length; j += 8)
                     allCarsVertexData[index++] = new VertexPositionNormalTexture(Vector3.Zero, Vector3.Down, new Vector2(carShadowVertexData[j + 6], carShadowVertexData[j + 7]));
 
-            effect = new BasicEffect(game.GraphicsDevice, null);
+            effect = new BasicEffect(game.GraphicsDevice);
             effect.TextureEnabled = true;
             effect.Texture = game.Content.Load<Texture2D>("models\\cartexture");
             effect.VertexColorEnabled = false;
             effect.World = Matrix.Identity;
             effect.Alpha = 1.0f;
 
-            ghostCarEffect = new BasicEffect(game.GraphicsDevice, null);
+            ghostCarEffect = new BasicEffect(game.GraphicsDevice);
             ghostCarEffect.TextureEnabled = true;
             ghostCarEffect.Texture = game.Content.Load<Texture2D>("models\\ghostcartexture");
             ghostCarEffect.VertexColorEnabled = false;
             ghostCarEffect.World = Matrix.Identity;
 
-            vertexDeclaration = new VertexDeclaration(game.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            shadowEffect = new AlphaTestEffect(game.GraphicsDevice);
+            shadowEffect.Texture = effect.Texture;
+            shadowEffect.AlphaFunction = CompareFunction.Greater;
+            shadowEffect.ReferenceAlpha = 40;
+
+            vertexDeclaration = VertexPositionNormalTexture.VertexDeclaration;
 
             // Two equal vertex buffers are used alternately, one per frame, so SetData does not
             // overwrite a buffer the previous frame's draw may still be reading.
-            carVertexBuffer1 = new VertexBuffer(game.GraphicsDevice, (carVertexData.Length + steeringWheelVertexData.Length + carShadowVertexData.Length + wheelVertexData.Length * 4) * VertexPositionNormalTexture.SizeInBytes, BufferUsage.WriteOnly);
-            carVertexBuffer2 = new VertexBuffer(game.GraphicsDevice, (carVertexData.Length + steeringWheelVertexData.Length + carShadowVertexData.Length + wheelVertexData.Length * 4) * VertexPositionNormalTexture.SizeInBytes, BufferUsage.WriteOnly);
+            carVertexBuffer1 = new VertexBuffer(game.GraphicsDevice, VertexPositionNormalTexture.VertexDeclaration, carVertexData.Length + steeringWheelVertexData.Length + carShadowVertexData.Length + wheelVertexData.Length * 4, BufferUsage.WriteOnly);
+            carVertexBuffer2 = new VertexBuffer(game.GraphicsDevice, VertexPositionNormalTexture.VertexDeclaration, carVertexData.Length + steeringWheelVertexData.Length + carShadowVertexData.Length + wheelVertexData.Length * 4, BufferUsage.WriteOnly);
 
-            carIndexBuffer = new IndexBuffer(game.GraphicsDevice, allCarsIndexData.Length * sizeof(short), BufferUsage.WriteOnly, IndexElementSize.SixteenBits);
+            carIndexBuffer = new IndexBuffer(game.GraphicsDevice, IndexElementSize.SixteenBits, allCarsIndexData.Length, BufferUsage.WriteOnly);
             carIndexBuffer.SetData(allCarsIndexData);
 
             // For each body vertex, -1 means "transform it". Otherwise the value marks an earlier
@@ -213,10 +218,25 @@ namespace AvatarGrandPrix
             currentCarShadow = new float[carShadowVertexData.Length];
         }
 
+        static readonly DepthStencilState shadowDepthStencilState = new DepthStencilState
+        {
+            StencilEnable = true,
+            StencilFunction = CompareFunction.Always,
+            StencilPass = StencilOperation.Replace,
+            ReferenceStencil = 1
+        };
+        static readonly BlendState shadowBlendState = new BlendState
+        {
+            ColorSourceBlend = Blend.Zero,
+            AlphaSourceBlend = Blend.Zero,
+            ColorDestinationBlend = Blend.One,
+            AlphaDestinationBlend = Blend.One
+        };
+
         public override void Draw(GameTime gameTime)
         {
             // Cars are only built and drawn in race and map states.
-            if (Game1.gameState != Game1.GameState.InRace && Game1.gameState != Game1.GameState.InMap)
+            if (Game1.gameState != GameState.Race && Game1.gameState != GameState.Intro)
                 return;
 
             int index = 0;
@@ -465,7 +485,7 @@ namespace AvatarGrandPrix
                     currentCarShadow[i] = currentCarShadow[i] * cosYaw[c] - currentCarShadow[i + 2] * sinYaw[c];
                     currentCarShadow[i + 2] = carXTemp * sinYaw[c] + currentCarShadow[i + 2] * cosYaw[c];
 
-                    if (Game1.gameState == Game1.GameState.InRace)
+                    if (Game1.gameState == GameState.Race)
                     {
                         // Only vertices on one side, within ±1.25 in X, sample the track height.
                         // All others take the car's height.
@@ -513,17 +533,16 @@ namespace AvatarGrandPrix
             }
 
             effect.Projection = Camera.getProjection();
-            game.GraphicsDevice.VertexDeclaration = vertexDeclaration;
 
             if (usingBuffer1)
             {
                 carVertexBuffer1.SetData(allCarsVertexData, 0, allCarsVertexData.Length);
-                game.GraphicsDevice.Vertices[0].SetSource(carVertexBuffer1, 0, VertexPositionNormalTexture.SizeInBytes);
+                game.GraphicsDevice.SetVertexBuffer(carVertexBuffer1);
             }
             else
             {
                 carVertexBuffer2.SetData(allCarsVertexData, 0, allCarsVertexData.Length);
-                game.GraphicsDevice.Vertices[0].SetSource(carVertexBuffer2, 0, VertexPositionNormalTexture.SizeInBytes);
+                game.GraphicsDevice.SetVertexBuffer(carVertexBuffer2);
             }
             // Swaps buffers for the next frame.
             usingBuffer1 = !usingBuffer1;
@@ -534,10 +553,9 @@ namespace AvatarGrandPrix
                 game.GraphicsDevice.Viewport = Camera.getViewport(i, false);
                 effect.View = Game1.cameras[i].view;
                 effect.EnableDefaultLighting();
-                effect.Begin();
                 for (int j = 0; j < effect.CurrentTechnique.Passes.Count; j++)
                 {
-                    effect.CurrentTechnique.Passes[j].Begin();
+                    effect.CurrentTechnique.Passes[j].Apply();
 
                     // In a qualifying lap, each view draws only its own car block. Otherwise, all
                     // active cars are drawn in one call.
@@ -547,29 +565,21 @@ namespace AvatarGrandPrix
                         game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, totalCarVertices * Car.activeCars, 0, totalCarPrimitives * Car.activeCars);
 
                     //For the shadow
-                    game.GraphicsDevice.RenderState.AlphaTestEnable = true;
-                    game.GraphicsDevice.RenderState.ReferenceAlpha = 40;
-                    game.GraphicsDevice.RenderState.StencilEnable = true;
-                    game.GraphicsDevice.RenderState.StencilFunction = CompareFunction.Always;
-                    game.GraphicsDevice.RenderState.StencilPass = StencilOperation.Replace;
-                    game.GraphicsDevice.RenderState.ReferenceStencil = 1;
-                    game.GraphicsDevice.RenderState.SourceBlend = Blend.Zero;
-                    game.GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+                    shadowEffect.View = effect.View;
+                    shadowEffect.Projection = effect.Projection;
+                    shadowEffect.CurrentTechnique.Passes[0].Apply();
+                    game.GraphicsDevice.DepthStencilState = shadowDepthStencilState;
+                    game.GraphicsDevice.BlendState = shadowBlendState;
                     if (Race.qualifyingLap)
                         game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, totalCarVertices * 8 + totalShadowVertices * i, totalShadowVertices, totalCarPrimitives * 8 * 3 + totalShadowPrimitives * i * 3, totalShadowPrimitives);
                     else
                         game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, totalCarVertices * 8, totalShadowVertices * Car.activeCars, totalCarPrimitives * 8 * 3, totalShadowPrimitives * Car.activeCars);
 
-                    // Restores alpha test, stencil and normal alpha blending, which the ghost and
-                    // later drawing rely on.
-                    game.GraphicsDevice.RenderState.AlphaTestEnable = false;
-                    game.GraphicsDevice.RenderState.StencilEnable = false;
-                    game.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                    game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-
-                    effect.CurrentTechnique.Passes[j].End();
+                    // Turns the stencil off and restores normal alpha blending, which the ghost
+                    // and later drawing rely on.
+                    game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+                    game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
                 }
-                effect.End();
 
                 // The ghost is drawn after the opaque cars, with its own translucent effect, and
                 // is skipped while its alpha is 0.
@@ -577,24 +587,20 @@ namespace AvatarGrandPrix
                 {
                     ghostCarEffect.View = Game1.cameras[i].view;
                     ghostCarEffect.Projection = effect.Projection;
-                    ghostCarEffect.Begin();
                     for (int j = 0; j < ghostCarEffect.CurrentTechnique.Passes.Count; j++)
                     {
-                        ghostCarEffect.CurrentTechnique.Passes[j].Begin();
+                        ghostCarEffect.CurrentTechnique.Passes[j].Apply();
 
                         if (Race.qualifyingLap)
                             game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, totalCarVertices * Camera.activeCameras, totalCarVertices, totalCarPrimitives * Camera.activeCameras * 3, totalCarPrimitives);
                         else
                             game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, totalCarVertices, totalCarVertices, totalCarPrimitives * 3, totalCarPrimitives);
-
-                        ghostCarEffect.CurrentTechnique.Passes[j].End();
                     }
-                    ghostCarEffect.End();
                 }
             }
             // Unbinds the vertex buffer so that next frame's SetData does not write to a buffer
             // that is still set on the device.
-            game.GraphicsDevice.Vertices[0].SetSource(null, 0, 0);
+            game.GraphicsDevice.SetVertexBuffer(null);
 
             base.Draw(gameTime);
         }

@@ -250,12 +250,12 @@ namespace AvatarGrandPrix
                 }
             }
 
-            if (Input.movingUp())
+            if (Input.movingUp(true, 0))
             {
                 menuItemSelected--;
                 Audio.playSoundEffect(menuItemSound);
             }
-            else if (Input.movingDown())
+            else if (Input.movingDown(true, 0))
             {
                 menuItemSelected++;
                 Audio.playSoundEffect(menuItemSound);
@@ -296,7 +296,7 @@ namespace AvatarGrandPrix
                 return;
 
             // A or Start confirms the highlighted option for the current menu.
-            if (Input.stateStart() || Input.stateA())
+            if (Input.stateStart(true) || Input.stateA(true))
             {
                 if (titleScreenMenu == 0) // main menu
                 {
@@ -546,7 +546,7 @@ namespace AvatarGrandPrix
                     Audio.playSoundEffect(menuSelectSound);
                 }
             }
-            else if (Input.stateBack() || Input.stateB())
+            else if (Input.stateBack(true) || Input.stateB(true))
             {
                 switch (titleScreenMenu)
                 {
@@ -613,7 +613,7 @@ namespace AvatarGrandPrix
                 }
                 Audio.playSoundEffect(menuBackSound);
             }
-            else if (Input.stateX())
+            else if (Input.stateX(true))
             {
                 // X restores default audio and display options and marks them for saving on exit.
                 if (titleScreenMenu == 6) // reset volume to 50 and music in-game to true
@@ -627,7 +627,7 @@ namespace AvatarGrandPrix
                     optionsChanged = true;
                 }
             }
-            else if (Input.stateRightShoulder())
+            else if (Input.stateRightShoulder(true))
             {
                 if (titleScreenMenu == 4)
                 {
@@ -676,7 +676,7 @@ namespace AvatarGrandPrix
                         statisticsSpeedSelected = (statisticsSpeedSelected + 1) % 3;
                 }
             }
-            else if (Input.stateLeftShoulder())
+            else if (Input.stateLeftShoulder(true))
             {
                 if (titleScreenMenu == 4)
                 {

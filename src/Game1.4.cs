@@ -234,7 +234,7 @@ namespace AvatarGrandPrix
                 // This fires on frame 99 so the notice appears just before the race starts. It
                 // only applies to a quick race with no CPU cars and no second controller, where
                 // the starting grid setting is 2.
-                if (allReadyToRace == 99 && Tournament.tournamentType == Tournament.TournamentType.Quick && mainStorage.gameSaveData.quickRaceCPUCars == 0 && mainStorage.gameSaveData.quickRaceStartingGrid == 2 && Input.playerControllers[1] == -1)
+                if (allReadyToRace == 99 && Tournament.tournamentType == Tournament.TournamentType.QuickRace && mainStorage.gameSaveData.quickRaceCPUCars == 0 && mainStorage.gameSaveData.quickRaceStartingGrid == 2 && Input.playerControllers[1] == -1)
                 {
                     message.setMessage("Qualification Laps", "Qualification laps have been turned off because there is only", "one car in the race.", "", "OK", "", 0, true, false);
                     //Turn off qualification laps because it won't work with just one car on the track.
@@ -438,7 +438,7 @@ namespace AvatarGrandPrix
                 spriteBatch.Draw(whiteScreen, Vector2.Zero, backgroundColor);
                 spriteBatch.Draw(avatars, Vector2.Zero, drawColor);
 
-                Text.drawText("TRACK " + (Race.track + 1), (byte)2, -999999, 72, new Color(160, 160, 255, alpha), backgroundColor);
+                Text.drawText("TRACK " + (Race.track + 1), (byte)2, -999999, 72, new Color((byte)160, (byte)160, (byte)255, alpha), backgroundColor);
                 Text.drawText(trackNames[Race.track], (byte)2, -999999, 172, drawColor, backgroundColor);
 
                 spriteBatch.Draw(overheadTrackImages[Race.track], new Vector2(440, 465), null, drawColor, 0f,

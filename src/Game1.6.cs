@@ -60,7 +60,7 @@ namespace AvatarGrandPrix
             }
 
             // go to game
-            gameState = GameState.Game;
+            gameState = GameState.Race;
             animationLoopCounter = 0;
             paused = -1;
 
@@ -455,7 +455,7 @@ namespace AvatarGrandPrix
             // The backdrop darkens by 2 alpha per frame, from 255 down to a floor of 100.
             spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(Color.Black, (byte)Math.Max(255 - animationLoopCounter * 2, 100)));
 
-            Text.drawText((Tournament.tournamentType == Tournament.TournamentType.GrandPrix ? "GRAND PRIX " : "") + (Race.qualifyingLap ? "QUALIFYING " : "RACE ") + "RESULTS", 1, -999999, 72, new Color(192, 192, 255, (byte)Math.Min(animationLoopCounter * 4, 255)), new Color(Color.Black, (byte)Math.Min(animationLoopCounter * 4, 255)));
+            Text.drawText((Tournament.tournamentType == Tournament.TournamentType.GrandPrix ? "GRAND PRIX " : "") + (Race.qualifyingLap ? "QUALIFYING " : "RACE ") + "RESULTS", 1, -999999, 72, new Color((byte)192, (byte)192, (byte)255, (byte)Math.Min(animationLoopCounter * 4, 255)), new Color(Color.Black, (byte)Math.Min(animationLoopCounter * 4, 255)));
 
             // 50.92958 is 160/π, so the sine of f/50.93 reaches its peak at frame 80 and returns
             // to zero at 160. This slides the rows in and then out again.
@@ -600,7 +600,7 @@ namespace AvatarGrandPrix
             }
 
             // Fades to black over the 64 frames after the marker; it is clamped to 0 before that.
-            spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(0, 0, 0, Convert.ToByte(Math.Max(Math.Min((animationLoopCounter - 1000000000000) * 4, 255), 0))));
+            spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color((byte)0, (byte)0, (byte)0, Convert.ToByte(Math.Max(Math.Min((animationLoopCounter - 1000000000000) * 4, 255), 0))));
         }
 
         private static void updateIntro()
@@ -728,7 +728,7 @@ namespace AvatarGrandPrix
                 {
                     fadeTextAway = 255;
                 }
-                Text.drawText(".com", 0, 798, 385, new Color(255, 255, 255, animationLoopCounter < 250 ? fadeTextAway : fadeAcross), new Color(0, 0, 0, animationLoopCounter < 250 ? fadeTextAway : fadeAcross), fadeTextAway / 255f, 0f, false);
+                Text.drawText(".com", 0, 798, 385, new Color((byte)255, (byte)255, (byte)255, animationLoopCounter < 250 ? fadeTextAway : fadeAcross), new Color((byte)0, (byte)0, (byte)0, animationLoopCounter < 250 ? fadeTextAway : fadeAcross), fadeTextAway / 255f, 0f, false);
             }
 
             // The logo shrinks from 1.0 to 0.75 between frames 1090 and 1135.

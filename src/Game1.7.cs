@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 #endregion
@@ -49,14 +48,14 @@ namespace AvatarGrandPrix {
 					if (pausedMenuOption == 0)
 						unpauseGame();
 					else if (pausedMenuOption == 1) {
-						if (Tournament.tournamentType == Tournament.TournamentType.SingleRace) // single race
+						if (Tournament.tournamentType == Tournament.TournamentType.QuickRace) // single race
 							message.setMessage("Return to Main Menu", "You will lose all progress in the current race", "if you return to the main menu.", "Are you sure you want to return to the main menu?", "Yes", "No", paused, true, true);
 						else if (Tournament.tournamentType == Tournament.TournamentType.TestDrive) // test drive
 							message.setMessage("Return to Main Menu", "Are you sure you want to abandon the test drive and", "return to the main menu?", "", "Yes", "No", paused, true, true);
 						else // any other mode
 							message.setMessage("Return to Main Menu", "You will lose all progress in the current tournament", "if you return to the main menu.", "Are you sure you want to return to the main menu?", "Yes", "No", paused, true, true);
 					} else if (pausedMenuOption == 2) {
-						if (Tournament.tournamentType == Tournament.TournamentType.SingleRace) // single race
+						if (Tournament.tournamentType == Tournament.TournamentType.QuickRace) // single race
 							message.setMessage("Quit Game", "You will lose all progress in the current", "race if you quit the game.", "Are you sure you want to quit the game?", "Yes", "No", paused, true, true);
 						else if (Tournament.tournamentType == Tournament.TournamentType.TestDrive) // test drive
 							message.setMessage("Quit Game", "Are you sure you want to abandon the test drive and", "quit the game?", "", "Yes", "No", paused, true, true);

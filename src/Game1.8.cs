@@ -326,7 +326,7 @@ namespace AvatarGrandPrix
                     }
                     else if (Race.orientation == (int)Race.RaceOrientations.Reverse)
                     {
-                        message.setMessage("Reverse Mirror Unlocked!", "Well done!", "You have come in the top three of the reverse mirror grand prix", "and unlocked reverse mirror mode!", "OK", "", 0, true, true);
+                        message.setMessage("Reverse Mirror Unlocked!", "Well done!", "You have come in the top three of the reverse grand prix", "and unlocked reverse mirror mode!", "OK", "", 0, true, true);
                     }
                     mainStorage.gameSaveData.mirrorAndReverseUnlocked = Race.orientation + 1;
                 }
@@ -482,7 +482,7 @@ namespace AvatarGrandPrix
             if (animationLoopCounter > 1000000000)
             {
                 // The black overlay's alpha rises by 2 per frame after the exit starts.
-                spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(0, 0, 0, (byte)((animationLoopCounter - 1000000000) * 2)));
+                spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color((byte)0, (byte)0, (byte)0, (byte)((animationLoopCounter - 1000000000) * 2)));
             }
         }
 

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 namespace AvatarGrandPrix
@@ -17,6 +16,8 @@ namespace AvatarGrandPrix
 
         GraphicsDeviceManager graphics;
         public static SpriteBatch spriteBatch;
+        // The dim overlay draws only where the stencil is 1.
+        static readonly DepthStencilState dimStencil = new DepthStencilState { StencilEnable = true, StencilFunction = CompareFunction.Equal, ReferenceStencil = 1 };
 		
 		static Song logoSong;
 		static Song titleSong;
@@ -334,7 +335,7 @@ namespace AvatarGrandPrix
 				// These two reads are otherwise unused; touching the static arrays forces
 				// TrackConstants and Race to run their static initialisers during the loading
 				// screen rather than on first use mid-game.
-				int constant1 = TrackConstants.minTrackX[0];
+				float constant1 = TrackConstants.minTrackX[0];
 				int constant2 = Race.gridPositions[0];
 				
 				gameState++;
@@ -426,22 +427,20 @@ namespace AvatarGrandPrix
         	// drawing this frame wrote stencil value 1.
         	GraphicsDevice.Clear(ClearOptions.Stencil, Color.Black, 0, 0);
         	
-        	GraphicsDevice.RenderState.DepthBufferEnable = true;
-        	GraphicsDevice.RenderState.AlphaBlendEnable = true;
-			GraphicsDevice.RenderState.AlphaTestEnable = false;
+        	GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+        	GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
-			GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-        	GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+			GraphicsDevice.SamplerStates[0] = SamplerState.LinearWrap;
         	
         	// Mirror mode flips the track, which reverses triangle winding, so the cull direction
         	// is swapped to keep front faces visible. Outside a race normal culling applies.
         	if (Race.mirrorMode && gameState == 3)
         	{
-				GraphicsDevice.RenderState.CullMode = CullMode.CullClockwiseFace;
+				GraphicsDevice.RasterizerState = RasterizerState.CullClockwise;
 			}
 			else
 			{
-        		GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+        		GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
         	}
 			
 			// On player selection the 3D components are drawn later, under the fade, and only once
@@ -457,19 +456,14 @@ namespace AvatarGrandPrix
 			// where the stencil equals 1, drawn before the HUD so text is not darkened.
 			if (gameState == 0 || gameState == 1 || gameState == 3 || gameState == 4 || gameState == 6 || gameState == 7)
 			{
-        		spriteBatch.Begin();
-				
-				GraphicsDevice.RenderState.StencilEnable = true;
-    	        GraphicsDevice.RenderState.StencilFunction = CompareFunction.Equal;
-    	        GraphicsDevice.RenderState.ReferenceStencil = 1;
+        		spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, dimStencil, null);
         		
 				spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(0, 0, 0, 64));
         		
         		spriteBatch.End();
-        		GraphicsDevice.RenderState.StencilEnable = false;
         	}
         	
-        	spriteBatch.Begin();
+        	spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
         	
         	if (gameState < 0)
         	{
@@ -532,7 +526,7 @@ namespace AvatarGrandPrix
 			
 				GraphicsDevice.Viewport = Camera.fullScreenViewport;
         	
-        		spriteBatch.Begin();
+        		spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
         		
         		// Fade alpha goes from 0 to 1 as allReadyToRace runs from 50 to 100; for example
         		// 75 gives (75-50)/50 = 0.5, and values of 100 and above stay fully black.

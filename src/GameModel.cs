@@ -31,10 +31,11 @@ namespace AvatarGrandPrix
         bool anisotropicFiltering;
         bool usesOffsets;
         int referenceAlpha;
+        AlphaTestEffect alphaTestEffect;
 
         public bool active = true;
 
-        public GameModel(Game game, Model model, bool defaultLighting, bool usesOffsets, int referenceAlpha, bool anisotropicFiltering)
+        public GameModel(Game game, Model model, bool defaultLighting = true, bool usesOffsets = false, int referenceAlpha = 0, bool anisotropicFiltering = false)
             : base(game)
         {
             this.game = game;
@@ -43,9 +44,31 @@ namespace AvatarGrandPrix
             this.usesOffsets = usesOffsets;
             this.referenceAlpha = referenceAlpha;
             this.anisotropicFiltering = anisotropicFiltering;
+            if (referenceAlpha > 0)
+            {
+                alphaTestEffect = new AlphaTestEffect(game.GraphicsDevice);
+                alphaTestEffect.AlphaFunction = CompareFunction.Greater;
+                alphaTestEffect.ReferenceAlpha = referenceAlpha;
+            }
 
             allGameModels.Add(this);
         }
+
+        static readonly DepthStencilState stencilOnlyDepthStencilState = new DepthStencilState
+        {
+            StencilEnable = true,
+            StencilFunction = CompareFunction.Always,
+            StencilPass = StencilOperation.Replace,
+            ReferenceStencil = 1,
+            DepthBufferWriteEnable = false
+        };
+        static readonly BlendState stencilOnlyBlendState = new BlendState
+        {
+            ColorSourceBlend = Blend.Zero,
+            AlphaSourceBlend = Blend.Zero,
+            ColorDestinationBlend = Blend.One,
+            AlphaDestinationBlend = Blend.One
+        };
 
         /// <summary>
         /// Draws the model in 3D
@@ -61,24 +84,17 @@ namespace AvatarGrandPrix
                     game.GraphicsDevice.Viewport = Camera.getViewport(cameraCounter, false);
 
                     // A positive referenceAlpha draws the model only into the stencil buffer:
-                    // blend Zero/One leaves the colour unchanged, alpha test drops pixels under
-                    // the reference, and depth writes are off.
+                    // blend Zero/One leaves the colour unchanged, alphaTestEffect drops pixels
+                    // under the reference, and depth writes are off.
                     if (referenceAlpha > 0)
                     {
-                        game.GraphicsDevice.RenderState.StencilEnable = true;
-                        game.GraphicsDevice.RenderState.StencilFunction = CompareFunction.Always;
-                        game.GraphicsDevice.RenderState.StencilPass = StencilOperation.Replace;
-                        game.GraphicsDevice.RenderState.ReferenceStencil = 1;
-                        game.GraphicsDevice.RenderState.SourceBlend = Blend.Zero;
-                        game.GraphicsDevice.RenderState.DestinationBlend = Blend.One;
-                        game.GraphicsDevice.RenderState.AlphaTestEnable = true;
-                        game.GraphicsDevice.RenderState.ReferenceAlpha = referenceAlpha;
-                        game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+                        game.GraphicsDevice.DepthStencilState = stencilOnlyDepthStencilState;
+                        game.GraphicsDevice.BlendState = stencilOnlyBlendState;
 
                         // While racing or in the in-game menu the model is lifted 0.05 along its
                         // own rotated up axis for the stencil pass, and lowered again after
                         // drawing so the net movement is zero.
-                        if (Game1.gameState == GameState.Racing || Game1.gameState == GameState.InGameMenu)
+                        if (Game1.gameState == GameState.Intro || Game1.gameState == GameState.Race)
                         {
                             move(0, 0.05f, 0);
                         }
@@ -98,29 +114,19 @@ namespace AvatarGrandPrix
                                 effect.View = Game1.cameras[cameraCounter].view;
                                 effect.Projection = Camera.getProjection();
 
-                                game.GraphicsDevice.VertexDeclaration = model.Meshes[meshCounter].MeshParts[meshPartCounter].VertexDeclaration;
-                                game.GraphicsDevice.Vertices[0].SetSource(model.Meshes[meshCounter].VertexBuffer, model.Meshes[meshCounter].MeshParts[meshPartCounter].StreamOffset, model.Meshes[meshCounter].MeshParts[meshPartCounter].VertexStride);
-                                game.GraphicsDevice.Indices = model.Meshes[meshCounter].IndexBuffer;
-
-                                effect.Begin();
+                                game.GraphicsDevice.SetVertexBuffer(model.Meshes[meshCounter].MeshParts[meshPartCounter].VertexBuffer);
+                                game.GraphicsDevice.Indices = model.Meshes[meshCounter].MeshParts[meshPartCounter].IndexBuffer;
 
                                 foreach (EffectPass pass in effect.CurrentTechnique.Passes)
                                 {
-                                    pass.Begin();
+                                    pass.Apply();
 
-                                    // The sampler is set after pass.Begin, so these filter values
-                                    // apply to this draw call.
-                                    game.GraphicsDevice.SamplerStates[0].MagFilter = TextureFilter.Linear;
-                                    game.GraphicsDevice.SamplerStates[0].MinFilter = TextureFilter.Anisotropic;
-                                    game.GraphicsDevice.SamplerStates[0].MipFilter = TextureFilter.Linear;
-                                    game.GraphicsDevice.SamplerStates[0].MaxAnisotropy = 4;
+                                    // The sampler is set after pass.Apply, so this anisotropic
+                                    // sampler applies to this draw call.
+                                    game.GraphicsDevice.SamplerStates[0] = SamplerState.AnisotropicWrap;
 
-                                    game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, model.Meshes[meshCounter].MeshParts[meshPartCounter].BaseVertex, 0, model.Meshes[meshCounter].MeshParts[meshPartCounter].NumVertices, model.Meshes[meshCounter].MeshParts[meshPartCounter].StartIndex, model.Meshes[meshCounter].MeshParts[meshPartCounter].PrimitiveCount);
-
-                                    pass.End();
+                                    game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, model.Meshes[meshCounter].MeshParts[meshPartCounter].VertexOffset, 0, model.Meshes[meshCounter].MeshParts[meshPartCounter].NumVertices, model.Meshes[meshCounter].MeshParts[meshPartCounter].StartIndex, model.Meshes[meshCounter].MeshParts[meshPartCounter].PrimitiveCount);
                                 }
-
-                                effect.End();
                             }
                         }
                     }
@@ -140,7 +146,26 @@ namespace AvatarGrandPrix
                                 effect.View = Game1.cameras[cameraCounter].view;
                                 effect.World = getWorld();
                             }
-                            model.Meshes[meshCounter].Draw();
+                            // There is no device alpha test, so the stencil-only pass draws each
+                            // part with alphaTestEffect and the same texture and matrices.
+                            if (referenceAlpha > 0)
+                            {
+                                foreach (ModelMeshPart part in model.Meshes[meshCounter].MeshParts)
+                                {
+                                    alphaTestEffect.Texture = ((BasicEffect)part.Effect).Texture;
+                                    alphaTestEffect.World = getWorld();
+                                    alphaTestEffect.View = Game1.cameras[cameraCounter].view;
+                                    alphaTestEffect.Projection = Camera.getProjection();
+                                    alphaTestEffect.CurrentTechnique.Passes[0].Apply();
+                                    game.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
+                                    game.GraphicsDevice.Indices = part.IndexBuffer;
+                                    game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.VertexOffset, part.StartIndex, part.PrimitiveCount);
+                                }
+                            }
+                            else
+                            {
+                                model.Meshes[meshCounter].Draw();
+                            }
                         }
                     }
                     
@@ -148,13 +173,10 @@ namespace AvatarGrandPrix
                     // writes on; the other draws rely on those values.
                     if (referenceAlpha > 0)
                     {
-                        game.GraphicsDevice.RenderState.StencilEnable = false;
-                        game.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                        game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-                        game.GraphicsDevice.RenderState.AlphaTestEnable = false;
-                        game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+                        game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+                        game.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
-                        if (Game1.gameState == GameState.Racing || Game1.gameState == GameState.InGameMenu)
+                        if (Game1.gameState == GameState.Intro || Game1.gameState == GameState.Race)
                         {
                             move(0, -0.05f, 0);
                         }

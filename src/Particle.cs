@@ -8,7 +8,7 @@ namespace AvatarGrandPrix
 {
     public class Particle
     {
-        public enum ParticleType { Smoke = 0, Spark = 1, ThickSmoke = 2, PowerUpOuter = 3, Explosion = 4, Mine = 5, Light = 6, QuestionMark = 7, Rocket = 8, Shield = 9, Lightning = 10 };
+        public enum ParticleType { Smoke = 0, Spark = 1, ThickSmoke = 2, SmokeBig = ThickSmoke, PowerUpOuter = 3, Explosion = 4, Mine = 5, Light = 6, QuestionMark = 7, Rocket = 8, Shield = 9, Lightning = 10 };
         public enum ParticlePriority { High = 0, Low = 1 };
 
         public ParticleType particleType;
@@ -211,12 +211,12 @@ namespace AvatarGrandPrix
             ContentManager content = new ContentManager(Program.game.Services);
 
             Model rocketModel = Program.game.Content.Load<Model>("models\\rocket");
-            // The index buffer is read as 16-bit values, hence SizeInBytes / 2. The vertex buffer
+            // The index buffer is read as 16-bit values, one per index. The vertex buffer
             // is read as 4-byte floats.
-            short[] rocketIndices = new short[rocketModel.Meshes[0].IndexBuffer.SizeInBytes / 2];
-            rocketModel.Meshes[0].IndexBuffer.GetData<short>(rocketIndices);
-            float[] rocketVertexData = new float[rocketModel.Meshes[0].VertexBuffer.SizeInBytes / 4];
-            rocketModel.Meshes[0].VertexBuffer.GetData<float>(rocketVertexData);
+            short[] rocketIndices = new short[rocketModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount];
+            rocketModel.Meshes[0].MeshParts[0].IndexBuffer.GetData<short>(rocketIndices);
+            float[] rocketVertexData = new float[rocketModel.Meshes[0].MeshParts[0].VertexBuffer.VertexCount * rocketModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4];
+            rocketModel.Meshes[0].MeshParts[0].VertexBuffer.GetData<float>(rocketVertexData);
 
             rocketVerticesTransparent = new VertexPositionColorTexture[rocketIndices.Length];
             rocketVerticesOpaque = new VertexPositionColorTexture[rocketIndices.Length];
@@ -234,10 +234,10 @@ namespace AvatarGrandPrix
             }
 
             Model shieldModel = Program.game.Content.Load<Model>("models\\shield");
-            short[] shieldIndices = new short[shieldModel.Meshes[0].IndexBuffer.SizeInBytes / 2];
-            shieldModel.Meshes[0].IndexBuffer.GetData<short>(shieldIndices);
-            float[] shieldVertexData = new float[shieldModel.Meshes[0].VertexBuffer.SizeInBytes / 4];
-            shieldModel.Meshes[0].VertexBuffer.GetData<float>(shieldVertexData);
+            short[] shieldIndices = new short[shieldModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount];
+            shieldModel.Meshes[0].MeshParts[0].IndexBuffer.GetData<short>(shieldIndices);
+            float[] shieldVertexData = new float[shieldModel.Meshes[0].MeshParts[0].VertexBuffer.VertexCount * shieldModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4];
+            shieldModel.Meshes[0].MeshParts[0].VertexBuffer.GetData<float>(shieldVertexData);
 
             shieldVertices = new VertexPositionColorTexture[shieldIndices.Length];
             for (int s = 0; s < shieldVertices.Length; s++)

@@ -47,16 +47,17 @@ namespace AvatarGrandPrix
             for (int i = 0; i < maxParticles; i++)
                 particles[i] = new Particle();
 
-            effect = new BasicEffect(game.GraphicsDevice, null);
+            effect = new BasicEffect(game.GraphicsDevice);
             effect.World = Matrix.Identity;
             effect.VertexColorEnabled = true;
             effect.TextureEnabled = true;
             effect.Texture = game.Content.Load<Texture2D>(@"models\particles");
-            vertexDeclaration = new VertexDeclaration(game.GraphicsDevice, VertexPositionColorTexture.VertexElements);
-            particlesVertexBuffer1 = new VertexBuffer(game.GraphicsDevice, maxParticleVertices * VertexPositionColorTexture.SizeInBytes, BufferUsage.WriteOnly);
-            particlesVertexBuffer2 = new VertexBuffer(game.GraphicsDevice, maxParticleVertices * VertexPositionColorTexture.SizeInBytes, BufferUsage.WriteOnly);
+            vertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
+            particlesVertexBuffer1 = new VertexBuffer(game.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, maxParticleVertices, BufferUsage.WriteOnly);
+            particlesVertexBuffer2 = new VertexBuffer(game.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, maxParticleVertices, BufferUsage.WriteOnly);
 
             updateParticleThread = new Thread(updateParticlesInThread);
+            updateParticleThread.IsBackground = true;
             updateParticleThread.Start();
             // threadLock is set after the worker thread starts. The worker first locks when it
             // updates an active particle, and none exists until addParticle runs.
@@ -65,17 +66,16 @@ namespace AvatarGrandPrix
 
         private void updateParticlesInThread()
         {
-            Thread.CurrentThread.SetProcessorAffinity(new int[] { 4 });
             while (true)
             {
-                // Abort ends this loop, which never exits otherwise; the checks below keep
+                // Returning ends this loop, which never exits otherwise; the checks below keep
                 // particles frozen outside racing, while inactive, or while the in-game menu has
                 // paused >= 0.
                 if (Storage.gameShouldExit)
-                    Thread.CurrentThread.Abort();
+                    return;
                 else if (!Program.game.IsActive || totalActiveParticles == 0 ||
-                    (Game1.gameState != GameState.racing && Game1.gameState != GameState.inGameMenu) ||
-                    (Game1.gameState == GameState.inGameMenu && Game1.paused >= 0) ||
+                    (Game1.gameState != GameState.Intro && Game1.gameState != GameState.Race) ||
+                    (Game1.gameState == GameState.Race && Game1.paused >= 0) ||
                     !particleUpdateRequired)
                     Thread.Sleep(1);
                 else
@@ -200,8 +200,8 @@ namespace AvatarGrandPrix
             // Same conditions the worker thread checks, so the flag is only raised when the thread
             // will act on it.
             if (totalActiveParticles == 0 ||
-                (Game1.gameState != GameState.racing && Game1.gameState != GameState.inGameMenu) ||
-                (Game1.gameState == GameState.inGameMenu && Game1.paused >= 0))
+                (Game1.gameState != GameState.Intro && Game1.gameState != GameState.Race) ||
+                (Game1.gameState == GameState.Race && Game1.paused >= 0))
                 return;
             particleUpdateRequired = true;
             base.Update(gameTime);
@@ -212,7 +212,7 @@ namespace AvatarGrandPrix
             // Unlike Update, drawing continues while the in-game menu is paused, so frozen
             // particles stay visible.
             if (totalActiveParticles == 0 ||
-                (Game1.gameState != GameState.racing && Game1.gameState != GameState.inGameMenu))
+                (Game1.gameState != GameState.Intro && Game1.gameState != GameState.Race))
                 return;
 
             short verticesCopied = 0;
@@ -232,7 +232,6 @@ namespace AvatarGrandPrix
                         verticesCopied += particles[i].vertexCount;
                     }
 
-            game.GraphicsDevice.VertexDeclaration = vertexDeclaration;
             // Alternates buffers each frame, so SetData writes to the buffer the previous frame
             // drew from only every other frame.
             if (usingBuffer1)
@@ -241,28 +240,27 @@ namespace AvatarGrandPrix
                 // the same order the loops above filled particlesVertices. Example: 60 all-camera
                 // and 30 one-camera vertices with 2 cameras copy 60 + 30 * 2 = 120.
                 particlesVertexBuffer1.SetData(particlesVertices, 0, totalVerticesAllCameras + totalVerticesOneCamera * Camera.activeCameras);
-                game.GraphicsDevice.Vertices[0].SetSource(particlesVertexBuffer1, 0, VertexPositionColorTexture.SizeInBytes);
+                game.GraphicsDevice.SetVertexBuffer(particlesVertexBuffer1);
             }
             else
             {
                 particlesVertexBuffer2.SetData(particlesVertices, 0, totalVerticesAllCameras + totalVerticesOneCamera * Camera.activeCameras);
-                game.GraphicsDevice.Vertices[0].SetSource(particlesVertexBuffer2, 0, VertexPositionColorTexture.SizeInBytes);
+                game.GraphicsDevice.SetVertexBuffer(particlesVertexBuffer2);
             }
             usingBuffer1 = !usingBuffer1;
 
             // Depth writes are off so overlapping particles do not hide one another; they are
             // turned back on after all cameras are drawn.
-            game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
             effect.Projection = Camera.getProjection();
             for (int cameraNum = 0; cameraNum < Camera.activeCameras; cameraNum++)
             {
                 game.GraphicsDevice.Viewport = Camera.getViewport(cameraNum, false);
                 effect.View = Game1.cameras[cameraNum].view;
-                effect.Begin();
                 // totalVerticesAllCameras / 3: each triangle takes three vertices from the list.
                 for (int pass = 0; pass < effect.CurrentTechnique.Passes.Count; pass++)
                 {
-                    effect.CurrentTechnique.Passes[pass].Begin();
+                    effect.CurrentTechnique.Passes[pass].Apply();
                     if (totalVerticesAllCameras > 0)
                         game.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, totalVerticesAllCameras / 3);
                     // One-camera vertices for camera c start after the all-camera block and c
@@ -271,13 +269,11 @@ namespace AvatarGrandPrix
                     if (totalVerticesOneCamera > 0)
                         game.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList,
                             totalVerticesAllCameras + totalVerticesOneCamera * cameraNum, totalVerticesOneCamera / 3);
-                    effect.CurrentTechnique.Passes[pass].End();
                 }
-                effect.End();
             }
-            game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             // Clears the stream source so later drawing does not keep using the particle buffer.
-            game.GraphicsDevice.Vertices[0].SetSource(null, 0, 0);
+            game.GraphicsDevice.SetVertexBuffer(null);
             base.Draw(gameTime);
         }
 

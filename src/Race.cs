@@ -17,6 +17,7 @@ namespace AvatarGrandPrix
         public static int reverseMode = 1;
         public static bool qualifyingLap = false;
         public static int orientation;
+        public enum RaceOrientations { Normal, Mirror, Reverse, ReverseMirror };
         public static bool trackRecordAttempt;
         public static bool ghostCarExists;
         public static int CC;
@@ -154,7 +155,7 @@ namespace AvatarGrandPrix
 
         public static void updateRace()
         {
-            if (!raceStarted && Game1.gameState == State.InGame)
+            if (!raceStarted && Game1.gameState == GameState.Race)
             {
                 // The start sequence runs on animationLoopCounter. One light comes on every 50
                 // frames up to 250, and the race starts at 325.
@@ -319,7 +320,7 @@ namespace AvatarGrandPrix
                 // A fixed step of 166667 ticks, about 1/60 s, is used to simulate the unfinished
                 // cars forward. The loop only ends once every active car has playerIndex -99, so
                 // it depends on Car.Update eventually bringing each car to that state.
-                GameTime gameTime = new GameTime(TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero, new TimeSpan(166667));
+                GameTime gameTime = new GameTime(TimeSpan.Zero, new TimeSpan(166667));
                 bool allCarsFinished = false;
 
                 while (!allCarsFinished) //when reach target laps. Move other cars on until they reach finish line
@@ -379,7 +380,7 @@ namespace AvatarGrandPrix
                 if (!Game1.mainStorage.gameSaveData.track6Unlocked && Tournament.tournamentType == Tournament.TournamentType.TimeTrial && Game1.cars[0].time <= Tournament.timeTrialTimes[CC, orientation, track])
                 {
                     Game1.mainStorage.gameSaveData.track6Unlocked = true;
-                    Game1.message.setMessage("Track Unlocked!", "You have unlocked track 7 - " + Game1.trackNames[6] + "!", "", "", "OK", "", (int)MessageBox.Action.None, true, true);
+                    Game1.message.setMessage("Track Unlocked!", "You have unlocked track 7 - " + Game1.trackNames[6] + "!", "", "", "OK", "", 0, true, true);
                 }
                 else if (!qualifyingLap && !Game1.mainStorage.gameSaveData.track7Unlocked && Tournament.tournamentType == Tournament.TournamentType.GrandPrix)
                 {
@@ -398,7 +399,7 @@ namespace AvatarGrandPrix
                     if (firstPlace)
                     {
                         Game1.mainStorage.gameSaveData.track7Unlocked = true;
-                        Game1.message.setMessage("Track Unlocked!", "You have unlocked track 8 - " + Game1.trackNames[7] + "!", "", "", "OK", "", (int)MessageBox.Action.None, true, true);
+                        Game1.message.setMessage("Track Unlocked!", "You have unlocked track 8 - " + Game1.trackNames[7] + "!", "", "", "OK", "", 0, true, true);
                     }
                 }
 
@@ -451,7 +452,7 @@ namespace AvatarGrandPrix
                         }
                         else
                         {
-                            Game1.backToTitleScreen(false, (int)MenuEntry.State.TimeTrialPrepareMenu); //performs save
+                            Game1.backToTitleScreen(false, 8); //performs save
                         }
 
                         Game1.mainStorage.gameSaveData.TTRacesBeatenTime[CC][orientation]++;
@@ -469,7 +470,7 @@ namespace AvatarGrandPrix
                 }
                 else if (Car.activeCars == 1)
                 {
-                    Game1.backToTitleScreen(false, (int)MenuEntry.State.NoInputInQualifyingConfirmMenu); //qualifying times / race progress is saved
+                    Game1.backToTitleScreen(false, qualifyingLap ? 5 : 3); //qualifying times / race progress is saved
                 }
                 else
                 {
@@ -909,7 +910,7 @@ namespace AvatarGrandPrix
                     volumes[a] = (!qualifyingLap || a >= Camera.activeCameras) ? 0.0f : 1.0f;
                 }
 
-                if (Game1.gameState == State.InGame)
+                if (Game1.gameState == GameState.Race)
                 {
                     if (!qualifyingLap)
                     {
@@ -969,7 +970,7 @@ namespace AvatarGrandPrix
                         // 1.
                         float engineVolume = Math.Min(volumes[a] * ((Game1.cars[a].carEngineSound.Pitch + 1.0f) * 0.75f + 0.25f), 1.0f);
                         Game1.cars[a].carEngineSound.Volume = engineVolume; //modify this value to balance the mix
-                        if (Game1.gameState == State.BetweenRaces && Game1.animationLoopCounter >= 825) //Prevents intermittent wind sounds playing while menus change
+                        if (Game1.gameState == GameState.Intro && Game1.animationLoopCounter >= 825) //Prevents intermittent wind sounds playing while menus change
                             Game1.cars[a].carSkidSound.Volume = engineVolume;
                         else if (Game1.cars[a].startLineWheelspin > 0)
                             Game1.cars[a].carSkidSound.Volume = engineVolume * Math.Min(Game1.cars[a].startLineWheelspin / 10.0f, 1.0f);
@@ -1116,7 +1117,7 @@ namespace AvatarGrandPrix
             // A record attempt requires one lap, qualifying or a single car, and no power-ups.
             trackRecordAttempt = (totalLaps == 1 && (qualifyingLap || Car.activeCars == 1) && usePowerups == 0);
             // A stored record above 3000000000 is treated as no ghost.
-            ghostCarExists = (trackRecordAttempt && !(Game1.mainStorage.gameSaveData.trackRecords[CC][orientation][track] > 3000000000));
+            ghostCarExists = (trackRecordAttempt && !(Game1.mainStorage.gameSaveData.trackRecords[CC][orientation][track] > 3000000000) && Game1.mainStorage.gameSaveDataGhostCar[track].ghostCar[CC][orientation] != null);
         }
 
         /// <summary>

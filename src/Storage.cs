@@ -201,7 +201,7 @@ namespace AvatarGrandPrix
         /// was disabled, is dropped rather than queued. The exit request is recorded either way,
         /// and the next Update calls Game.Exit.
         /// </summary>
-        public static void performSave(bool andExitGame)
+        public static void performSave(bool andExitGame = false)
         {
             if (!disableSaving && !isSaving)
             {
@@ -224,10 +224,6 @@ namespace AvatarGrandPrix
         /// </summary>
         static private void saveGameDataInThread()
         {
-            // Pins this thread to hardware thread 5. This call exists only on the Xbox 360 Compact
-            // Framework.
-            Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });
-
             // Cleared at the start, so a retried save that succeeds removes the earlier error.
             saveError = false;
 
@@ -256,7 +252,6 @@ namespace AvatarGrandPrix
                 // Cleared in finally, so an exception in a save cannot leave saving blocked for
                 // good.
                 isSaving = false;
-                saveThread.Abort();
             }
         }
 
@@ -604,7 +599,7 @@ namespace AvatarGrandPrix
                 // any save is running.
                 if (storageDeviceState != StorageDeviceState.Idle || isSaving)
                 {
-                    Game1.spriteBatch.Begin();
+                    Game1.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                     // The icon is placed inside the safe-area cut-offs from the bottom-right of a
                     // 1280x720 screen. With the defaults (64, 36) that puts its top-left at (1152,

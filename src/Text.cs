@@ -36,6 +36,10 @@ namespace AvatarGrandPrix
         {
             drawText(text, size, X, Y, colour, Color.Black, scale, 0, false);
         }
+        public static void drawText(string text, byte size, int X, int Y, Color colour, Color shadowColour, float scale)
+        {
+            drawText(text, size, X, Y, colour, shadowColour, scale, 0, false);
+        }
 
         public static void drawText(string text, byte size, int X, int Y, Color colour, Color shadowColour, float scale, float rotation, bool centreText)
         {

@@ -40,7 +40,7 @@ namespace AvatarGrandPrix
             skidVertices = new VertexPositionColor[maxSkidPrimitives * 3];
             skidPrimitives = new short[maxSkidPrimitives * 3];
 
-        effect = new BasicEffect(game.GraphicsDevice, null);
+        effect = new BasicEffect(game.GraphicsDevice);
         // All marks take their colour from DiffuseColor and Alpha, not from the vertex colour.
         effect.VertexColorEnabled = false;
         effect.World = Matrix.Identity;
@@ -51,8 +51,8 @@ namespace AvatarGrandPrix
         reset();
 
         // Go create a vertex buffer
-        vertexDeclaration = new VertexDeclaration(game.GraphicsDevice, VertexPositionColor.VertexElements);
-        skidVertexBuffer = new VertexBuffer(game.GraphicsDevice, maxSkidPrimitives*3*VertexPositionColor.SizeInBytes, BufferUsage.WriteOnly);
+        vertexDeclaration = VertexPositionColor.VertexDeclaration;
+        skidVertexBuffer = new VertexBuffer(game.GraphicsDevice, VertexPositionColor.VertexDeclaration, maxSkidPrimitives*3, BufferUsage.WriteOnly);
     }
 
         public void reset()
@@ -128,19 +128,16 @@ namespace AvatarGrandPrix
             {
                 effect.Projection = Camera.getProjection();
 
-                // Set the vertex declaration.
-                game.GraphicsDevice.VertexDeclaration = vertexDeclaration;
-
                 // The whole array is uploaded every frame, because the ring may have been
                 // overwritten anywhere.
                 skidVertexBuffer.SetData(skidVertices);
 
                 // We're about to render, so we have to set our vertex buffer.
-                game.GraphicsDevice.Vertices[0].SetSource(skidVertexBuffer, 0, VertexPositionColor.SizeInBytes);
+                game.GraphicsDevice.SetVertexBuffer(skidVertexBuffer);
 
                 // Depth writes are turned off so the translucent marks do not hide anything drawn
                 // after them. They are turned back on below.
-                game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+                game.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
                 // If camera is -1, every active camera is drawn; otherwise only that one.
                 for (int i = (camera == -1 ? 0 : camera); i < (camera == -1 ? Camera.activeCameras : camera+1); i++)
@@ -148,26 +145,19 @@ namespace AvatarGrandPrix
                     game.GraphicsDevice.Viewport = Camera.getViewport(i, false);
                     effect.View = Game1.cameras[i].view;
 
-                    effect.Begin();
                     for (int j = 0; j < effect.CurrentTechnique.Passes.Count; j++)
                     {
-                        // Begin the pass.
-                        effect.CurrentTechnique.Passes[j].Begin();
+                        // Apply the pass.
+                        effect.CurrentTechnique.Passes[j].Apply();
 
                         // Draw all the triangles.
                         game.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, totalPrimitives);
-
-                        // Finish the pass.
-                        effect.CurrentTechnique.Passes[j].End();
                     }
-
-                    // Finish drawing.
-                    effect.End();
                 }
 
                 // Clean up.
-                game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
-                game.GraphicsDevice.Vertices[0].SetSource(null, 0, 0);
+                game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+                game.GraphicsDevice.SetVertexBuffer(null);
             }
 
             base.Draw(gameTime);
