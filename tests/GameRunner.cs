@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using AvatarGrandPrix;
+using Xunit;
+
+namespace Tests
+{
+	[CollectionDefinition("game")]
+	public class GameCollection : ICollectionFixture<GameRunner>
+	{
+	}
+
+	/// <summary>
+	/// The one running game the job tests share, started headless as Program starts it, with a
+	/// save folder of its own; frames are advanced one at a time.
+	/// </summary>
+	public class GameRunner : IDisposable
+	{
+		[DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+
+		public static readonly string saveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		public static string allPlayersFolder { get { return Path.Combine(saveFolder, "Avatar Grand Prix", "AllPlayers"); } }
+		public Game1 game;
+
+		public GameRunner()
+		{
+			setenv("SDL_VIDEODRIVER", "offscreen", 1);
+			setenv("ALSOFT_DRIVERS", "null", 1);
+			Environment.SetEnvironmentVariable("SAVE_FOLDER", saveFolder);
+			game = Program.game = new Game1();
+			KeyboardGamePad.start(game);
+			game.RunOneFrame();
+		}
+
+		public void frame()
+		{
+			game.RunOneFrame();
+		}
+
+		public void frames(int count)
+		{
+			for (int i = 0; i < count; i++)
+				frame();
+		}
+
+		/// <summary>
+		/// Runs frames until the condition holds; fails after maxFrames.
+		/// </summary>
+		public void runUntil(Func<bool> condition, int maxFrames, string what)
+		{
+			for (int i = 0; i < maxFrames && !condition(); i++)
+				frame();
+			Assert.True(condition(), what);
+		}
+
+		/// <summary>
+		/// Holds a button for a few frames, then lets it go.
+		/// </summary>
+		public void press(KeyboardGamePad.Button button)
+		{
+			KeyboardGamePad.press(button, true);
+			frames(3);
+			KeyboardGamePad.press(button, false);
+			frames(3);
+		}
+
+		public static T field<T>(string name)
+		{
+			return (T)typeof(Game1).GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(saveFolder, true);
+		}
+	}
+}
