@@ -1,15 +1,30 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using AvatarGrandPrix;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 namespace Tests
 {
 	[CollectionDefinition("game")]
 	public class GameCollection : ICollectionFixture<GameRunner>
 	{
+	}
+
+	/// <summary>
+	/// The job tests play on from where the one before left the shared game, in name order.
+	/// </summary>
+	public class ByName : ITestCaseOrderer
+	{
+		public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
+		{
+			return testCases.OrderBy(testCase => testCase.TestMethod.Method.Name);
+		}
 	}
 
 	/// <summary>
@@ -66,7 +81,28 @@ namespace Tests
 			frames(3);
 		}
 
-		public static T field<T>(string name)
+		/// <summary>
+		/// Moves down the current menu count times, then presses A.
+		/// </summary>
+		public void choose(int count)
+		{
+			for (int i = 0; i < count; i++)
+				pressOnMenu(KeyboardGamePad.Button.DPadDown);
+			pressOnMenu(KeyboardGamePad.Button.A);
+		}
+
+		/// <summary>
+		/// Presses a button once the title screen's menu takes input.
+		/// </summary>
+		public void pressOnMenu(KeyboardGamePad.Button button)
+		{
+			runUntil(() => Game1.animationLoopCounter >= 110 && Game1.message.counter == 0, 300, "the menu takes input");
+			press(button);
+		}
+
+		public static int menu { get { return staticValue<int>("titleScreenMenu"); } }
+
+		public static T staticValue<T>(string name)
 		{
 			return (T)typeof(Game1).GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
 		}
