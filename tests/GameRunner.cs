@@ -17,13 +17,14 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The job tests play on from where the one before left the shared game, in name order.
+	/// The job tests play on from where the one before left the shared game, in the order they
+	/// are written.
 	/// </summary>
-	public class ByName : ITestCaseOrderer
+	public class InWrittenOrder : ITestCaseOrderer
 	{
 		public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
 		{
-			return testCases.OrderBy(testCase => testCase.TestMethod.Method.Name);
+			return testCases.OrderBy(testCase => testCase.TestMethod.Method.ToRuntimeMethod().MetadataToken);
 		}
 	}
 
@@ -82,13 +83,29 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Moves down the current menu count times, then presses A.
+		/// Moves to an item of the current menu and presses A.
 		/// </summary>
-		public void choose(int count)
+		public void choose(int item)
 		{
-			for (int i = 0; i < count; i++)
-				pressOnMenu(KeyboardGamePad.Button.DPadDown);
+			select(item);
 			pressOnMenu(KeyboardGamePad.Button.A);
+		}
+
+		public void select(int item)
+		{
+			for (int i = 0; i < 20 && staticValue<int>("menuItemSelected") != item; i++)
+				pressOnMenu(KeyboardGamePad.Button.DPadDown);
+			Assert.Equal(item, staticValue<int>("menuItemSelected"));
+		}
+
+		/// <summary>
+		/// Answers the open message box once it takes input: A for its first option, B for its
+		/// second.
+		/// </summary>
+		public void answer(string title, KeyboardGamePad.Button button)
+		{
+			runUntil(() => Game1.message.getTitle() == title && Game1.message.counter > 1, 200, title);
+			press(button);
 		}
 
 		/// <summary>

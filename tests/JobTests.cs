@@ -1,5 +1,8 @@
 using System.IO;
 using AvatarGrandPrix;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 using Button = AvatarGrandPrix.KeyboardGamePad.Button;
 
@@ -9,7 +12,7 @@ namespace Tests
 	/// One test a job, each playing the shared game on from where the one before left it.
 	/// </summary>
 	[Collection("game")]
-	[TestCaseOrderer("Tests.ByName", "Tests")]
+	[TestCaseOrderer("Tests.InWrittenOrder", "Tests")]
 	public class JobTests
 	{
 		GameRunner runner;
@@ -64,19 +67,15 @@ namespace Tests
 			runner.runUntil(() => Game1.animationLoopCounter > 120, 200, "Press Start is shown");
 			runner.press(Button.Start);
 			Assert.Equal(0, Input.playerControllers[0]);
-			Assert.Equal("You are not Signed In!", Game1.message.getTitle());
-			runner.runUntil(() => Game1.message.counter > 1, 10, "the message takes input");
-			runner.press(Button.A);
+			runner.answer("You are not Signed In!", Button.A);
 			runner.runUntil(() => Game1.message.counter == 0, 60, "the message closes");
 		}
 
 		[Fact]
 		public void J05_testDriveIsOfferedOnce()
 		{
-			runner.runUntil(() => Game1.message.getTitle() == "Test Drive" && Game1.message.counter > 1, 200, "the offer");
-			runner.press(Button.B);
-			runner.runUntil(() => Game1.message.getTitle() == "If You Change Your Mind..." && Game1.message.counter > 1, 100, "the reminder");
-			runner.press(Button.A);
+			runner.answer("Test Drive", Button.B);
+			runner.answer("If You Change Your Mind...", Button.A);
 			Assert.True(Game1.mainStorage.gameSaveData.askedAboutInitialTestDrive);
 
 			// B on the main menu releases the pad; joining again makes no new offer.
@@ -85,8 +84,7 @@ namespace Tests
 			runner.runUntil(() => Input.playerControllers[0] == -1, 100, "the pad is released");
 			runner.frames(30);
 			runner.press(Button.Start);
-			runner.runUntil(() => Game1.message.getTitle() == "You are not Signed In!" && Game1.message.counter > 1, 30, "joined again");
-			runner.press(Button.A);
+			runner.answer("You are not Signed In!", Button.A);
 			runner.frames(60);
 			Assert.NotEqual("Test Drive", Game1.message.getTitle());
 		}
@@ -98,6 +96,156 @@ namespace Tests
 			runner.runUntil(() => GameRunner.menu == 11, 200, "the controls screen");
 			runner.pressOnMenu(Button.B);
 			runner.runUntil(() => GameRunner.menu == 0, 200, "back on the main menu");
+		}
+
+		[Fact]
+		public void J24_optionsChangeVolumesAndAreSavedOnLeaving()
+		{
+			runner.choose(4);
+			runner.runUntil(() => GameRunner.menu == 6, 200, "the options menu");
+			runner.select(0);
+			KeyboardGamePad.press(Button.RightShoulder, true);
+			runner.frames(30);
+			KeyboardGamePad.press(Button.RightShoulder, false);
+			Assert.True(Game1.mainStorage.gameSaveData.musicVolume > 50);
+			Assert.Equal(Game1.mainStorage.gameSaveData.musicVolume / 100f, MediaPlayer.Volume, 2);
+			runner.select(1);
+			KeyboardGamePad.press(Button.LeftShoulder, true);
+			runner.frames(30);
+			KeyboardGamePad.press(Button.LeftShoulder, false);
+			Assert.True(Game1.mainStorage.gameSaveData.soundEffectVolume < 50);
+			Assert.Equal(Game1.mainStorage.gameSaveData.soundEffectVolume / 100f, SoundEffect.MasterVolume, 2);
+			runner.choose(2);
+			Assert.False(Game1.mainStorage.gameSaveData.inGameMusic);
+			runner.choose(3);
+			Assert.True(Game1.mainStorage.gameSaveData.verticalSplitScreen);
+			runner.pressOnMenu(Button.X);
+			Assert.Equal(50, Game1.mainStorage.gameSaveData.musicVolume);
+			Assert.True(Game1.mainStorage.gameSaveData.inGameMusic);
+			Assert.False(Game1.mainStorage.gameSaveData.verticalSplitScreen);
+			runner.select(1);
+			runner.pressOnMenu(Button.RightShoulder);
+			int soundEffectVolume = Game1.mainStorage.gameSaveData.soundEffectVolume;
+
+			File.Delete(saveFile);
+			runner.choose(5);
+			runner.runUntil(() => File.Exists(saveFile), 100, "saved on leaving");
+			runner.runUntil(() => GameRunner.menu == 0, 200, "back on the main menu");
+
+			// Recalibrate goes to the safe-area screen, whose A comes back to the options.
+			runner.choose(4);
+			runner.runUntil(() => GameRunner.menu == 6, 200, "the options menu");
+			runner.choose(4);
+			Assert.Equal(5, Game1.gameState);
+			runner.press(Button.A);
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 6, 200, "back to the options");
+			runner.choose(5);
+			runner.runUntil(() => GameRunner.menu == 0, 200, "back on the main menu");
+			Game1.mainStorage.resetStorage();
+			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
+			Assert.Equal(soundEffectVolume, Game1.mainStorage.gameSaveData.soundEffectVolume);
+		}
+
+		[Fact]
+		public void J26_statisticsPages()
+		{
+			runner.choose(6);
+			runner.runUntil(() => GameRunner.menu == 14, 200, "the statistics");
+			runner.choose(0);
+			runner.choose(0);
+			Assert.Equal(2, GameRunner.staticValue<int>("statisticsSelected"));
+			runner.choose(1);
+			Assert.Equal(1, GameRunner.staticValue<int>("statisticsPlayerSelected"));
+			runner.choose(2);
+			Assert.Equal(1, GameRunner.staticValue<int>("statisticsOrientationSelected"));
+			runner.choose(3);
+			Assert.Equal(1, GameRunner.staticValue<int>("statisticsSpeedSelected"));
+			runner.pressOnMenu(Button.B);
+			runner.runUntil(() => GameRunner.menu == 0, 200, "back on the main menu");
+		}
+
+		[Fact]
+		public void J27_trialOffersPurchaseAndStaysInTrial()
+		{
+			Assert.True(Guide.IsTrialMode);
+			Assert.Equal("Purchase Full Game", GameRunner.staticValue<string[]>("menuItems")[7]);
+			Assert.Equal("Quit Game", GameRunner.staticValue<string[]>("menuItems")[8]);
+			runner.choose(7);
+			Assert.True(Guide.IsTrialMode);
+			Assert.Equal(0, GameRunner.menu);
+			Assert.Equal(0, GameRunner.staticValue<int>("menuItemSelected"));
+		}
+
+		[Fact]
+		public void J06_quickRaceSettingsCycle()
+		{
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			Storage.GameSaveData before = Game1.mainStorage.gameSaveData;
+			for (int item = 1; item <= 5; item++)
+			{
+				runner.select(item);
+				runner.pressOnMenu(Button.RightShoulder);
+			}
+			Storage.GameSaveData after = Game1.mainStorage.gameSaveData;
+			Assert.Equal((before.quickRaceCPUCars + 1) % 6, after.quickRaceCPUCars);
+			Assert.Equal((before.quickRacePowerUps + 1) % 3, after.quickRacePowerUps);
+			Assert.Equal((before.quickRaceStartingGrid + 1) % 3, after.quickRaceStartingGrid);
+			Assert.Equal(before.quickRaceNumberOfLaps + 1, after.quickRaceNumberOfLaps);
+			Assert.Equal((before.quickRaceCC + 1) % 3, after.quickRaceCC);
+			for (int item = 1; item <= 5; item++)
+			{
+				runner.select(item);
+				runner.pressOnMenu(Button.LeftShoulder);
+			}
+			Assert.Equal(before.quickRaceCPUCars, Game1.mainStorage.gameSaveData.quickRaceCPUCars);
+			Assert.Equal(before.quickRaceNumberOfLaps, Game1.mainStorage.gameSaveData.quickRaceNumberOfLaps);
+			Assert.Equal(before.quickRaceCC, Game1.mainStorage.gameSaveData.quickRaceCC);
+		}
+
+		[Fact]
+		public void J07_tracksLockedUntilUnlockedAndInTrial()
+		{
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 1, 200, "the track choice");
+			runner.choose(6);
+			runner.answer("Track Locked!", Button.A);
+			runner.choose(2);
+			runner.answer("Track Locked in Trial Mode", Button.B);
+			Assert.Equal(1, GameRunner.menu);
+
+			Guide.SimulateTrialMode = false;
+			try
+			{
+				runner.choose(2);
+				runner.runUntil(() => GameRunner.menu == 2, 200, "the orientation choice");
+				Assert.Equal(2, Race.track);
+			}
+			finally
+			{
+				Guide.SimulateTrialMode = true;
+			}
+		}
+
+		[Fact]
+		public void J08_orientationsLockedUntilEarned()
+		{
+			runner.choose(1);
+			runner.answer("Mirror Locked!", Button.A);
+			runner.choose(3);
+			runner.answer("Reverse Mirror Locked!", Button.A);
+			Game1.mainStorage.gameSaveData.mirrorAndReverseUnlocked = 3;
+			runner.choose(3);
+			runner.runUntil(() => Game1.gameState == 2, 200, "the player selection");
+			Assert.True(Race.mirrorMode);
+			Assert.Equal(-1, Race.reverseMode);
+			Game1.mainStorage.gameSaveData.mirrorAndReverseUnlocked = 0;
+
+			// B before getting ready leaves a quick race's player selection.
+			runner.runUntil(() => Game1.animationLoopCounter >= 124, 200, "the player selection's intro");
+			runner.press(Button.A);
+			runner.press(Button.B);
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 0, 300, "back on the main menu");
 		}
 	}
 }
