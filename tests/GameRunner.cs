@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using AvatarGrandPrix;
+using Microsoft.Xna.Framework;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -115,6 +116,46 @@ namespace Tests
 		{
 			runUntil(() => Game1.animationLoopCounter >= 110 && Game1.message.counter == 0, 300, "the menu takes input");
 			press(button);
+		}
+
+		static readonly FieldInfo trackAngleActual = typeof(Car).GetField("trackAngleActual", BindingFlags.Instance | BindingFlags.NonPublic);
+
+		/// <summary>
+		/// Drives the first human car for a frame: accelerator held, steering towards the track's
+		/// heading and back towards its middle.
+		/// </summary>
+		public void driveFrame()
+		{
+			Car car = Game1.cars[0];
+			float steer = Car.angleDifference((float)trackAngleActual.GetValue(car), car.carModel.yaw) * 3 + (car.onRightSideOfTrack ? -1 : 1) * car.distanceFromCentre;
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, MathHelper.Clamp(steer, -1, 1) * (Race.mirrorMode ? -1 : 1));
+			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
+			frame();
+		}
+
+		/// <summary>
+		/// Drives until the condition holds, then lets go of the controls.
+		/// </summary>
+		public void driveUntil(Func<bool> condition, int maxFrames, string what)
+		{
+			for (int i = 0; i < maxFrames && !condition(); i++)
+				driveFrame();
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, 0);
+			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 0);
+			Assert.True(condition(), what);
+		}
+
+		/// <summary>
+		/// Presses A through the race results until they close.
+		/// </summary>
+		public void leaveResults()
+		{
+			for (int i = 0; i < 10 && Game1.gameState == 4; i++)
+			{
+				press(KeyboardGamePad.Button.A);
+				frames(20);
+			}
+			runUntil(() => Game1.gameState != 4, 200, "the results close");
 		}
 
 		public static int menu { get { return staticValue<int>("titleScreenMenu"); } }

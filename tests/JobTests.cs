@@ -247,5 +247,63 @@ namespace Tests
 			runner.press(Button.B);
 			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 0, 300, "back on the main menu");
 		}
+	
+		[Fact]
+		public void J09_playerSelectionStartsTheRace()
+		{
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.select(4);
+			for (int i = 0; i < 60 && Game1.mainStorage.gameSaveData.quickRaceNumberOfLaps > 1; i++)
+				runner.pressOnMenu(Button.LeftShoulder);
+			Assert.Equal(1, Game1.mainStorage.gameSaveData.quickRaceNumberOfLaps);
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 1, 200, "the track choice");
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 2, 200, "the orientation choice");
+			runner.choose(0);
+			runner.runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 300, "the player selection");
+			runner.press(Button.A);
+			byte[] avatar = Input.getAvatarDescription(0);
+			runner.press(Button.X);
+			Assert.NotEqual(avatar, Input.getAvatarDescription(0));
+			runner.press(Button.A);
+			runner.runUntil(() => Game1.gameState == 3, 600, "the race starts");
+			Assert.Equal(1, Camera.activeCameras);
+			Assert.Equal(8, Car.activeCars);
+			Assert.Equal(0, Game1.cars[0].playerIndex);
+		}
+
+		[Fact]
+		public void J10_quickRaceRunsToTheResults()
+		{
+			runner.driveUntil(() => Race.raceStarted, 600, "the lights go out");
+			runner.driveUntil(() => Race.raceFinished, 2000, "the human car finishes");
+			Assert.Equal(2, Game1.cars[0].lap);
+			runner.press(Button.Start);
+			runner.runUntil(() => Game1.gameState == 4, 300, "the race results");
+			int[] places = new int[8];
+			for (int i = 0; i < 8; i++)
+			{
+				Assert.Equal(-99, Game1.cars[i].playerIndex);
+				places[Game1.cars[i].racePosition - 1]++;
+			}
+			Assert.All(places, count => Assert.Equal(1, count));
+
+			// A on the results goes to menu 3: Race Again / Change Track / Main Menu.
+			runner.leaveResults();
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 3, 600, "the menu after a quick race");
+			runner.choose(2);
+			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+		}
+
+		[Fact]
+		public void Z_J28_quitGameSavesAndExits()
+		{
+			File.Delete(saveFile);
+			runner.choose(8);
+			runner.runUntil(() => Storage.gameShouldExit, 300, "the game exits");
+			Assert.True(File.Exists(saveFile));
+		}
 	}
 }
