@@ -124,10 +124,10 @@ namespace Tests
 		/// Drives the first human car for a frame: accelerator held, steering towards the track's
 		/// heading and back towards its middle.
 		/// </summary>
-		public void driveFrame()
+		public void driveFrame(bool backwards = false)
 		{
 			Car car = Game1.cars[0];
-			float steer = Car.angleDifference((float)trackAngleActual.GetValue(car), car.carModel.yaw) * 3 + (car.onRightSideOfTrack ? -1 : 1) * car.distanceFromCentre;
+			float steer = Car.angleDifference((float)trackAngleActual.GetValue(car) + (backwards ? MathHelper.Pi : 0), car.carModel.yaw) * 3 + (car.onRightSideOfTrack ? -1 : 1) * car.distanceFromCentre;
 			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, MathHelper.Clamp(steer, -1, 1) * (Race.mirrorMode ? -1 : 1));
 			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
 			frame();
@@ -136,10 +136,10 @@ namespace Tests
 		/// <summary>
 		/// Drives until the condition holds, then lets go of the controls.
 		/// </summary>
-		public void driveUntil(Func<bool> condition, int maxFrames, string what)
+		public void driveUntil(Func<bool> condition, int maxFrames, string what, bool backwards = false)
 		{
 			for (int i = 0; i < maxFrames && !condition(); i++)
-				driveFrame();
+				driveFrame(backwards);
 			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, 0);
 			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 0);
 			Assert.True(condition(), what);

@@ -1,5 +1,6 @@
 using System.IO;
 using AvatarGrandPrix;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
@@ -278,7 +279,11 @@ namespace Tests
 		public void J10_quickRaceRunsToTheResults()
 		{
 			runner.driveUntil(() => Race.raceStarted, 600, "the lights go out");
+			// Revving from the first light is too early: wheelspin.
+			Assert.True(Game1.cars[0].startLineWheelspin > 0);
 			runner.driveUntil(() => Race.raceFinished, 2000, "the human car finishes");
+			// Cars drive through the boxes and pick up items.
+			Assert.True(Game1.mainStorage.gameSaveData.powerUpsCollectedHuman + Game1.mainStorage.gameSaveData.powerUpsCollectedCPU > 0);
 			Assert.Equal(2, Game1.cars[0].lap);
 			runner.press(Button.Start);
 			runner.runUntil(() => Game1.gameState == 4, 300, "the race results");
@@ -295,6 +300,148 @@ namespace Tests
 			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 3, 600, "the menu after a quick race");
 			runner.choose(2);
 			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+		}
+
+		[Fact]
+		public void J11_turboStartWhenRevvedAtTheLastLight()
+		{
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.select(2);
+			runner.pressOnMenu(Button.RightShoulder);
+			Assert.Equal(2, Game1.mainStorage.gameSaveData.quickRacePowerUps);
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 1, 200, "the track choice");
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 2, 200, "the orientation choice");
+			runner.choose(0);
+			runner.runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 300, "the player selection");
+			runner.press(Button.A);
+			runner.press(Button.A);
+			runner.runUntil(() => Game1.gameState == 3, 600, "the race starts");
+
+			runner.runUntil(() => Game1.animationLoopCounter >= 250, 400, "the last light");
+			runner.driveUntil(() => Race.raceStarted, 200, "the lights go out");
+			Assert.True(Game1.cars[0].speedBoost > 1);
+			Assert.Equal(0, Game1.cars[0].startLineWheelspin);
+		}
+
+		[Fact]
+		public void J12_driftBoostAndBarriers()
+		{
+			runner.driveUntil(() => Game1.cars[0].speed > Car.terminalVelocity[Race.CC] * 0.8f, 300, "up to speed");
+			int driftBoosts = Game1.playerStorage[0].playerSaveData.driftBoosts;
+			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 1);
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, -1);
+			runner.frames(70);
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 0);
+			runner.frame();
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, 0);
+			Assert.Equal(driftBoosts + 1, Game1.playerStorage[0].playerSaveData.driftBoosts);
+
+			// Steering into the barrier, the car stays on the track.
+			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, 1);
+			for (int i = 0; i < 120; i++)
+			{
+				runner.frame();
+				Assert.NotEqual(-1, Game1.cars[0].trackCollisionIndex);
+				Assert.True(Game1.cars[0].distanceFromCentre < TrackConstants.trackRadius[Race.track] + 0.3f + 0.25f);
+			}
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, 0);
+		}
+
+		[Fact]
+		public void J13_powerUpsInInsaneMode()
+		{
+			Assert.True(Race.insanePowerups);
+			runner.driveUntil(() => Game1.cars[0].powerUp != 0, 1500, "a power-up with no box");
+			int used = Game1.mainStorage.gameSaveData.powerUpsUsedHuman;
+			runner.runUntil(() => Game1.cars[0].flyingThroughAirHeight <= 0, 300, "on the ground");
+			runner.press(Button.A);
+			Assert.Equal(0, Game1.cars[0].powerUp);
+			Assert.Equal(used + 1, Game1.mainStorage.gameSaveData.powerUpsUsedHuman);
+
+			// Each kind, given as a pickup gives it, does its own thing.
+			use(1);
+			Assert.True(Game1.cars[0].speedBoost > 1.5f, "boost " + Game1.cars[0].speedBoost);
+			int mines = Race.mines.Count;
+			use(2);
+			Assert.Equal(mines + 1, Race.mines.Count);
+			int questionMarks = Race.questionMarks.Count;
+			use(3);
+			Assert.Equal(questionMarks + 1, Race.questionMarks.Count);
+			int rockets = Race.rockets.Count;
+			use(4);
+			Assert.Equal(rockets + 1, Race.rockets.Count);
+			use(6);
+			Assert.NotEqual(-1, Race.activeShields[0]);
+			// Lightning takes out every car near this one that has no shield.
+			int target = 1;
+			while (Race.activeShields[target] != -1 || Game1.cars[target].flyingThroughAirHeight > 0)
+				target++;
+			Vector3 here = Game1.cars[0].carModel.world.Translation;
+			Game1.cars[target].position(here.X, here.Y, here.Z);
+			Game1.cars[target].trackCollisionIndex = Game1.cars[0].trackCollisionIndex;
+			use(5);
+			Assert.True(Game1.cars[target].flyingThroughAirHeight > 0, "car " + target + " is struck");
+		}
+
+		/// <summary>
+		/// Gives the first car a power-up as a pickup does and uses it, one frame long.
+		/// </summary>
+		void use(int kind)
+		{
+			KeyboardGamePad.press(Button.A, false);
+			runner.frame();
+			runner.runUntil(() => Game1.cars[0].flyingThroughAirHeight <= 0, 300, "on the ground");
+			Game1.cars[0].powerUp = kind;
+			Particle.ParticleType[] above = { 0, 0, Particle.ParticleType.Mine, Particle.ParticleType.QuestionMark, Particle.ParticleType.Rocket, 0, Particle.ParticleType.Shield };
+			if (above[kind] != 0)
+				Race.particlesAboveCars[0] = Game1.particleEngine.addParticle(above[kind], Vector3.Zero, Vector3.Zero, 0);
+			KeyboardGamePad.press(Button.A, true);
+			runner.frame();
+			KeyboardGamePad.press(Button.A, false);
+			Assert.Equal(0, Game1.cars[0].powerUp);
+		}
+
+		[Fact]
+		public void J14_wrongWay()
+		{
+			Game1.cars[0].rotate(null, Game1.cars[0].carModel.yaw + MathHelper.Pi, null);
+			runner.driveUntil(() => Game1.cars[0].drivingWrongWay == 20, 600, "Wrong Way!", true);
+			Game1.cars[0].rotate(null, Game1.cars[0].carModel.yaw + MathHelper.Pi, null);
+			runner.driveUntil(() => Game1.cars[0].drivingWrongWay == 0, 600, "the right way again");
+		}
+
+		[Fact]
+		public void J15_cameraDistancesAndLookBehind()
+		{
+			int cameraAngle = Game1.playerStorage[0].playerSaveData.cameraAngle;
+			runner.press(Button.LeftShoulder);
+			Assert.Equal((cameraAngle + 1) % 3, Game1.playerStorage[0].playerSaveData.cameraAngle);
+			Matrix forward = Game1.cameras[0].view;
+			KeyboardGamePad.press(Button.B, true);
+			runner.frames(3);
+			Matrix behind = Game1.cameras[0].view;
+			KeyboardGamePad.press(Button.B, false);
+			Assert.True(Vector3.Dot(Matrix.Invert(forward).Forward, Matrix.Invert(behind).Forward) < 0);
+		}
+
+		[Fact]
+		public void J16_pauseMenu()
+		{
+			runner.press(Button.Start);
+			Assert.Equal(0, Game1.paused);
+			runner.press(Button.B);
+			Assert.Equal(-1, Game1.paused);
+			runner.press(Button.Start);
+			runner.press(Button.DPadDown);
+			Assert.Equal(1, Game1.pausedMenuOption);
+			runner.press(Button.A);
+			runner.answer("Return to Main Menu", Button.A);
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 0, 600, "the main menu");
 		}
 
 		[Fact]
