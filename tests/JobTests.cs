@@ -445,6 +445,48 @@ namespace Tests
 		}
 
 		[Fact]
+		public void J17_aRecordLapSavesItsGhostCar()
+		{
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.select(1);
+			while (Game1.mainStorage.gameSaveData.quickRaceCPUCars != 0)
+				runner.pressOnMenu(Button.LeftShoulder);
+			runner.select(2);
+			while (Game1.mainStorage.gameSaveData.quickRacePowerUps != 0)
+				runner.pressOnMenu(Button.LeftShoulder);
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 1, 200, "the track choice");
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 2, 200, "the orientation choice");
+			runner.choose(0);
+			runner.runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 300, "the player selection");
+			runner.press(Button.A);
+			runner.press(Button.A);
+			runner.runUntil(() => Game1.gameState == 3, 600, "the race starts");
+			Assert.True(Race.trackRecordAttempt);
+			Assert.False(Race.ghostCarExists);
+			string ghostFile = Path.Combine(GameRunner.allPlayersFolder, "gc0.dat");
+			File.Delete(ghostFile);
+
+			runner.driveUntil(() => Race.raceFinished, 2000, "the lap is driven");
+			runner.press(Button.Start);
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 3, 600, "the menu after a quick race");
+			Assert.Equal(Game1.cars[0].time, Game1.mainStorage.gameSaveData.trackRecords[Race.CC][0][0]);
+			Assert.Equal("Player 1", Game1.mainStorage.gameSaveData.trackRecordHolders[Race.CC][0][0]);
+			runner.runUntil(() => File.Exists(ghostFile), 300, "the ghost car file is written");
+			runner.frames(10);
+
+			// Read back through the game's own storage, the record brings its ghost car.
+			Game1.mainStorage.resetStorage();
+			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
+			Assert.Equal(Game1.cars[0].time, Game1.mainStorage.gameSaveData.trackRecords[Race.CC][0][0]);
+			Assert.NotNull(Game1.mainStorage.gameSaveDataGhostCar[0].ghostCar[Race.CC][0]);
+			runner.choose(2);
+			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+		}
+
+		[Fact]
 		public void Z_J28_quitGameSavesAndExits()
 		{
 			File.Delete(saveFile);
