@@ -1,8 +1,10 @@
 // Stand-in for a gamepad, a device these machines do not have: a virtual game controller
 // attached through SDL2, the same library MonoGame has loaded, and driven from the keyboard.
 // MonoGame sees it as a pad plugged in (PlayerIndex.One when no real pad came first), so the
-// game's own input code reads it with GamePad.GetState. Tests press its buttons directly.
+// game's own input code reads it with GamePad.GetState. Tests plug in more of them and press
+// their buttons directly.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
@@ -18,7 +20,7 @@ namespace AvatarGrandPrix
 
 		static readonly Keys[] buttonKeys = { Keys.Z, Keys.X, Keys.A, Keys.S, Keys.Back, Keys.None, Keys.Enter, Keys.None, Keys.None, Keys.Q, Keys.W, Keys.Up, Keys.Down, Keys.Left, Keys.Right };
 
-		static IntPtr joystick;
+		static List<IntPtr> pads = new List<IntPtr>();
 
 		[DllImport("SDL2")] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
 		[DllImport("SDL2")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
@@ -34,23 +36,32 @@ namespace AvatarGrandPrix
 		{
 			IntPtr sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary").GetValue(null);
 			NativeLibrary.SetDllImportResolver(typeof(KeyboardGamePad).Assembly, (name, assembly, path) => name == "SDL2" ? sdl : IntPtr.Zero);
-			joystick = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
+			plugIn();
 			game.Window.KeyDown += (sender, e) => sync();
 			game.Window.KeyUp += (sender, e) => sync();
 		}
 
-		public static void press(Button button, bool down)
+		/// <summary>
+		/// Attaches one more controller and returns its number; the keyboard drives number 0.
+		/// </summary>
+		public static int plugIn()
 		{
-			SDL_JoystickSetVirtualButton(joystick, (int)button, (byte)(down ? 1 : 0));
+			pads.Add(SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0)));
+			return pads.Count - 1;
+		}
+
+		public static void press(Button button, bool down, int pad = 0)
+		{
+			SDL_JoystickSetVirtualButton(pads[pad], (int)button, (byte)(down ? 1 : 0));
 			SDL_JoystickUpdate();
 		}
 
 		/// <summary>
 		/// value runs from -1 to 1 (SDL's stick Y points down; triggers run from 0 to 1).
 		/// </summary>
-		public static void move(Axis axis, float value)
+		public static void move(Axis axis, float value, int pad = 0)
 		{
-			SDL_JoystickSetVirtualAxis(joystick, (int)axis, (short)(value * 32767));
+			SDL_JoystickSetVirtualAxis(pads[pad], (int)axis, (short)(value * 32767));
 			SDL_JoystickUpdate();
 		}
 

@@ -46,8 +46,13 @@ namespace Tests
 			setenv("SDL_VIDEODRIVER", "offscreen", 1);
 			setenv("ALSOFT_DRIVERS", "null", 1);
 			Environment.SetEnvironmentVariable("SAVE_FOLDER", saveFolder);
+			// Controller two has a profile signed in; controller one has none.
+			Environment.SetEnvironmentVariable("SIGNED_IN_GAMERTAGS", ",Tester");
 			game = Program.game = new Game1();
+			// One update a frame, however long a frame takes to draw here.
+			game.MaxElapsedTime = game.TargetElapsedTime;
 			KeyboardGamePad.start(game);
+			KeyboardGamePad.plugIn();
 			game.RunOneFrame();
 		}
 
@@ -75,11 +80,11 @@ namespace Tests
 		/// <summary>
 		/// Holds a button for a few frames, then lets it go.
 		/// </summary>
-		public void press(KeyboardGamePad.Button button)
+		public void press(KeyboardGamePad.Button button, int pad = 0)
 		{
-			KeyboardGamePad.press(button, true);
+			KeyboardGamePad.press(button, true, pad);
 			frames(3);
-			KeyboardGamePad.press(button, false);
+			KeyboardGamePad.press(button, false, pad);
 			frames(3);
 		}
 
@@ -126,10 +131,14 @@ namespace Tests
 		/// </summary>
 		public void driveFrame(bool backwards = false)
 		{
-			Car car = Game1.cars[0];
-			float steer = Car.angleDifference((float)trackAngleActual.GetValue(car) + (backwards ? MathHelper.Pi : 0), car.carModel.yaw) * 3 + (car.onRightSideOfTrack ? -1 : 1) * car.distanceFromCentre;
-			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, MathHelper.Clamp(steer, -1, 1) * (Race.mirrorMode ? -1 : 1));
-			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
+			for (int c = 0; c < Camera.activeCameras; c++)
+			{
+				Car car = Game1.cars[c];
+				float steer = Car.angleDifference((float)trackAngleActual.GetValue(car) + (backwards ? MathHelper.Pi : 0), car.carModel.yaw) * 3 + (car.onRightSideOfTrack ? -1 : 1) * car.distanceFromCentre;
+				int pad = Input.playerControllers[Math.Max(car.playerIndex, 0)];
+				KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, MathHelper.Clamp(steer, -1, 1) * (Race.mirrorMode ? -1 : 1), pad);
+				KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1, pad);
+			}
 			frame();
 		}
 
@@ -140,8 +149,11 @@ namespace Tests
 		{
 			for (int i = 0; i < maxFrames && !condition(); i++)
 				driveFrame(backwards);
-			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, 0);
-			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 0);
+			for (int pad = 0; pad < 2; pad++)
+			{
+				KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, 0, pad);
+				KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 0, pad);
+			}
 			Assert.True(condition(), what);
 		}
 
@@ -156,6 +168,42 @@ namespace Tests
 				frames(20);
 			}
 			runUntil(() => Game1.gameState != 4, 200, "the results close");
+		}
+
+		/// <summary>
+		/// From the quick race settings on through the first track and the normal orientation.
+		/// </summary>
+		public void settingsToPlayerSelection()
+		{
+			choose(0);
+			runUntil(() => menu == 1, 200, "the track choice");
+			choose(0);
+			runUntil(() => menu == 2, 200, "the orientation choice");
+			choose(0);
+			runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 600, "the player selection");
+		}
+
+		/// <summary>
+		/// From the player selection screen, player one gets ready and the race starts.
+		/// </summary>
+		public void readyToRace()
+		{
+			runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 600, "the player selection");
+			press(KeyboardGamePad.Button.A);
+			press(KeyboardGamePad.Button.A);
+			runUntil(() => Game1.gameState == 3, 600, "the race starts");
+		}
+
+		/// <summary>
+		/// Drives the race to its end, waiting first for the given number of frames on the grid.
+		/// </summary>
+		public void driveRace(int framesWaited = 0)
+		{
+			// Revving from the last light gives a turbo start.
+			runUntil(() => Game1.animationLoopCounter >= 250, 400, "the last light");
+			frames(framesWaited);
+			driveUntil(() => Race.raceFinished, 4000, "the race is driven");
+			press(KeyboardGamePad.Button.Start);
 		}
 
 		public static int menu { get { return staticValue<int>("titleScreenMenu"); } }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using AvatarGrandPrix;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -258,12 +259,7 @@ namespace Tests
 			for (int i = 0; i < 60 && Game1.mainStorage.gameSaveData.quickRaceNumberOfLaps > 1; i++)
 				runner.pressOnMenu(Button.LeftShoulder);
 			Assert.Equal(1, Game1.mainStorage.gameSaveData.quickRaceNumberOfLaps);
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 1, 200, "the track choice");
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 2, 200, "the orientation choice");
-			runner.choose(0);
-			runner.runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 300, "the player selection");
+			runner.settingsToPlayerSelection();
 			runner.press(Button.A);
 			byte[] avatar = Input.getAvatarDescription(0);
 			runner.press(Button.X);
@@ -310,15 +306,8 @@ namespace Tests
 			runner.select(2);
 			runner.pressOnMenu(Button.RightShoulder);
 			Assert.Equal(2, Game1.mainStorage.gameSaveData.quickRacePowerUps);
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 1, 200, "the track choice");
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 2, 200, "the orientation choice");
-			runner.choose(0);
-			runner.runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 300, "the player selection");
-			runner.press(Button.A);
-			runner.press(Button.A);
-			runner.runUntil(() => Game1.gameState == 3, 600, "the race starts");
+			runner.settingsToPlayerSelection();
+			runner.readyToRace();
 
 			runner.runUntil(() => Game1.animationLoopCounter >= 250, 400, "the last light");
 			runner.driveUntil(() => Race.raceStarted, 200, "the lights go out");
@@ -455,15 +444,8 @@ namespace Tests
 			runner.select(2);
 			while (Game1.mainStorage.gameSaveData.quickRacePowerUps != 0)
 				runner.pressOnMenu(Button.LeftShoulder);
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 1, 200, "the track choice");
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 2, 200, "the orientation choice");
-			runner.choose(0);
-			runner.runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 300, "the player selection");
-			runner.press(Button.A);
-			runner.press(Button.A);
-			runner.runUntil(() => Game1.gameState == 3, 600, "the race starts");
+			runner.settingsToPlayerSelection();
+			runner.readyToRace();
 			Assert.True(Race.trackRecordAttempt);
 			Assert.False(Race.ghostCarExists);
 			string ghostFile = Path.Combine(GameRunner.allPlayersFolder, "gc0.dat");
@@ -484,6 +466,258 @@ namespace Tests
 			Assert.NotNull(Game1.mainStorage.gameSaveDataGhostCar[0].ghostCar[Race.CC][0]);
 			runner.choose(2);
 			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+		}
+
+		[Fact]
+		public void J19_timeTrialAgainstTheRecordsGhostCar()
+		{
+			runner.choose(2);
+			runner.runUntil(() => GameRunner.menu == 9, 200, "the time trial orientation");
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 13, 200, "the time trial speed");
+			runner.choose(1);
+			runner.readyToRace();
+			Assert.Equal(1, Car.activeCars);
+			Assert.Equal(3, Tournament.TTLives);
+			Assert.True(Race.ghostCarExists);
+
+			// Beating the target unlocks track 7 and moves on to the next track.
+			runner.driveRace();
+			runner.answer("Track Unlocked!", Button.A);
+			Assert.True(Game1.mainStorage.gameSaveData.track6Unlocked);
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 8, 600, "the next race menu");
+			Assert.Equal(1, Race.track);
+		}
+
+		[Fact]
+		public void J20_missingTheTargetLosesALife()
+		{
+			runner.choose(0);
+			runner.readyToRace();
+			// A lap after waiting this long on the grid misses track 2's target.
+			runner.driveRace((int)(Tournament.timeTrialTimes[Race.CC, 0, 1] / 166667));
+			runner.runUntil(() => Game1.gameState == 6, 600, "a life lost");
+			Assert.Equal(2, Tournament.TTLives);
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 10, 600, "the retry menu");
+			runner.choose(1);
+			runner.answer("Return To Main Menu", Button.A);
+			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+		}
+
+		/// <summary>
+		/// Plays a grand prix started late, at the given track and with the given points: its
+		/// qualifying lap, then its race, to the end of the race results.
+		/// </summary>
+		void grandPrixStartedLate(int track, int points)
+		{
+			runner.choose(1);
+			runner.runUntil(() => GameRunner.menu == 7, 200, "the grand prix orientation");
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 12, 200, "the grand prix speed");
+			runner.choose(0);
+			Race.track = track;
+			runner.readyToRace();
+			Tournament.tournamentPoints[0] = points;
+			Assert.True(Race.qualifyingLap);
+			runner.driveRace();
+			runner.runUntil(() => Game1.gameState == 4, 600, "the qualifying results");
+			runner.leaveResults();
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 5, 600, "Start Race");
+			runner.choose(0);
+			runner.readyToRace();
+			Assert.False(Race.qualifyingLap);
+			Assert.Equal(3, Race.totalLaps);
+			runner.driveRace();
+			runner.runUntil(() => Game1.gameState == 4, 600, "the race results");
+		}
+
+		[Fact]
+		public void J18_grandPrixEndsAfterTrack2InTrial()
+		{
+			grandPrixStartedLate(1, 0);
+			runner.leaveResults();
+			Assert.True(Tournament.tournamentPoints[0] > 0);
+			Assert.Equal(2, Race.track);
+			runner.answer("End of Trial", Button.B);
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 0, 600, "the main menu");
+		}
+
+		[Fact]
+		public void J21_grandPrixEndsOnThePodium()
+		{
+			Guide.SimulateTrialMode = false;
+			try
+			{
+				// Far ahead on points, player one wins the tournament on the last track.
+				grandPrixStartedLate(7, 500);
+				System.DateTime beforePodium = System.DateTime.Now;
+				runner.leaveResults();
+				runner.runUntil(() => Game1.gameState == 7, 600, "the podium");
+				runner.runUntil(() => File.GetLastWriteTime(saveFile) >= beforePodium, 300, "saved on the podium");
+				Assert.Equal(1, Tournament.tournamentPositions[0]);
+				// Winning the tournament unlocks the next orientation.
+				runner.answer("Mirror Unlocked!", Button.A);
+				Assert.Equal(1, Game1.mainStorage.gameSaveData.mirrorAndReverseUnlocked);
+				runner.runUntil(() => Game1.message.counter == 0, 100, "the message closes");
+				runner.press(Button.A);
+				runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 0, 600, "the main menu");
+			}
+			finally
+			{
+				Guide.SimulateTrialMode = true;
+			}
+		}
+
+		[Fact]
+		public void J23_testDriveLessons()
+		{
+			runner.choose(3);
+			runner.runUntil(() => Game1.gameState == 3 && Tournament.tournamentType == Tournament.TournamentType.TestDrive, 300, "the test drive");
+			Car car = Game1.cars[0];
+			bool repeated = false;
+			for (int i = 0; i < 20000 && Game1.message.getTitle() != "That's It!"; i++)
+			{
+				if (Game1.message.counter != 0)
+				{
+					if (Game1.message.counter > 1)
+						runner.press(Button.A);
+					else
+						runner.frame();
+					continue;
+				}
+				int progress = car.testDriveProgress;
+				if (progress == 605 && !repeated)
+				{
+					// X goes back to the start of the lesson.
+					runner.press(Button.X);
+					Assert.Equal(305, car.testDriveProgress);
+					repeated = true;
+				}
+				else if (progress == 304 || progress == 605 || progress == 1056 || progress == 1179 || progress == 1299 || progress == 1600 || progress == 1901)
+					runner.press(Button.Y);
+				else if (progress == 306)
+				{
+					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 1);
+					runner.frames(30);
+					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 0);
+				}
+				else if (progress == 608)
+				{
+					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 1);
+					KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
+					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, -1);
+					runner.frames(5);
+					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 0);
+				}
+				else if (progress == 1060)
+					runner.press(Button.A);
+				else if (progress == 1302)
+					runner.press(Button.B);
+				else if (progress == 1602)
+					runner.press(Button.LeftShoulder);
+				else
+					runner.driveFrame();
+			}
+			Assert.True(repeated);
+			runner.answer("That's It!", Button.A);
+			runner.runUntil(() => Game1.message.counter == 0, 100, "the message closes");
+			runner.press(Button.Start);
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 0, 600, "the main menu");
+		}
+
+		[Fact]
+		public void J29_whatPlayingChangedIsReadBackFromTheSave()
+		{
+			Storage.GameSaveData played = Game1.mainStorage.gameSaveData;
+			Assert.True(played.track6Unlocked);
+			Assert.True(played.powerUpsUsedHuman > 0);
+			Game1.mainStorage.resetStorage();
+			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
+			Storage.GameSaveData loaded = Game1.mainStorage.gameSaveData;
+			Assert.True(loaded.track6Unlocked);
+			Assert.Equal(played.mirrorAndReverseUnlocked, loaded.mirrorAndReverseUnlocked);
+			Assert.Equal(played.soundEffectVolume, loaded.soundEffectVolume);
+			Assert.Equal(played.powerUpsUsedHuman, loaded.powerUpsUsedHuman);
+			Assert.Equal(played.trackRecords[1][0][0], loaded.trackRecords[1][0][0]);
+			Assert.Equal(played.TTRacesBeatenTime[1][0], loaded.TTRacesBeatenTime[1][0]);
+			Assert.True(File.Exists(Path.Combine(GameRunner.allPlayersFolder, "gc0.dat")));
+		}
+
+		[Fact]
+		public void J31_signedInPlayerJoinsAndSavesInTheirOwnFolder()
+		{
+			runner.choose(0);
+			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.settingsToPlayerSelection();
+			runner.press(Button.A);
+
+			// Controller two joins: its gamertag replaces "Player 2" and its own storage is used.
+			runner.press(Button.Start, 1);
+			Assert.Equal(1, Input.playerControllers[1]);
+			Assert.Equal(0, Game1.message.counter);
+			Assert.Equal("Tester", Input.getGamerTag(1));
+			Assert.Equal("Player 1", Input.getGamerTag(0));
+			runner.runUntil(() => Game1.playerStorage[1].storageDeviceState == Storage.StorageDeviceState.Idle, 100, "the player's storage");
+			string playerFolder = Path.Combine(GameRunner.saveFolder, "Avatar Grand Prix", "Player2");
+			Assert.True(Directory.Exists(playerFolder));
+
+			// Two players race on a split screen.
+			runner.press(Button.A);
+			runner.press(Button.A, 1);
+			runner.runUntil(() => Game1.gameState == 3, 600, "the race starts");
+			Assert.Equal(2, Camera.activeCameras);
+			Assert.Equal(360, Camera.getViewport(0, false).Height);
+			int cameraAngle = Game1.playerStorage[1].playerSaveData.cameraAngle;
+			runner.runUntil(() => Game1.animationLoopCounter > 200, 300, "the lights");
+			runner.press(Button.LeftShoulder, 1);
+			runner.driveRace();
+			runner.runUntil(() => Game1.gameState == 4, 600, "the race results");
+			runner.leaveResults();
+			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 3, 600, "the menu after a quick race");
+			runner.runUntil(() => File.Exists(Path.Combine(playerFolder, "save.dat")), 300, "the player's save");
+			runner.frames(10);
+
+			Game1.playerStorage[1].resetStorage();
+			runner.runUntil(() => Game1.playerStorage[1].storageDeviceState == Storage.StorageDeviceState.Idle, 100, "the player's storage reloads");
+			Assert.Equal((cameraAngle + 1) % 3, Game1.playerStorage[1].playerSaveData.cameraAngle);
+			Assert.True(Game1.playerStorage[1].playerSaveData.totalFrames > 0);
+			runner.choose(2);
+			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+		}
+
+		[Fact]
+		public void J30_storageErrorsAskWhatToDo()
+		{
+			Storage.GameSaveData played = Game1.mainStorage.gameSaveData;
+
+			// An unreadable save: Reselect loads again, Reset Game Save Data writes fresh data.
+			File.WriteAllText(saveFile, "not a save");
+			Guide.nextMessageBoxAnswer = 0;
+			Game1.mainStorage.resetStorage();
+			runner.runUntil(() => Guide.nextMessageBoxAnswer == null, 10, "Failed to Load Game Data");
+			Guide.nextMessageBoxAnswer = 2;
+			runner.runUntil(() => Guide.nextMessageBoxAnswer == null, 10, "asked again after reselecting");
+			Assert.False(Game1.mainStorage.gameSaveData.track6Unlocked);
+			runner.frames(30);
+			Game1.mainStorage.resetStorage();
+			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "the fresh save loads");
+			Assert.False(Game1.mainStorage.gameSaveData.track6Unlocked);
+
+			// An unwritable save: Retry Save tries again, Disable Saving stops all saving.
+			Game1.mainStorage.gameSaveData = played;
+			File.Delete(saveFile);
+			Directory.CreateDirectory(saveFile);
+			Guide.nextMessageBoxAnswer = 0;
+			Storage.performSave();
+			runner.runUntil(() => Guide.nextMessageBoxAnswer == null, 100, "Failed to Save Game Data");
+			Guide.nextMessageBoxAnswer = 1;
+			runner.runUntil(() => Guide.nextMessageBoxAnswer == null, 100, "asked again after retrying");
+			Directory.Delete(saveFile);
+			Storage.performSave();
+			runner.frames(30);
+			Assert.False(File.Exists(saveFile));
+
+			typeof(Storage).GetField("disableSaving", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		}
 
 		[Fact]
