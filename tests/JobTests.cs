@@ -597,14 +597,14 @@ namespace Tests
 					runner.press(Button.Y);
 				else if (progress == 306)
 				{
+					KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 0);
 					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 1);
-					runner.frames(30);
+					runner.frames(5);
 					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 0);
 				}
-				else if (progress == 608)
+				else if (progress == 608 && car.speed > Car.terminalVelocity[Race.CC] * 0.8f)
 				{
 					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 1);
-					KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
 					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, -1);
 					runner.frames(5);
 					KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 0);
