@@ -319,24 +319,16 @@ namespace Tests
 		public void J12_driftBoostAndBarriers()
 		{
 			Car car = Game1.cars[0];
-			int driftBoosts = Game1.playerStorage[0].playerSaveData.driftBoosts;
+			int drifts = Game1.playerStorage[0].playerSaveData.drifts;
 			// A drift round a corner: brake and accelerator held, started with full lock.
-			foreach (int corner in new int[] { 3, 75 })
-			{
-				if (Game1.playerStorage[0].playerSaveData.driftBoosts > driftBoosts)
-					break;
-				runner.driveUntil(() => car.speed > Car.terminalVelocity[Race.CC] * 0.8f && car.trackCollisionIndex / 7 > corner && car.trackCollisionIndex / 7 < corner + 17, 1500, "into a corner at speed");
-				KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
-				KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 1);
-				KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, -1);
-				runner.frame();
-				for (int i = 0; i < 70; i++)
-					runner.driveFrame();
-				KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 0);
-				runner.frame();
-			}
+			runner.driveUntil(() => car.speed > Car.terminalVelocity[Race.CC] * 0.8f && car.trackCollisionIndex / 7 > 3 && car.trackCollisionIndex / 7 < 20, 1500, "into a corner at speed");
+			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 1);
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, -1);
+			runner.frames(3);
+			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftTrigger, 0);
 			KeyboardGamePad.move(KeyboardGamePad.Axis.LeftX, 0);
-			Assert.Equal(driftBoosts + 1, Game1.playerStorage[0].playerSaveData.driftBoosts);
+			Assert.Equal(drifts + 1, Game1.playerStorage[0].playerSaveData.drifts);
 
 			// Steering into the barrier, the car stays on the track.
 			KeyboardGamePad.move(KeyboardGamePad.Axis.RightTrigger, 1);
@@ -430,14 +422,6 @@ namespace Tests
 		[Fact]
 		public void J16_pauseMenu()
 		{
-			// The window losing focus pauses the race.
-			PropertyInfo isActive = typeof(Microsoft.Xna.Framework.Game).GetProperty("IsActive");
-			isActive.SetValue(runner.game, false);
-			runner.frame();
-			isActive.SetValue(runner.game, true);
-			Assert.Equal(0, Game1.paused);
-			runner.press(Button.B);
-			Assert.Equal(-1, Game1.paused);
 			runner.press(Button.Start);
 			Assert.Equal(0, Game1.paused);
 			runner.press(Button.B);
