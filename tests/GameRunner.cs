@@ -89,12 +89,14 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Moves to an item of the current menu and presses A.
+		/// Moves to an item of the current menu and presses A; given a menu, waits until it shows.
 		/// </summary>
-		public void choose(int item)
+		public void choose(int item, int menu = -1, string what = null)
 		{
 			select(item);
 			pressOnMenu(KeyboardGamePad.Button.A);
+			if (menu != -1)
+				runUntil(() => GameRunner.menu == menu, 300, what);
 		}
 
 		public void select(int item)

@@ -94,8 +94,7 @@ namespace Tests
 		[Fact]
 		public void J25_controlsScreen()
 		{
-			runner.choose(5);
-			runner.runUntil(() => GameRunner.menu == 11, 200, "the controls screen");
+			runner.choose(5, 11, "the controls screen");
 			runner.pressOnMenu(Button.B);
 			runner.runUntil(() => GameRunner.menu == 0, 200, "back on the main menu");
 		}
@@ -103,8 +102,7 @@ namespace Tests
 		[Fact]
 		public void J24_optionsChangeVolumesAndAreSavedOnLeaving()
 		{
-			runner.choose(4);
-			runner.runUntil(() => GameRunner.menu == 6, 200, "the options menu");
+			runner.choose(4, 6, "the options menu");
 			runner.select(0);
 			KeyboardGamePad.press(Button.RightShoulder, true);
 			runner.frames(30);
@@ -135,14 +133,12 @@ namespace Tests
 			runner.runUntil(() => GameRunner.menu == 0, 200, "back on the main menu");
 
 			// Recalibrate goes to the safe-area screen, whose A comes back to the options.
-			runner.choose(4);
-			runner.runUntil(() => GameRunner.menu == 6, 200, "the options menu");
+			runner.choose(4, 6, "the options menu");
 			runner.choose(4);
 			Assert.Equal(5, Game1.gameState);
 			runner.press(Button.A);
 			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 6, 200, "back to the options");
-			runner.choose(5);
-			runner.runUntil(() => GameRunner.menu == 0, 200, "back on the main menu");
+			runner.choose(5, 0, "back on the main menu");
 			Game1.mainStorage.resetStorage();
 			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
 			Assert.Equal(soundEffectVolume, Game1.mainStorage.gameSaveData.soundEffectVolume);
@@ -151,8 +147,7 @@ namespace Tests
 		[Fact]
 		public void J26_statisticsPages()
 		{
-			runner.choose(6);
-			runner.runUntil(() => GameRunner.menu == 14, 200, "the statistics");
+			runner.choose(6, 14, "the statistics");
 			runner.choose(0);
 			runner.choose(0);
 			Assert.Equal(2, GameRunner.staticValue<int>("statisticsSelected"));
@@ -181,8 +176,7 @@ namespace Tests
 		[Fact]
 		public void J06_quickRaceSettingsCycle()
 		{
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.choose(0, 4, "the quick race settings");
 			Storage.GameSaveData before = Game1.mainStorage.gameSaveData;
 			for (int item = 1; item <= 5; item++)
 			{
@@ -208,8 +202,7 @@ namespace Tests
 		[Fact]
 		public void J07_tracksLockedUntilUnlockedAndInTrial()
 		{
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 1, 200, "the track choice");
+			runner.choose(0, 1, "the track choice");
 			runner.choose(6);
 			runner.answer("Track Locked!", Button.A);
 			runner.choose(2);
@@ -219,8 +212,7 @@ namespace Tests
 			Guide.SimulateTrialMode = false;
 			try
 			{
-				runner.choose(2);
-				runner.runUntil(() => GameRunner.menu == 2, 200, "the orientation choice");
+				runner.choose(2, 2, "the orientation choice");
 				Assert.Equal(2, Race.track);
 			}
 			finally
@@ -253,8 +245,7 @@ namespace Tests
 		[Fact]
 		public void J09_playerSelectionStartsTheRace()
 		{
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.choose(0, 4, "the quick race settings");
 			runner.select(4);
 			for (int i = 0; i < 60 && Game1.mainStorage.gameSaveData.quickRaceNumberOfLaps > 1; i++)
 				runner.pressOnMenu(Button.LeftShoulder);
@@ -294,15 +285,13 @@ namespace Tests
 			// A on the results goes to menu 3: Race Again / Change Track / Main Menu.
 			runner.leaveResults();
 			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 3, 600, "the menu after a quick race");
-			runner.choose(2);
-			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+			runner.choose(2, 0, "the main menu");
 		}
 
 		[Fact]
 		public void J11_turboStartWhenRevvedAtTheLastLight()
 		{
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.choose(0, 4, "the quick race settings");
 			runner.select(2);
 			runner.pressOnMenu(Button.RightShoulder);
 			Assert.Equal(2, Game1.mainStorage.gameSaveData.quickRacePowerUps);
@@ -437,8 +426,7 @@ namespace Tests
 		[Fact]
 		public void J17_aRecordLapSavesItsGhostCar()
 		{
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.choose(0, 4, "the quick race settings");
 			runner.select(1);
 			while (Game1.mainStorage.gameSaveData.quickRaceCPUCars != 0)
 				runner.pressOnMenu(Button.LeftShoulder);
@@ -465,17 +453,14 @@ namespace Tests
 			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
 			Assert.Equal(Game1.cars[0].time, Game1.mainStorage.gameSaveData.trackRecords[Race.CC][0][0]);
 			Assert.NotNull(Game1.mainStorage.gameSaveDataGhostCar[0].ghostCar[Race.CC][0]);
-			runner.choose(2);
-			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+			runner.choose(2, 0, "the main menu");
 		}
 
 		[Fact]
 		public void J19_timeTrialAgainstTheRecordsGhostCar()
 		{
-			runner.choose(2);
-			runner.runUntil(() => GameRunner.menu == 9, 200, "the time trial orientation");
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 13, 200, "the time trial speed");
+			runner.choose(2, 9, "the time trial orientation");
+			runner.choose(0, 13, "the time trial speed");
 			runner.choose(1);
 			runner.readyToRace();
 			Assert.Equal(1, Car.activeCars);
@@ -511,10 +496,8 @@ namespace Tests
 		/// </summary>
 		void grandPrixStartedLate(int track, int points)
 		{
-			runner.choose(1);
-			runner.runUntil(() => GameRunner.menu == 7, 200, "the grand prix orientation");
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 12, 200, "the grand prix speed");
+			runner.choose(1, 7, "the grand prix orientation");
+			runner.choose(0, 12, "the grand prix speed");
 			runner.choose(0);
 			Race.track = track;
 			runner.readyToRace();
@@ -647,8 +630,7 @@ namespace Tests
 		[Fact]
 		public void J31_signedInPlayerJoinsAndSavesInTheirOwnFolder()
 		{
-			runner.choose(0);
-			runner.runUntil(() => GameRunner.menu == 4, 200, "the quick race settings");
+			runner.choose(0, 4, "the quick race settings");
 			runner.settingsToPlayerSelection();
 			runner.press(Button.A);
 
@@ -682,8 +664,7 @@ namespace Tests
 			runner.runUntil(() => Game1.playerStorage[1].storageDeviceState == Storage.StorageDeviceState.Idle, 100, "the player's storage reloads");
 			Assert.Equal((cameraAngle + 1) % 3, Game1.playerStorage[1].playerSaveData.cameraAngle);
 			Assert.True(Game1.playerStorage[1].playerSaveData.totalFrames > 0);
-			runner.choose(2);
-			runner.runUntil(() => GameRunner.menu == 0, 300, "the main menu");
+			runner.choose(2, 0, "the main menu");
 		}
 
 		[Fact]
@@ -699,7 +680,9 @@ namespace Tests
 			Guide.nextMessageBoxAnswer = 2;
 			runner.runUntil(() => Guide.nextMessageBoxAnswer == null, 10, "asked again after reselecting");
 			Assert.False(Game1.mainStorage.gameSaveData.track6Unlocked);
-			runner.frames(30);
+			// Fresh data asks about the Test Drive again.
+			runner.answer("Test Drive", Button.B);
+			runner.answer("If You Change Your Mind...", Button.A);
 			Game1.mainStorage.resetStorage();
 			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "the fresh save loads");
 			Assert.False(Game1.mainStorage.gameSaveData.track6Unlocked);
@@ -718,7 +701,9 @@ namespace Tests
 			runner.frames(30);
 			Assert.False(File.Exists(saveFile));
 
-			typeof(Storage).GetField("disableSaving", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			// Saving is turned back on for the last job, as a restart would.
+			foreach (string name in new[] { "disableSaving", "saveError" })
+				typeof(Storage).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		}
 
 		[Fact]
@@ -727,7 +712,8 @@ namespace Tests
 			File.Delete(saveFile);
 			runner.choose(8);
 			runner.runUntil(() => Storage.gameShouldExit, 300, "the game exits");
-			Assert.True(File.Exists(saveFile));
+			// The save runs on its own thread, started together with the exit.
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(saveFile), 10000), "the save is written");
 		}
 	}
 }
