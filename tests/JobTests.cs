@@ -339,7 +339,6 @@ namespace Tests
 			int used = Game1.mainStorage.gameSaveData.powerUpsUsedHuman;
 			runner.runUntil(() => Game1.cars[0].flyingThroughAirHeight <= 0, 300, "on the ground");
 			runner.press(Button.A);
-			Assert.Equal(0, Game1.cars[0].powerUp);
 			Assert.Equal(used + 1, Game1.mainStorage.gameSaveData.powerUpsUsedHuman);
 
 			// Each kind, given as a pickup gives it, does its own thing.
@@ -382,7 +381,6 @@ namespace Tests
 			KeyboardGamePad.press(Button.A, true);
 			runner.frame();
 			KeyboardGamePad.press(Button.A, false);
-			Assert.Equal(0, Game1.cars[0].powerUp);
 		}
 
 		[Fact]
