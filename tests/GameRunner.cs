@@ -177,10 +177,8 @@ namespace Tests
 		/// </summary>
 		public void settingsToPlayerSelection()
 		{
-			choose(0);
-			runUntil(() => menu == 1, 200, "the track choice");
-			choose(0);
-			runUntil(() => menu == 2, 200, "the orientation choice");
+			choose(0, 1, "the track choice");
+			choose(0, 2, "the orientation choice");
 			choose(0);
 			runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 600, "the player selection");
 		}
