@@ -295,6 +295,9 @@ namespace Tests
 			runner.select(2);
 			runner.pressOnMenu(Button.RightShoulder);
 			Assert.Equal(2, Game1.mainStorage.gameSaveData.quickRacePowerUps);
+			// Two laps, so the tests driving on in this race do not reach its end.
+			runner.select(4);
+			runner.pressOnMenu(Button.RightShoulder);
 			runner.settingsToPlayerSelection();
 			runner.readyToRace();
 
@@ -367,19 +370,24 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Gives the first car a power-up as a pickup does and uses it, one frame long.
+		/// Gives the first car a power-up as a pickup does and uses it, one frame long; pressed
+		/// again after landing if another car's hit lifted it off the ground in that frame.
 		/// </summary>
 		void use(int kind)
 		{
-			KeyboardGamePad.press(Button.A, false);
-			runner.frame();
-			runner.runUntil(() => Game1.cars[0].flyingThroughAirHeight <= 0, 300, "on the ground");
+			Assert.Equal(0, Game1.cars[0].playerIndex);
 			Game1.cars[0].powerUp = kind;
 			Particle.ParticleType[] above = { 0, 0, Particle.ParticleType.Mine, Particle.ParticleType.QuestionMark, Particle.ParticleType.Rocket, 0, Particle.ParticleType.Shield };
 			if (above[kind] != 0)
 				Race.particlesAboveCars[0] = Game1.particleEngine.addParticle(above[kind], Vector3.Zero, Vector3.Zero, 0);
-			KeyboardGamePad.press(Button.A, true);
-			runner.frame();
+			for (int i = 0; i < 5 && Game1.cars[0].powerUp == kind; i++)
+			{
+				KeyboardGamePad.press(Button.A, false);
+				runner.frame();
+				runner.runUntil(() => Game1.cars[0].flyingThroughAirHeight <= 0, 300, "on the ground");
+				KeyboardGamePad.press(Button.A, true);
+				runner.frame();
+			}
 			KeyboardGamePad.press(Button.A, false);
 		}
 
@@ -431,6 +439,8 @@ namespace Tests
 			runner.select(2);
 			while (Game1.mainStorage.gameSaveData.quickRacePowerUps != 0)
 				runner.pressOnMenu(Button.LeftShoulder);
+			runner.select(4);
+			runner.pressOnMenu(Button.LeftShoulder);
 			runner.settingsToPlayerSelection();
 			runner.readyToRace();
 			Assert.True(Race.trackRecordAttempt);
