@@ -78,6 +78,15 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// Loads a storage's data again, as the next start would, and waits until it is loaded.
+		/// </summary>
+		public void reload(Storage storage, string what)
+		{
+			storage.resetStorage();
+			runUntil(() => storage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, what);
+		}
+
+		/// <summary>
 		/// Holds a button for a few frames, then lets it go.
 		/// </summary>
 		public void press(KeyboardGamePad.Button button, int pad = 0)

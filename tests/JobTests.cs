@@ -47,8 +47,7 @@ namespace Tests
 			runner.frames(10);
 
 			// Loading again through the game's own storage reads what a next start reads.
-			Game1.mainStorage.resetStorage();
-			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
+			runner.reload(Game1.mainStorage, "storage reloads");
 			Assert.False(Game1.mainStorage.gameSaveData.firstRun);
 			Assert.Equal(63, Game1.mainStorage.gameSaveData.horizontalCutOff);
 		}
@@ -139,8 +138,7 @@ namespace Tests
 			runner.press(Button.A);
 			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 6, 200, "back to the options");
 			runner.choose(5, 0, "back on the main menu");
-			Game1.mainStorage.resetStorage();
-			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
+			runner.reload(Game1.mainStorage, "storage reloads");
 			Assert.Equal(soundEffectVolume, Game1.mainStorage.gameSaveData.soundEffectVolume);
 		}
 
@@ -457,8 +455,7 @@ namespace Tests
 			runner.frames(10);
 
 			// Read back through the game's own storage, the record brings its ghost car.
-			Game1.mainStorage.resetStorage();
-			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
+			runner.reload(Game1.mainStorage, "storage reloads");
 			Assert.Equal(Game1.cars[0].time, Game1.mainStorage.gameSaveData.trackRecords[Race.CC][0][0]);
 			Assert.NotNull(Game1.mainStorage.gameSaveDataGhostCar[0].ghostCar[Race.CC][0]);
 			runner.choose(2, 0, "the main menu");
@@ -623,8 +620,7 @@ namespace Tests
 			Storage.GameSaveData played = Game1.mainStorage.gameSaveData;
 			Assert.True(played.track6Unlocked);
 			Assert.True(played.powerUpsUsedHuman > 0);
-			Game1.mainStorage.resetStorage();
-			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "storage reloads");
+			runner.reload(Game1.mainStorage, "storage reloads");
 			Storage.GameSaveData loaded = Game1.mainStorage.gameSaveData;
 			Assert.True(loaded.track6Unlocked);
 			Assert.Equal(played.mirrorAndReverseUnlocked, loaded.mirrorAndReverseUnlocked);
@@ -668,8 +664,7 @@ namespace Tests
 			runner.runUntil(() => File.Exists(Path.Combine(playerFolder, "save.dat")), 300, "the player's save");
 			runner.frames(10);
 
-			Game1.playerStorage[1].resetStorage();
-			runner.runUntil(() => Game1.playerStorage[1].storageDeviceState == Storage.StorageDeviceState.Idle, 100, "the player's storage reloads");
+			runner.reload(Game1.playerStorage[1], "the player's storage reloads");
 			Assert.Equal((cameraAngle + 1) % 3, Game1.playerStorage[1].playerSaveData.cameraAngle);
 			Assert.True(Game1.playerStorage[1].playerSaveData.totalFrames > 0);
 			runner.choose(2, 0, "the main menu");
@@ -691,8 +686,7 @@ namespace Tests
 			// Fresh data asks about the Test Drive again.
 			runner.answer("Test Drive", Button.B);
 			runner.answer("If You Change Your Mind...", Button.A);
-			Game1.mainStorage.resetStorage();
-			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 100, "the fresh save loads");
+			runner.reload(Game1.mainStorage, "the fresh save loads");
 			Assert.False(Game1.mainStorage.gameSaveData.track6Unlocked);
 
 			// An unwritable save: Retry Save tries again, Disable Saving stops all saving.
