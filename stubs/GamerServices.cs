@@ -1,13 +1,21 @@
 // Stand-in for the console's GamerServices (XNA 3.1 Microsoft.Xna.Framework.GamerServices):
 // sign-in, the Guide's system dialogs, the storage device selector, trial mode and the
-// marketplace, which MonoGame does not have. Profiles are signed in only from the
-// SIGNED_IN_GAMERTAGS environment setting (comma-separated, one per controller in order).
+// marketplace, which MonoGame does not have. The Guide's screens are the console the game was
+// started from (standard input): a message box is printed with its buttons numbered from 1 and
+// stays open until a line is typed (a number, or an empty line for the focused button); with no
+// box open, "sign in N gamertag" and "sign out N" sign controller N in or out. Where standard
+// input is closed or at its end, every box is answered with its focused button at once, and a
+// test's Guide.nextMessageBoxAnswer answers the next box at once. Profiles signed in at the start
+// come from the SIGNED_IN_GAMERTAGS environment setting (comma-separated, one per controller in
+// order). The storage device selector hands back no device when the save folder cannot be made.
 // The billing side answers trial (unpaid); only a test's own call to Guide.SimulateTrialMode
-// changes that. Message boxes are written to the console and answered with the focused button,
-// or with the answer a test set in Guide.nextMessageBoxAnswer.
+// changes that.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
@@ -38,7 +46,9 @@ namespace Microsoft.Xna.Framework.GamerServices
 				{
 					SignedInGamer.raiseSignedIn(gamer);
 				}
+				Guide.readConsole();
 			}
+			Guide.update();
 		}
 	}
 
@@ -103,6 +113,21 @@ namespace Microsoft.Xna.Framework.GamerServices
 		{
 			if (SignedIn != null) SignedIn(null, new SignedInEventArgs { Gamer = gamer });
 		}
+
+		internal static void signIn(PlayerIndex player, string gamertag)
+		{
+			signOut(player);
+			SignedInGamers[player] = new SignedInGamer(gamertag, player);
+			raiseSignedIn(SignedInGamers[player]);
+		}
+
+		internal static void signOut(PlayerIndex player)
+		{
+			SignedInGamer gamer = SignedInGamers[player];
+			if (gamer == null) return;
+			SignedInGamers[player] = null;
+			if (SignedOut != null) SignedOut(null, new SignedOutEventArgs { Gamer = gamer });
+		}
 	}
 
 	public class SignedInGamerCollection : IEnumerable<SignedInGamer>
@@ -122,6 +147,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 		public SignedInGamer this[PlayerIndex index]
 		{
 			get { return gamers[(int)index]; }
+			internal set { gamers[(int)index] = value; }
 		}
 
 		public IEnumerator<SignedInGamer> GetEnumerator()
@@ -139,15 +165,18 @@ namespace Microsoft.Xna.Framework.GamerServices
 	}
 
 	/// <summary>
-	/// A finished system dialog: completes at once, carrying its answer.
+	/// A system dialog, carrying its answer once it is completed.
 	/// </summary>
 	class GuideResult : IAsyncResult
 	{
 		public object result;
+		public AsyncCallback callback;
+		public string[] buttons;
+		public int focusButton;
 		public object AsyncState { get; set; }
 		public WaitHandle AsyncWaitHandle { get { return null; } }
-		public bool CompletedSynchronously { get { return true; } }
-		public bool IsCompleted { get { return true; } }
+		public bool CompletedSynchronously { get { return IsCompleted; } }
+		public bool IsCompleted { get; set; }
 	}
 
 	public static class Guide
@@ -164,6 +193,14 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 		static bool visible;
 
+		/// <summary>
+		/// The lines typed on the console, read on a thread of their own; consoleEnded once
+		/// standard input is closed or at its end.
+		/// </summary>
+		static ConcurrentQueue<string> consoleLines = new ConcurrentQueue<string>();
+		static volatile bool consoleEnded;
+		static GuideResult openBox;
+
 		public static bool IsTrialMode { get { return SimulateTrialMode; } }
 
 		public static bool IsVisible { get { return visible; } }
@@ -177,12 +214,28 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 		public static IAsyncResult BeginShowStorageDeviceSelector(AsyncCallback callback, object state)
 		{
-			return completed(new StorageDevice(null), callback, state);
+			return completed(selectDevice(null), callback, state);
 		}
 
 		public static IAsyncResult BeginShowStorageDeviceSelector(PlayerIndex player, AsyncCallback callback, object state)
 		{
-			return completed(new StorageDevice(player), callback, state);
+			return completed(selectDevice(player), callback, state);
+		}
+
+		/// <summary>
+		/// No device (null) when the save folder cannot be made, as when the console has none.
+		/// </summary>
+		static StorageDevice selectDevice(PlayerIndex? player)
+		{
+			try
+			{
+				Directory.CreateDirectory(StorageDevice.baseFolder);
+			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+			{
+				return null;
+			}
+			return new StorageDevice(player);
 		}
 
 		public static StorageDevice EndShowStorageDeviceSelector(IAsyncResult result)
@@ -192,19 +245,21 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 		public static IAsyncResult BeginShowMessageBox(string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
 		{
-			Console.WriteLine("[" + icon + "] " + title + ": " + text + " (" + string.Join(" / ", buttons) + ")");
-			int? answer = nextMessageBoxAnswer ?? focusButton;
-			nextMessageBoxAnswer = null;
-			Console.WriteLine("Answered: " + answer);
+			if (openBox != null) throw new InvalidOperationException("A message box is already open.");
+			GuideResult box = openBox = new GuideResult { callback = callback, AsyncState = state, buttons = buttons.ToArray(), focusButton = focusButton };
 			visible = true;
-			try
+			Console.WriteLine("[" + icon + "] " + title + ": " + text);
+			for (int i = 0; i < box.buttons.Length; i++)
 			{
-				return completed(answer, callback, state);
+				Console.WriteLine("  " + (i + 1) + ". " + box.buttons[i] + (i == focusButton ? " (focused)" : ""));
 			}
-			finally
+			if (nextMessageBoxAnswer.HasValue || (consoleEnded && consoleLines.IsEmpty))
 			{
-				visible = false;
+				int answer = nextMessageBoxAnswer ?? focusButton;
+				nextMessageBoxAnswer = null;
+				close(answer);
 			}
+			return box;
 		}
 
 		public static IAsyncResult BeginShowMessageBox(PlayerIndex player, string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
@@ -219,9 +274,74 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 		static IAsyncResult completed(object answer, AsyncCallback callback, object state)
 		{
-			GuideResult result = new GuideResult { result = answer, AsyncState = state };
+			GuideResult result = new GuideResult { result = answer, AsyncState = state, IsCompleted = true };
 			if (callback != null) callback(result);
 			return result;
+		}
+
+		/// <summary>
+		/// Answers the open message box; the box counts as visible until its callback returns.
+		/// </summary>
+		static void close(int answer)
+		{
+			GuideResult box = openBox;
+			openBox = null;
+			Console.WriteLine("Answered: " + box.buttons[answer]);
+			try
+			{
+				box.result = (int?)answer;
+				box.IsCompleted = true;
+				if (box.callback != null) box.callback(box);
+			}
+			finally
+			{
+				visible = false;
+			}
+		}
+
+		internal static void readConsole()
+		{
+			new Thread(() =>
+			{
+				string line;
+				while ((line = Console.In.ReadLine()) != null) consoleLines.Enqueue(line);
+				consoleEnded = true;
+			}) { IsBackground = true }.Start();
+		}
+
+		/// <summary>
+		/// On the game's thread, once a frame: one typed line answers the open box, or signs a
+		/// profile in or out.
+		/// </summary>
+		internal static void update()
+		{
+			bool ended = consoleEnded;
+			string line;
+			if (!consoleLines.TryDequeue(out line))
+			{
+				if (ended && openBox != null) close(openBox.focusButton);
+				return;
+			}
+			string[] words = line.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+			int number;
+			if (openBox != null)
+			{
+				if (words.Length == 0) close(openBox.focusButton);
+				else if (int.TryParse(words[0], out number) && number >= 1 && number <= openBox.buttons.Length) close(number - 1);
+				else Console.WriteLine("Type a button's number, or an empty line for the focused button.");
+			}
+			else if (words.Length == 4 && words[0] == "sign" && words[1] == "in" && int.TryParse(words[2], out number) && number >= 1 && number <= 4)
+			{
+				SignedInGamer.signIn((PlayerIndex)(number - 1), words[3].Trim());
+			}
+			else if (words.Length == 3 && words[0] == "sign" && words[1] == "out" && int.TryParse(words[2], out number) && number >= 1 && number <= 4)
+			{
+				SignedInGamer.signOut((PlayerIndex)(number - 1));
+			}
+			else
+			{
+				Console.WriteLine("Type \"sign in N gamertag\" or \"sign out N\" (N: controller 1-4).");
+			}
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -40,6 +41,7 @@ namespace Tests
 		public static readonly string saveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		public static string allPlayersFolder { get { return Path.Combine(saveFolder, "Avatar Grand Prix", "AllPlayers"); } }
 		public Game1 game;
+		StreamWriter console;
 
 		public GameRunner()
 		{
@@ -48,12 +50,24 @@ namespace Tests
 			Environment.SetEnvironmentVariable("SAVE_FOLDER", saveFolder);
 			// Controller two has a profile signed in; controller one has none.
 			Environment.SetEnvironmentVariable("SIGNED_IN_GAMERTAGS", ",Tester");
+			// The Guide reads the lines typed on the console; the tests type them into a pipe.
+			AnonymousPipeServerStream pipe = new AnonymousPipeServerStream(PipeDirection.Out);
+			Console.SetIn(new StreamReader(new AnonymousPipeClientStream(PipeDirection.In, pipe.ClientSafePipeHandle)));
+			console = new StreamWriter(pipe) { AutoFlush = true };
 			game = Program.game = new Game1();
 			// One update a frame, however long a frame takes to draw here.
 			game.MaxElapsedTime = game.TargetElapsedTime;
 			KeyboardGamePad.start(game);
 			KeyboardGamePad.plugIn();
 			game.RunOneFrame();
+		}
+
+		/// <summary>
+		/// Types a line on the console the game was started from.
+		/// </summary>
+		public void type(string line)
+		{
+			console.WriteLine(line);
 		}
 
 		public void frame()

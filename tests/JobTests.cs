@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Reflection;
 using AvatarGrandPrix;
@@ -667,6 +668,16 @@ namespace Tests
 			runner.reload(Game1.playerStorage[1], "the player's storage reloads");
 			Assert.Equal((cameraAngle + 1) % 3, Game1.playerStorage[1].playerSaveData.cameraAngle);
 			Assert.True(Game1.playerStorage[1].playerSaveData.totalFrames > 0);
+
+			// Signing out at any time drops the gamertag and the player's storage; signing in again
+			// on a controller in the game loads that storage again.
+			runner.type("sign out 2");
+			runner.runUntil(() => Input.getGamerTag(1) == "Player 2", 30, "signed out");
+			Assert.False(Game1.playerStorage[1].active);
+			runner.type("sign in 2 Tester");
+			runner.runUntil(() => Input.getGamerTag(1) == "Tester", 30, "signed in again");
+			Assert.True(Game1.playerStorage[1].active);
+			runner.runUntil(() => Game1.playerStorage[1].storageDeviceState == Storage.StorageDeviceState.Idle, 100, "the player's storage loads again");
 			runner.choose(2, 0, "the main menu");
 		}
 
@@ -688,6 +699,24 @@ namespace Tests
 			runner.answer("If You Change Your Mind...", Button.A);
 			runner.reload(Game1.mainStorage, "the fresh save loads");
 			Assert.False(Game1.mainStorage.gameSaveData.track6Unlocked);
+
+			// No storage device where the save folder cannot be made: Reselect asks again, Disable
+			// Saving goes on without saving. The answers are typed, as a user would.
+			FieldInfo disableSaving = typeof(Storage).GetField("disableSaving", BindingFlags.Static | BindingFlags.NonPublic);
+			Environment.SetEnvironmentVariable("SAVE_FOLDER", Path.Combine(saveFile, "saves"));
+			Game1.mainStorage.resetStorage();
+			runner.runUntil(() => Guide.IsVisible && Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.SelectStorageDeviceError, 10, "Failed to Select a Storage Device");
+			runner.frames(5);
+			Assert.True(Guide.IsVisible);
+			runner.type("1");
+			runner.runUntil(() => Game1.mainStorage.storageDeviceState != Storage.StorageDeviceState.SelectStorageDeviceError, 30, "Reselect Storage Device");
+			runner.runUntil(() => Guide.IsVisible, 10, "asked again after reselecting");
+			runner.type("2");
+			runner.runUntil(() => Game1.mainStorage.storageDeviceState == Storage.StorageDeviceState.Idle, 30, "Disable Saving");
+			Assert.True((bool)disableSaving.GetValue(null));
+			Environment.SetEnvironmentVariable("SAVE_FOLDER", GameRunner.saveFolder);
+			disableSaving.SetValue(null, false);
+			runner.reload(Game1.mainStorage, "the save loads again");
 
 			// An unwritable save: Retry Save tries again, Disable Saving stops all saving.
 			Game1.mainStorage.gameSaveData = played;
