@@ -214,12 +214,12 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 		public static IAsyncResult BeginShowStorageDeviceSelector(AsyncCallback callback, object state)
 		{
-			return completed(selectDevice(null), callback, state);
+			return completed(new GuideResult { callback = callback, AsyncState = state }, selectDevice(null));
 		}
 
 		public static IAsyncResult BeginShowStorageDeviceSelector(PlayerIndex player, AsyncCallback callback, object state)
 		{
-			return completed(selectDevice(player), callback, state);
+			return completed(new GuideResult { callback = callback, AsyncState = state }, selectDevice(player));
 		}
 
 		/// <summary>
@@ -272,10 +272,14 @@ namespace Microsoft.Xna.Framework.GamerServices
 			return (int?)((GuideResult)result).result;
 		}
 
-		static IAsyncResult completed(object answer, AsyncCallback callback, object state)
+		/// <summary>
+		/// Completes a dialog with its answer and calls its callback.
+		/// </summary>
+		static IAsyncResult completed(GuideResult result, object answer)
 		{
-			GuideResult result = new GuideResult { result = answer, AsyncState = state, IsCompleted = true };
-			if (callback != null) callback(result);
+			result.result = answer;
+			result.IsCompleted = true;
+			if (result.callback != null) result.callback(result);
 			return result;
 		}
 
@@ -289,9 +293,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 			Console.WriteLine("Answered: " + box.buttons[answer]);
 			try
 			{
-				box.result = (int?)answer;
-				box.IsCompleted = true;
-				if (box.callback != null) box.callback(box);
+				completed(box, (int?)answer);
 			}
 			finally
 			{
