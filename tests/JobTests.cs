@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using AvatarGrandPrix;
@@ -346,15 +347,17 @@ namespace Tests
 			// Each kind, given as a pickup gives it, does its own thing.
 			use(1);
 			Assert.True(Game1.cars[0].speedBoost > 1.5f, "boost " + Game1.cars[0].speedBoost);
-			int mines = Race.mines.Count;
+			// Other cars take mines, question marks and rockets out of the lists in the same
+			// frames, so each check looks for what this car's use added.
+			List<int> mines = new List<int>(Race.mines);
 			use(2);
-			Assert.Equal(mines + 1, Race.mines.Count);
-			int questionMarks = Race.questionMarks.Count;
+			Assert.Contains(Race.mines, mine => !mines.Contains(mine));
+			List<int> questionMarks = new List<int>(Race.questionMarks);
 			use(3);
-			Assert.Equal(questionMarks + 1, Race.questionMarks.Count);
-			int rockets = Race.rockets.Count;
+			Assert.Contains(Race.questionMarks, questionMark => !questionMarks.Contains(questionMark) && Game1.particleEngine.particles[questionMark].tag2 == 0);
+			List<Race.RocketData> rockets = new List<Race.RocketData>(Race.rockets);
 			use(4);
-			Assert.Equal(rockets + 1, Race.rockets.Count);
+			Assert.Contains(Race.rockets, rocket => !rockets.Contains(rocket));
 			use(6);
 			Assert.NotEqual(-1, Race.activeShields[0]);
 			// Lightning takes out every car near this one that has no shield.
