@@ -596,7 +596,7 @@ namespace AvatarGrandPrix
                 racePositionTransition++;
             }
 
-            if (racePositionTransition < 10 && racePosition == previousRacePosition)
+            if (racePositionTransition > 0 && racePositionTransition < 10 && racePosition == previousRacePosition)
             {
                 racePositionTransition = 20 - racePositionTransition;
             }
@@ -1295,7 +1295,7 @@ namespace AvatarGrandPrix
                             // value means further ahead. In reverse mode the index and progress
                             // terms are negated so that driving backwards through the array still
                             // increases the code.
-                            racePositionCode = (lap2 * 100000000000000) + (((trackCollisionIndexFlip * 1000000000) + ((long)(percentageThroughQuad * 10000))) * Race.reverseMode);
+                            racePositionCode = (lap2 * 100000000000000) + ((((long)trackCollisionIndexFlip * 1000000000) + ((long)(percentageThroughQuad * 10000))) * Race.reverseMode);
 
                             if (playerIndex >= 0)
                             {

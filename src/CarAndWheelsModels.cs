@@ -62,11 +62,11 @@ namespace AvatarGrandPrix
         {
             this.game = game;
 
-            ContentManager contentManager = new ContentManager(game.Services);
-            Model carModel = game.Content.Load<Model>("models\\car");
-            Model steeringWheelModel = game.Content.Load<Model>("models\\steeringwheel");
-            Model wheelModel = game.Content.Load<Model>("models\\wheel");
-            Model carShadowModel = game.Content.Load<Model>("models\\carshadow");
+            ContentManager contentManager = new ContentManager(game.Services, game.Content.RootDirectory);
+            Model carModel = contentManager.Load<Model>("models\\car");
+            Model steeringWheelModel = contentManager.Load<Model>("models\\steeringwheel");
+            Model wheelModel = contentManager.Load<Model>("models\\wheel");
+            Model carShadowModel = contentManager.Load<Model>("models\\carshadow");
 
             // Model vertices are read as raw floats, 8 per vertex: position (0-2), normal (3-5)
             // and texture coordinate (6-7). Every later "/ 8" and "+ 6" depends on this stride.

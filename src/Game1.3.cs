@@ -856,9 +856,10 @@ namespace AvatarGrandPrix
                 }
             }
             // Final black fade drawn over everything in two exit windows of 40 frames each. From
-            // -10999 to -10960 the alpha rises from 0 to (39 * 6.53), about 254.
+            // -10999 to -10960, and from -4999 to -4960, the alpha rises from 0 to (39 * 6.53),
+            // about 254.
             if ((animationLoopCounter >= -10999 && animationLoopCounter <= -10960) || (animationLoopCounter >= -4999 && animationLoopCounter <= -4960))
-                spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color((byte)0, (byte)0, (byte)0, (byte)((animationLoopCounter + 10999) * 6.53)));
+                spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color((byte)0, (byte)0, (byte)0, (byte)((animationLoopCounter + (animationLoopCounter <= -10960 ? 10999 : 4999)) * 6.53)));
         }
     }
 }

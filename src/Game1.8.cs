@@ -228,9 +228,9 @@ namespace AvatarGrandPrix
             if (Tournament.tournamentType == Tournament.TournamentType.TimeTrial)
             {
                 mainStorage.gameSaveData.TTTournamentsWonByPlayer[Race.CC][Race.orientation]++;
-                for (int a = 0; a < 4; a++)
+                for (int a = 0; a < numPlayers; a++)
                 {
-                    playerStorage[a].playerSaveData.TTTournamentsWon[Race.CC][Race.orientation]++;
+                    playerStorage[Input.playerControllers[a]].playerSaveData.TTTournamentsWon[Race.CC][Race.orientation]++;
                 }
             }
             else if (Tournament.tournamentPositions[0] == 1 || (numPlayers >= 2 && Tournament.tournamentPositions[1] == 1) || (numPlayers >= 3 && Tournament.tournamentPositions[2] == 1) || (numPlayers >= 4 && Tournament.tournamentPositions[3] == 1))
@@ -254,12 +254,12 @@ namespace AvatarGrandPrix
                     mainStorage.gameSaveData.TTBestTotalTimeWhen[Race.CC][Race.orientation] = DateTime.Now;
                     mainStorage.gameSaveData.TTBestTotalTimeWho[Race.CC][Race.orientation] = Input.getGamerTag(0);
                 }
-                for (int a = 0; a < 4; a++)
+                for (int a = 0; a < numPlayers; a++)
                 {
-                    if (Tournament.totalTimeTrialTime < playerStorage[a].playerSaveData.TTBestTotalTime[Race.CC][Race.orientation])
+                    if (Tournament.totalTimeTrialTime < playerStorage[Input.playerControllers[a]].playerSaveData.TTBestTotalTime[Race.CC][Race.orientation])
                     {
-                        playerStorage[a].playerSaveData.TTBestTotalTime[Race.CC][Race.orientation] = Tournament.totalTimeTrialTime;
-                        playerStorage[a].playerSaveData.TTBestTotalTimeWhen[Race.CC][Race.orientation] = DateTime.Now;
+                        playerStorage[Input.playerControllers[a]].playerSaveData.TTBestTotalTime[Race.CC][Race.orientation] = Tournament.totalTimeTrialTime;
+                        playerStorage[Input.playerControllers[a]].playerSaveData.TTBestTotalTimeWhen[Race.CC][Race.orientation] = DateTime.Now;
                     }
                 }
             }

@@ -85,7 +85,7 @@ namespace AvatarGrandPrix
             }
             else
             {
-                alpha = (byte)Math.Abs(Math.Min(counter * 10, 195));
+                alpha = (byte)Math.Min(Math.Abs(counter) * 10, 195);
             }
             Game1.spriteBatch.Draw(Game1.whiteScreen, Vector2.Zero, new Color((byte)0, (byte)0, (byte)0, alpha));
 

@@ -208,9 +208,9 @@ namespace AvatarGrandPrix
                 itemBox_Rotation[s] = Matrix.CreateFromYawPitchRoll(s * MathHelper.TwoPi * 2f / itemBox_Rotation.Length, s * MathHelper.TwoPi / itemBox_Rotation.Length, 0f);
             }
 
-            ContentManager content = new ContentManager(Program.game.Services);
+            ContentManager content = new ContentManager(Program.game.Services, Program.game.Content.RootDirectory);
 
-            Model rocketModel = Program.game.Content.Load<Model>("models\\rocket");
+            Model rocketModel = content.Load<Model>("models\\rocket");
             // The index buffer is read as 16-bit values, one per index. The vertex buffer
             // is read as 4-byte floats.
             short[] rocketIndices = new short[rocketModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount];
@@ -233,7 +233,7 @@ namespace AvatarGrandPrix
                 rocketVerticesOpaque[s] = new VertexPositionColorTexture(vertexPosition, Color.White, vertexUV);
             }
 
-            Model shieldModel = Program.game.Content.Load<Model>("models\\shield");
+            Model shieldModel = content.Load<Model>("models\\shield");
             short[] shieldIndices = new short[shieldModel.Meshes[0].MeshParts[0].IndexBuffer.IndexCount];
             shieldModel.Meshes[0].MeshParts[0].IndexBuffer.GetData<short>(shieldIndices);
             float[] shieldVertexData = new float[shieldModel.Meshes[0].MeshParts[0].VertexBuffer.VertexCount * shieldModel.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration.VertexStride / 4];
@@ -666,9 +666,10 @@ namespace AvatarGrandPrix
                         {
                             particleVerticesAllCameras[s].Position = (itemBox_VertexPositions[s] * powerUp_totalMovement).Translation;
                         }
-                        // The colours are refreshed only once every 10 frames, when counter % 10
-                        // is 8. Each vertex is offset by 6 entries along the rainbow.
-                        if (Game1.globalAnimationLoopCounter % 10 == 10 - 2)
+                        // The colours are set on the first frame and then refreshed once every 10
+                        // frames, when counter % 10 is 8. Each vertex is offset by 6 entries along
+                        // the rainbow.
+                        if (age == 1 || Game1.globalAnimationLoopCounter % 10 == 10 - 2)
                         {
                             particleVerticesAllCameras[s].Color = itemBox_Colours[(Game1.globalAnimationLoopCounter + s * 6) % itemBox_Colours.Length];
                         }
@@ -853,7 +854,7 @@ namespace AvatarGrandPrix
                                 // Beyond the edge, the step is undone and tag becomes -1.
                                 if (Game1.inactiveParticleCar.distanceFromCentre > TrackConstants.trackRadius[Race.track] + rocket_height2)
                                 {
-                                    position += (rocketMovementBackwards * rocketRotation).Translation;
+                                    position += (rocketMovementBackwards * rocketHeightTestBackwards * rocketRotation).Translation;
                                     tag = -1;
                                 }
                                 else

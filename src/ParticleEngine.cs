@@ -80,6 +80,10 @@ namespace AvatarGrandPrix
                     Thread.Sleep(1);
                 else
                 {
+                    // Cleared as the pass starts, so a request the main thread makes during the
+                    // pass brings one more pass; each Update call causes at most one.
+                    particleUpdateRequired = false;
+
                     // Car rotations are cached once per update pass, before any particle update
                     // reads Particle.carRotations.
                     for (int i = 0; i < Car.activeCars; i++)
@@ -107,10 +111,6 @@ namespace AvatarGrandPrix
                                 }
                             }
                         }
-
-                    // Cleared only after every particle is handled, so each Update call from the
-                    // main thread causes at most one pass; later frames set the flag again.
-                    particleUpdateRequired = false;
                 }
             }
         }
@@ -216,21 +216,29 @@ namespace AvatarGrandPrix
                 return;
 
             short verticesCopied = 0;
-            for (int i = 0; i < maxParticles; i++)  // don't worry about thread safety here: collecting the vertices doesn't change the particle positions
-                if (particles[i].active && particles[i].allCameras)
-                {
-                    Array.Copy(particles[i].particleVerticesAllCameras, 0,
-                        particlesVertices, verticesCopied, particles[i].vertexCount);
-                    verticesCopied += particles[i].vertexCount;
-                }
-            for (int c = 0; c < Camera.activeCameras; c++)
+            short verticesAllCameras, verticesOneCamera;
+            // The worker thread expires particles and changes the totals, so the vertices and the
+            // totals they are drawn with are taken together under the lock.
+            lock (threadLock)
+            {
+                verticesAllCameras = totalVerticesAllCameras;
+                verticesOneCamera = totalVerticesOneCamera;
                 for (int i = 0; i < maxParticles; i++)
-                    if (particles[i].active && !particles[i].allCameras)
+                    if (particles[i].active && particles[i].allCameras)
                     {
-                        Array.Copy(particles[i].particleVerticesOneCamera[c], 0,
+                        Array.Copy(particles[i].particleVerticesAllCameras, 0,
                             particlesVertices, verticesCopied, particles[i].vertexCount);
                         verticesCopied += particles[i].vertexCount;
                     }
+                for (int c = 0; c < Camera.activeCameras; c++)
+                    for (int i = 0; i < maxParticles; i++)
+                        if (particles[i].active && !particles[i].allCameras)
+                        {
+                            Array.Copy(particles[i].particleVerticesOneCamera[c], 0,
+                                particlesVertices, verticesCopied, particles[i].vertexCount);
+                            verticesCopied += particles[i].vertexCount;
+                        }
+            }
 
             // Alternates buffers each frame, so SetData writes to the buffer the previous frame
             // drew from only every other frame.
@@ -239,12 +247,12 @@ namespace AvatarGrandPrix
                 // Copies all-camera vertices once, plus one-camera vertices once per camera, in
                 // the same order the loops above filled particlesVertices. Example: 60 all-camera
                 // and 30 one-camera vertices with 2 cameras copy 60 + 30 * 2 = 120.
-                particlesVertexBuffer1.SetData(particlesVertices, 0, totalVerticesAllCameras + totalVerticesOneCamera * Camera.activeCameras);
+                particlesVertexBuffer1.SetData(particlesVertices, 0, verticesAllCameras + verticesOneCamera * Camera.activeCameras);
                 game.GraphicsDevice.SetVertexBuffer(particlesVertexBuffer1);
             }
             else
             {
-                particlesVertexBuffer2.SetData(particlesVertices, 0, totalVerticesAllCameras + totalVerticesOneCamera * Camera.activeCameras);
+                particlesVertexBuffer2.SetData(particlesVertices, 0, verticesAllCameras + verticesOneCamera * Camera.activeCameras);
                 game.GraphicsDevice.SetVertexBuffer(particlesVertexBuffer2);
             }
             usingBuffer1 = !usingBuffer1;
@@ -261,14 +269,14 @@ namespace AvatarGrandPrix
                 for (int pass = 0; pass < effect.CurrentTechnique.Passes.Count; pass++)
                 {
                     effect.CurrentTechnique.Passes[pass].Apply();
-                    if (totalVerticesAllCameras > 0)
-                        game.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, totalVerticesAllCameras / 3);
+                    if (verticesAllCameras > 0)
+                        game.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, verticesAllCameras / 3);
                     // One-camera vertices for camera c start after the all-camera block and c
                     // earlier camera blocks. Example: 60 all-camera, 30 per camera, camera 1
                     // starts at 60 + 30 * 1 = 90.
-                    if (totalVerticesOneCamera > 0)
+                    if (verticesOneCamera > 0)
                         game.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList,
-                            totalVerticesAllCameras + totalVerticesOneCamera * cameraNum, totalVerticesOneCamera / 3);
+                            verticesAllCameras + verticesOneCamera * cameraNum, verticesOneCamera / 3);
                 }
             }
             game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;

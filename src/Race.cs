@@ -438,6 +438,9 @@ namespace AvatarGrandPrix
                     if (Game1.cars[0].time <= Tournament.timeTrialTimes[CC, orientation, track])
                     {
                         Tournament.totalTimeTrialTime += Game1.cars[0].time;
+                        // Counted before the podium's own save below, which is the last one.
+                        Game1.mainStorage.gameSaveData.TTRacesBeatenTime[CC][orientation]++;
+                        Game1.playerStorage[Input.playerControllers[0]].playerSaveData.TTRacesBeatenTime[CC][orientation]++;
                         // Beating the time trial time advances to the next track. After index 7
                         // the track is held at 7 and the podium is shown instead.
                         track++;
@@ -453,14 +456,6 @@ namespace AvatarGrandPrix
                         else
                         {
                             Game1.backToTitleScreen(false, 8); //performs save
-                        }
-
-                        Game1.mainStorage.gameSaveData.TTRacesBeatenTime[CC][orientation]++;
-                        // All four player storages are counted, whether or not a controller took
-                        // part.
-                        for (int a = 0; a < 4; a++)
-                        {
-                            Game1.playerStorage[a].playerSaveData.TTRacesBeatenTime[CC][orientation]++;
                         }
                     }
                     else
@@ -1070,7 +1065,7 @@ namespace AvatarGrandPrix
             skid.reset();
             for (int a = 0; a < 4; a++)
             {
-                skids[a].active = (qualifyingLap && a <= Camera.activeCameras);
+                skids[a].active = (qualifyingLap && a < Camera.activeCameras);
                 skids[a].reset();
             }
 

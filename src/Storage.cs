@@ -301,10 +301,12 @@ namespace AvatarGrandPrix
                     for (int slotNumber = 0; slotNumber < 8; slotNumber++)
                     {
                         // Only changed slots are rewritten. Untouched ghost files stay as they are
-                        // on the device. The flag is cleared before the write.
+                        // on the device. The file holds the flag cleared, and the slot's own
+                        // flag is cleared only once the write succeeds, so a retry writes it again.
                         if (gameSaveDataGhostCar[slotNumber].changed)
                         {
-                            gameSaveDataGhostCar[slotNumber].changed = false;
+                            GameSaveDataGhostCar ghostCar = gameSaveDataGhostCar[slotNumber];
+                            ghostCar.changed = false;
 
                             filePath = Path.Combine(container.Path, "gc" + slotNumber + ".dat");
                             File.Delete(filePath);
@@ -313,10 +315,11 @@ namespace AvatarGrandPrix
                             if (!playerIndex.HasValue)
                             {
                                 XmlSerializer serializer = new XmlSerializer(typeof(GameSaveDataGhostCar));
-                                serializer.Serialize(gzipStream, gameSaveDataGhostCar[slotNumber]);
+                                serializer.Serialize(gzipStream, ghostCar);
                             }
 
                             gzipStream.Close();
+                            gameSaveDataGhostCar[slotNumber].changed = false;
                         }
                     }
                 }
@@ -556,6 +559,13 @@ namespace AvatarGrandPrix
                 if (!playerIndex.HasValue)
                 {
                     gameSaveData = new GameSaveData(true);
+                    // Every ghost slot is written afresh too, so an unreadable ghost file does not
+                    // fail the next load again.
+                    for (int slotNumber = 0; slotNumber < 8; slotNumber++)
+                    {
+                        gameSaveDataGhostCar[slotNumber] = new GameSaveDataGhostCar(true);
+                        gameSaveDataGhostCar[slotNumber].changed = true;
+                    }
                 }
                 else
                 {

@@ -400,6 +400,22 @@ namespace Tests
 			runner.driveUntil(() => Game1.cars[0].drivingWrongWay == 20, 600, "Wrong Way!", true);
 			Game1.cars[0].rotate(null, Game1.cars[0].carModel.yaw + MathHelper.Pi, null);
 			runner.driveUntil(() => Game1.cars[0].drivingWrongWay == 0, 600, "the right way again");
+
+			// Quad by quad along the lap, the code the cars are ranked by rises.
+			Car car = Game1.cars[0];
+			int quad = car.trackCollisionIndex, quadsPassed = 0;
+			long code = car.racePositionCode;
+			runner.driveUntil(() =>
+			{
+				if (car.trackCollisionIndex > quad)
+				{
+					Assert.True(car.racePositionCode > code, "the code rises at index " + car.trackCollisionIndex);
+					quadsPassed++;
+				}
+				quad = car.trackCollisionIndex;
+				code = car.racePositionCode;
+				return quadsPassed == 10;
+			}, 300, "ten quads driven");
 		}
 
 		[Fact]
@@ -689,8 +705,10 @@ namespace Tests
 		{
 			Storage.GameSaveData played = Game1.mainStorage.gameSaveData;
 
-			// An unreadable save: Reselect loads again, Reset Game Save Data writes fresh data.
+			// An unreadable save and ghost car: Reselect loads again, Reset Game Save Data writes
+			// fresh data.
 			File.WriteAllText(saveFile, "not a save");
+			File.WriteAllText(Path.Combine(GameRunner.allPlayersFolder, "gc1.dat"), "not a ghost car");
 			Guide.nextMessageBoxAnswer = 0;
 			Game1.mainStorage.resetStorage();
 			runner.runUntil(() => Guide.nextMessageBoxAnswer == null, 10, "Failed to Load Game Data");
@@ -720,6 +738,17 @@ namespace Tests
 			Environment.SetEnvironmentVariable("SAVE_FOLDER", GameRunner.saveFolder);
 			disableSaving.SetValue(null, false);
 			runner.reload(Game1.mainStorage, "the save loads again");
+
+			// A ghost car file that cannot be written is written by Retry Save once it can be.
+			string ghostFile = Path.Combine(GameRunner.allPlayersFolder, "gc2.dat");
+			File.Delete(ghostFile);
+			Directory.CreateDirectory(ghostFile);
+			Game1.mainStorage.gameSaveDataGhostCar[2].changed = true;
+			Storage.performSave();
+			runner.runUntil(() => Guide.IsVisible, 100, "Failed to Save Game Data");
+			Directory.Delete(ghostFile);
+			runner.type("1");
+			runner.runUntil(() => File.Exists(ghostFile), 100, "the ghost car is written on retrying");
 
 			// An unwritable save: Retry Save tries again, Disable Saving stops all saving.
 			Game1.mainStorage.gameSaveData = played;
