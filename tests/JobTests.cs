@@ -748,7 +748,8 @@ namespace Tests
 			runner.runUntil(() => Guide.IsVisible, 100, "Failed to Save Game Data");
 			Directory.Delete(ghostFile);
 			runner.type("1");
-			runner.runUntil(() => File.Exists(ghostFile), 100, "the ghost car is written on retrying");
+			FieldInfo isSaving = typeof(Storage).GetField("isSaving", BindingFlags.Static | BindingFlags.NonPublic);
+			runner.runUntil(() => File.Exists(ghostFile) && !(bool)isSaving.GetValue(null), 100, "the ghost car is written on retrying");
 
 			// An unwritable save: Retry Save tries again, Disable Saving stops all saving.
 			Game1.mainStorage.gameSaveData = played;
