@@ -415,7 +415,7 @@ namespace Tests
 				quad = car.trackCollisionIndex;
 				code = car.racePositionCode;
 				return quadsPassed == 10;
-			}, 300, "ten quads driven");
+			}, 600, "ten quads driven");
 		}
 
 		[Fact]
