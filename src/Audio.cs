@@ -15,7 +15,7 @@ namespace AvatarGrandPrix {
         public static void setSoundEffectVolumeRelativeToGameVolume(int value) {
             // Both values are percentages multiplied together, e.g. 50 with a saved volume of 80
             // gives 0.5 × 0.8 = 0.4.
-            SoundEffect.MasterVolume = (float)value / 100f*(Game1.mainStorage.gameSaveData.soundEffectVolume/100f);
+            SoundEffect.MasterVolume = value / 100f*(Game1.mainStorage.gameSaveData.soundEffectVolume/100f);
         }
         public static void playSoundEffect(SoundEffect s) { playSoundEffect(s, 1f, 0f);  }
         public static void playSoundEffect(SoundEffect s, float volume) { playSoundEffect(s, volume, 0f);  }
@@ -28,19 +28,18 @@ namespace AvatarGrandPrix {
         }
         public static SoundEffectInstance getSoundEffectInstance(SoundEffect s) {
             setSoundEffectVolume();
-            SoundEffectInstance instance = s.CreateInstance();
-            return instance;
+            return s.CreateInstance();
         }
         public static void setMediaPlayerVolume() { setMediaPlayerVolume(Game1.mainStorage.gameSaveData.musicVolume); }
         public static void setMediaPlayerVolume(int value) {
             MediaPlayer.IsMuted = value == 0;
-            MediaPlayer.Volume = (float)value / 100f;
+            MediaPlayer.Volume = value / 100f;
         }
         public static void setMediaPlayerVolumeRelativeToGameVolume(int value) {
             // Mutes when either the requested level or the saved music volume is zero, so a zero
             // setting silences music even if the requested level is not zero.
             MediaPlayer.IsMuted = value*Game1.mainStorage.gameSaveData.musicVolume == 0;
-            MediaPlayer.Volume = (float)value / 100f*(Game1.mainStorage.gameSaveData.musicVolume/100f);
+            MediaPlayer.Volume = value / 100f*(Game1.mainStorage.gameSaveData.musicVolume/100f);
         }
         public static void playSong(Song s, bool repeat) {
             setMediaPlayerVolume();

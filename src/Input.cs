@@ -315,12 +315,12 @@ namespace AvatarGrandPrix
         /// Takes a player slot, which must be occupied. Later slots shift down by one and the last
         /// is emptied. For example, with slots {2, 0, 3, -1}, removing slot 0 gives {0, 3, -1, -1}.
         /// </summary>
-        public static void removeControllerFromGame(int controllerIndex)
+        public static void removeControllerFromGame(int playerIndex)
         {
-            Game1.playerStorage[playerControllers[controllerIndex]].active = false;
-            avatars[playerControllers[controllerIndex]].active = false;
+            Game1.playerStorage[playerControllers[playerIndex]].active = false;
+            avatars[playerControllers[playerIndex]].active = false;
 
-            for (int i = controllerIndex; i < 3; i++)
+            for (int i = playerIndex; i < 3; i++)
             {
                 playerControllers[i] = playerControllers[i + 1];
             }
@@ -355,26 +355,26 @@ namespace AvatarGrandPrix
             currentGP[2] = GamePad.GetState(PlayerIndex.Three);
             currentGP[3] = GamePad.GetState(PlayerIndex.Four);
 
-            int tempIndex = 0;
+            int controllerIndex = 0;
 
             for (PlayerIndex playerIndex = PlayerIndex.One; playerIndex <= PlayerIndex.Four; playerIndex++)
             {
                 // Rumble is applied before it decays, so a value set this frame is felt once at
                 // full strength.
-                GamePad.SetVibration(playerIndex, controllerVibrationLeft[tempIndex], controllerVibrationRight[tempIndex]);
+                GamePad.SetVibration(playerIndex, controllerVibrationLeft[controllerIndex], controllerVibrationRight[controllerIndex]);
 
-                if (controllerVibrationLeft[tempIndex] > 0)
+                if (controllerVibrationLeft[controllerIndex] > 0)
                 {
                     // Fades by 0.02 per call and clamps at 0, so rumble set to 1.0 dies out after
                     // 50 frames.
-                    controllerVibrationLeft[tempIndex] = Math.Max(controllerVibrationLeft[tempIndex] - 0.02f, 0);
+                    controllerVibrationLeft[controllerIndex] = Math.Max(controllerVibrationLeft[controllerIndex] - 0.02f, 0);
                 }
-                if (controllerVibrationRight[tempIndex] > 0)
+                if (controllerVibrationRight[controllerIndex] > 0)
                 {
-                    controllerVibrationRight[tempIndex] = Math.Max(controllerVibrationRight[tempIndex] - 0.02f, 0);
+                    controllerVibrationRight[controllerIndex] = Math.Max(controllerVibrationRight[controllerIndex] - 0.02f, 0);
                 }
 
-                tempIndex++;
+                controllerIndex++;
             }
         }
 

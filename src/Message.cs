@@ -11,7 +11,7 @@ namespace AvatarGrandPrix
     {
         public bool fadeIn = true;
 
-        int controller;
+        int playerIndex;
         string title = "";
         string messageLine1 = "";
         string messageLine2 = "";
@@ -45,7 +45,7 @@ namespace AvatarGrandPrix
                     {
                         // A takes option 1. B or Back takes option 2, but only when option2Text is
                         // set, so a box with one option can be closed only with A.
-                        if (Input.stateA(true, controller))
+                        if (Input.stateA(true, playerIndex))
                         {
                             response = 1;
                             counter = -25;
@@ -57,7 +57,7 @@ namespace AvatarGrandPrix
 
                             Audio.playSoundEffect(Game1.menuSelectSound);
                         }
-                        else if (option2Text != "" && (Input.stateBack(true, controller) || Input.stateB(true, controller)))
+                        else if (option2Text != "" && (Input.stateBack(true, playerIndex) || Input.stateB(true, playerIndex)))
                         {
                             response = 2;
                             counter = -25;
@@ -138,9 +138,9 @@ namespace AvatarGrandPrix
                 alpha = (byte)MathHelper.Clamp(Math.Abs(counter) * 10, 0, 255);
             }
 
-            float xPosition = 640 - buttonWidth / 2;
+            float xPosition = Game1.SW / 2 - buttonWidth / 2;
 
-            Game1.spriteBatch.Draw(Game1.guideButtonImage, new Vector2(xPosition, 435), new Rectangle((Input.playerControllers[controller] + 1) * 80, 0, 80, 80), new Color(Color.White, alpha));
+            Game1.spriteBatch.Draw(Game1.guideButtonImage, new Vector2(xPosition, 435), new Rectangle((Input.playerControllers[playerIndex] + 1) * 80, 0, 80, 80), new Color(Color.White, alpha));
 
             float scale;
             if (response == 1 && counter < 0)
@@ -178,7 +178,7 @@ namespace AvatarGrandPrix
             }
         }
 
-        public void setMessage(string title, string messageLine1, string messageLine2, string messageLine3, string option1Text, string option2Text, int controller, bool fadeOutAfterOption1, bool fadeOutAfterOption2)
+        public void setMessage(string title, string messageLine1, string messageLine2, string messageLine3, string option1Text, string option2Text, int playerIndex, bool fadeOutAfterOption1, bool fadeOutAfterOption2)
         {
 
             this.title = title;
@@ -187,7 +187,7 @@ namespace AvatarGrandPrix
             this.messageLine3 = messageLine3;
             this.option1Text = option1Text;
             this.option2Text = option2Text;
-            this.controller = controller;
+            this.playerIndex = playerIndex;
             this.fadeOutAfterOption1 = fadeOutAfterOption1;
             this.fadeOutAfterOption2 = fadeOutAfterOption2;
 

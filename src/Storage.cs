@@ -31,7 +31,7 @@ namespace AvatarGrandPrix
         /// Eight ghost-car slots. Slot n is stored in its own file, "gc" + n + ".dat", inside the
         /// same container as the main save.
         /// </summary>
-        public GameSaveDataGhostCar[] gameSaveDataGhostCar = new GameSaveDataGhostCar[8];
+        public GameSaveDataGhostCar[] gameSaveDataGhostCar = new GameSaveDataGhostCar[TrackConstants.totalTracks];
         public PlayerSaveData playerSaveData = new PlayerSaveData(true);
 
 		public StorageDeviceState storageDeviceState;
@@ -126,7 +126,7 @@ namespace AvatarGrandPrix
                         // The in-memory data was reset to defaults just before loading, so this
                         // holds the current build's version (18). A file written with any other
                         // version throws, and the load is treated as failed.
-                        int storedFileVersion = gameSaveData.fileVersion;
+                        int expectedFileVersion = gameSaveData.fileVersion;
 
                         // Read the data
                         XmlSerializer serializer = new XmlSerializer(typeof(GameSaveData));
@@ -134,7 +134,7 @@ namespace AvatarGrandPrix
                         // again from the loaded values.
                         gameSaveData = (GameSaveData)serializer.Deserialize(gzipStream);
 
-                        if (storedFileVersion != gameSaveData.fileVersion)
+                        if (expectedFileVersion != gameSaveData.fileVersion)
                         {
                             throw new Exception("BS: file versions incompatible");
                         }
@@ -148,13 +148,13 @@ namespace AvatarGrandPrix
                     else
                     {
                         // Same check as above against the per-player version (15).
-                        int storedFileVersion = playerSaveData.fileVersion;
+                        int expectedFileVersion = playerSaveData.fileVersion;
 
                         // Read the data
                         XmlSerializer serializer = new XmlSerializer(typeof(PlayerSaveData));
                         playerSaveData = (PlayerSaveData)serializer.Deserialize(gzipStream);
 
-                        if (storedFileVersion != playerSaveData.fileVersion)
+                        if (expectedFileVersion != playerSaveData.fileVersion)
                         {
                             throw new Exception("BS: file versions incompatible");
                         }
@@ -166,7 +166,7 @@ namespace AvatarGrandPrix
                 if (!playerIndex.HasValue)
                 {
                     // Slots with no file keep the empty ghost data set during device selection.
-                    for (int slotNumber = 0; slotNumber < 8; slotNumber++)
+                    for (int slotNumber = 0; slotNumber < TrackConstants.totalTracks; slotNumber++)
                     {
                         filePath = Path.Combine(container.Path, "gc" + slotNumber + ".dat");
 
@@ -298,7 +298,7 @@ namespace AvatarGrandPrix
 
                 if (!playerIndex.HasValue)
                 {
-                    for (int slotNumber = 0; slotNumber < 8; slotNumber++)
+                    for (int slotNumber = 0; slotNumber < TrackConstants.totalTracks; slotNumber++)
                     {
                         // Only changed slots are rewritten. Untouched ghost files stay as they are
                         // on the device. The file holds the flag cleared, and the slot's own
@@ -312,11 +312,8 @@ namespace AvatarGrandPrix
                             File.Delete(filePath);
                             gzipStream = new GZipStream(File.Open(filePath, FileMode.Create), CompressionMode.Compress);
 
-                            if (!playerIndex.HasValue)
-                            {
-                                XmlSerializer serializer = new XmlSerializer(typeof(GameSaveDataGhostCar));
-                                serializer.Serialize(gzipStream, ghostCar);
-                            }
+                            XmlSerializer serializer = new XmlSerializer(typeof(GameSaveDataGhostCar));
+                            serializer.Serialize(gzipStream, ghostCar);
 
                             gzipStream.Close();
                             gameSaveDataGhostCar[slotNumber].changed = false;
@@ -392,7 +389,7 @@ namespace AvatarGrandPrix
                     if (!playerIndex.HasValue)
                     {
                         gameSaveData = new GameSaveData(true);
-                        for (int slotNumber = 0; slotNumber < 8; slotNumber++)
+                        for (int slotNumber = 0; slotNumber < TrackConstants.totalTracks; slotNumber++)
                         {
                             gameSaveDataGhostCar[slotNumber] = new GameSaveDataGhostCar(true);
                         }
@@ -529,7 +526,7 @@ namespace AvatarGrandPrix
         {
             int? choice = Guide.EndShowMessageBox(result);
 
-            if (choice == 1 && choice != null)
+            if (choice == 1)
             {
                 storageDeviceState = StorageDeviceState.Idle;
                 disableSaving = true;
@@ -548,12 +545,12 @@ namespace AvatarGrandPrix
         {
             int? choice = Guide.EndShowMessageBox(result);
 
-            if (choice == 1 && choice != null)
+            if (choice == 1)
             {
                 storageDeviceState = StorageDeviceState.Idle;
                 disableSaving = true;
             }
-            else if (choice == 2 && choice != null)
+            else if (choice == 2)
             {
                 storageDeviceState = StorageDeviceState.Idle;
                 if (!playerIndex.HasValue)
@@ -561,7 +558,7 @@ namespace AvatarGrandPrix
                     gameSaveData = new GameSaveData(true);
                     // Every ghost slot is written afresh too, so an unreadable ghost file does not
                     // fail the next load again.
-                    for (int slotNumber = 0; slotNumber < 8; slotNumber++)
+                    for (int slotNumber = 0; slotNumber < TrackConstants.totalTracks; slotNumber++)
                     {
                         gameSaveDataGhostCar[slotNumber] = new GameSaveDataGhostCar(true);
                         gameSaveDataGhostCar[slotNumber].changed = true;
@@ -586,7 +583,7 @@ namespace AvatarGrandPrix
         {
             int? choice = Guide.EndShowMessageBox(result);
 
-            if (choice == 1 && choice != null)
+            if (choice == 1)
             {
                 storageDeviceState = StorageDeviceState.Idle;
                 disableSaving = true;
@@ -614,7 +611,7 @@ namespace AvatarGrandPrix
                     // The icon is placed inside the safe-area cut-offs from the bottom-right of a
                     // 1280x720 screen. With the defaults (64, 36) that puts its top-left at (1152,
                     // 620).
-                    Game1.spriteBatch.Draw(disk, new Vector2(1280 - 64 - Game1.mainStorage.gameSaveData.horizontalCutOff, 720 - 64 - Game1.mainStorage.gameSaveData.verticalCutOff), Color.White);
+                    Game1.spriteBatch.Draw(disk, new Vector2(Game1.SW - 64 - Game1.mainStorage.gameSaveData.horizontalCutOff, Game1.SH - 64 - Game1.mainStorage.gameSaveData.verticalCutOff), Color.White);
 
                     Game1.spriteBatch.End();
                 }
@@ -761,16 +758,16 @@ namespace AvatarGrandPrix
 
                     for (int mirrorAndReverse = 0; mirrorAndReverse < 4; mirrorAndReverse++)
                     {
-                        singlePlayerRacesStarted[CC][mirrorAndReverse] = new int[8];
-                        multiplayerRacesStarted[CC][mirrorAndReverse] = new int[8];
-                        lapsCompletedHumanPlayers[CC][mirrorAndReverse] = new int[8];
-                        qualifyingLaps[CC][mirrorAndReverse] = new int[8];
-                        totalTrackTime[CC][mirrorAndReverse] = new long[8];
-                        trackRecords[CC][mirrorAndReverse] = new long[8];
-                        trackRecordDTs[CC][mirrorAndReverse] = new DateTime[8];
-                        trackRecordHolders[CC][mirrorAndReverse] = new string[8];
+                        singlePlayerRacesStarted[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        multiplayerRacesStarted[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        lapsCompletedHumanPlayers[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        qualifyingLaps[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        totalTrackTime[CC][mirrorAndReverse] = new long[TrackConstants.totalTracks];
+                        trackRecords[CC][mirrorAndReverse] = new long[TrackConstants.totalTracks];
+                        trackRecordDTs[CC][mirrorAndReverse] = new DateTime[TrackConstants.totalTracks];
+                        trackRecordHolders[CC][mirrorAndReverse] = new string[TrackConstants.totalTracks];
 
-                        for (int track = 0; track < 8; track++)
+                        for (int track = 0; track < TrackConstants.totalTracks; track++)
                         {
                             singlePlayerRacesStarted[CC][mirrorAndReverse][track] = 0;
                             multiplayerRacesStarted[CC][mirrorAndReverse][track] = 0;
@@ -876,9 +873,9 @@ namespace AvatarGrandPrix
 
                 ghostCar = new long[3][][];
 
-                for (int track = 0; track < 3; track++)
+                for (int CC = 0; CC < 3; CC++)
                 {
-                    ghostCar[track] = new long[4][];
+                    ghostCar[CC] = new long[4][];
                 }
             }
         }
@@ -962,16 +959,16 @@ namespace AvatarGrandPrix
                     trackRecordDTs[CC] = new DateTime[4][];
                     for (int mirrorAndReverse = 0; mirrorAndReverse < 4; mirrorAndReverse++)
                     {
-                        singlePlayerRacesStarted[CC][mirrorAndReverse] = new int[8];
-                        multiplayerRacesStarted[CC][mirrorAndReverse] = new int[8];
-                        completedLaps[CC][mirrorAndReverse] = new int[8];
-                        qualifyingLaps[CC][mirrorAndReverse] = new int[8];
-                        multiplayerRaceWins[CC][mirrorAndReverse] = new int[8];
-                        turboStarts[CC][mirrorAndReverse] = new int[8];
-                        totalRacingTime[CC][mirrorAndReverse] = new long[8];
-                        trackRecords[CC][mirrorAndReverse] = new long[8];
-                        trackRecordDTs[CC][mirrorAndReverse] = new DateTime[8];
-                        for (int track = 0; track < 8; track++)
+                        singlePlayerRacesStarted[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        multiplayerRacesStarted[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        completedLaps[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        qualifyingLaps[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        multiplayerRaceWins[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        turboStarts[CC][mirrorAndReverse] = new int[TrackConstants.totalTracks];
+                        totalRacingTime[CC][mirrorAndReverse] = new long[TrackConstants.totalTracks];
+                        trackRecords[CC][mirrorAndReverse] = new long[TrackConstants.totalTracks];
+                        trackRecordDTs[CC][mirrorAndReverse] = new DateTime[TrackConstants.totalTracks];
+                        for (int track = 0; track < TrackConstants.totalTracks; track++)
                         {
                             singlePlayerRacesStarted[CC][mirrorAndReverse][track] = 0;
                             multiplayerRacesStarted[CC][mirrorAndReverse][track] = 0;

@@ -63,24 +63,24 @@ namespace AvatarGrandPrix
             if (X <= -500000)
             {
                 if (centreText)
-                    X = ((int)1280 / 2) + X + 999999;
+                    X = (Game1.SW / 2) + X + 999999;
                 else
                 {
                     float length = font.MeasureString(text).X * scale;
                     // Non-centred text draws from its top-left, so the measured scaled width is
                     // subtracted; e.g. 200 pixels wide gives X = (1280 - 200) / 2 = 540.
-                    X = (int)((1280f - length) / 2f) + X + 999999;    // Zero horizontally align text
+                    X = (int)((Game1.SW - length) / 2f) + X + 999999;    // Zero horizontally align text
                 }
             }
             // Same sentinel as X, against the 720-pixel screen height.
             if (Y <= -500000)
             {
                 if (centreText)
-                    Y = ((int)720 / 2) + Y + 999999;
+                    Y = (Game1.SH / 2) + Y + 999999;
                 else
                 {
                     float height = font.MeasureString(text).Y * scale;
-                    Y = (int)((720f - height) / 2f) + Y + 999999;    // Zero vertically align text
+                    Y = (int)((Game1.SH - height) / 2f) + Y + 999999;    // Zero vertically align text
                 }
             }
             Vector2 origin;
@@ -150,7 +150,7 @@ namespace AvatarGrandPrix
             }
             // E.g. two medium lines and one large line total 210, giving y = 255; a page taller
             // than 720 starts above the screen.
-            int y = ((int)720 - totalHeight) / 2;    // Zero vertically align text
+            int y = (Game1.SH - totalHeight) / 2;    // Zero vertically align text
 
             for (int iLine = 0; iLine < size.Length; iLine++)
             {
