@@ -66,8 +66,8 @@ namespace AvatarGrandPrix
 
             fullScreenViewport.X = 0;
             fullScreenViewport.Y = 0;
-            fullScreenViewport.Width = 1280;
-            fullScreenViewport.Height = 720;
+            fullScreenViewport.Width = Game1.SW;
+            fullScreenViewport.Height = Game1.SH;
             fullScreenViewport.MinDepth = 0.0f;
             fullScreenViewport.MaxDepth = 1.0f;
             leftViewport = fullScreenViewport;
@@ -137,17 +137,17 @@ namespace AvatarGrandPrix
             // and rotation keep whatever was last set.
             if (index < activeCameras)
             {
-                if (Game1.gameState == 3 && followingCar != null)
+                if (Game1.gameState == GameState.Race && followingCar != null)
                 {
                     // True while the player looks back. It needs a started race, a human car
                     // (playerIndex >= 0) and an unpaused game. The button used follows the
                     // signed-in gamer's BrakeWithButtons default: the left trigger if set,
                     // otherwise B. With nobody signed in on that controller, B is used.
-                    bool right = Race.raceStarted && followingCar.playerIndex >= 0 && Game1.paused == -1 && (Gamer.SignedInGamers[Input.intToPlayerIndex(Input.playerControllers[followingCar.playerIndex])] != null && Gamer.SignedInGamers[Input.intToPlayerIndex(Input.playerControllers[followingCar.playerIndex])].GameDefaults.BrakeWithButtons ? Input.stateLeftTrigger(false, followingCar.playerIndex) : Input.stateB(false, followingCar.playerIndex));
+                    bool lookingBack = Race.raceStarted && followingCar.playerIndex >= 0 && Game1.paused == -1 && (Gamer.SignedInGamers[Input.intToPlayerIndex(Input.playerControllers[followingCar.playerIndex])] != null && Gamer.SignedInGamers[Input.intToPlayerIndex(Input.playerControllers[followingCar.playerIndex])].GameDefaults.BrakeWithButtons ? Input.stateLeftTrigger(false, followingCar.playerIndex) : Input.stateB(false, followingCar.playerIndex));
                     // Test-drive step 1302 advances only when the player looks back while no
                     // message is showing.
                     if (Tournament.tournamentType == Tournament.TournamentType.TestDrive && followingCar.testDriveProgress == 1302 && Game1.message.counter == 0)
-                        if (right)
+                        if (lookingBack)
                             followingCar.testDriveProgress++;
                     float dWidth;
                     // Eases the camera in over the first 200 frames of the animation loop. At
@@ -161,11 +161,11 @@ namespace AvatarGrandPrix
                     // last line of this branch. The position and up vector below therefore see the
                     // turned model, while the car's stored orientation ends up unchanged. Both
                     // calls must use the same divisor: 150 for angle 0, 100 otherwise.
-                    followingCar.turn(0f, (float)followingCar.driftAmount / (Game1.playerStorage[Input.playerControllers[index]].playerSaveData.cameraAngle == 0 ? 150 : 100), -followingCar.flyingThroughAirRoll);
+                    followingCar.turn(0f, followingCar.driftAmount / (Game1.playerStorage[Input.playerControllers[index]].playerSaveData.cameraAngle == 0 ? 150 : 100), -followingCar.flyingThroughAirRoll);
                     Vector3 currentModelTranslation = followingCar.carModel.world.Translation;
                     float angle = 0;
                     if (followingCar.endOfRaceCounter > 0)
-                        angle = (float)Math.Min(followingCar.endOfRaceCounter / 50f, 1);
+                        angle = Math.Min(followingCar.endOfRaceCounter / 50f, 1);
                     if (Game1.playerStorage[Input.playerControllers[index]].playerSaveData.cameraAngle == 0)
                     {
                         // While airborne before the finish, angle is reused to dip the close
@@ -175,7 +175,7 @@ namespace AvatarGrandPrix
                         // Sine and cosine of endOfRaceCounter/80 orbit the camera around the car
                         // after the finish. At counter 0 the x offset is 0 and z is ±0.4 + dWidth.
                         // Looking back flips the sign so the camera sits in front of the car.
-                        Vector3 cameraPosition = followingCar.carModel.getRelativePosition((float)Math.Sin(followingCar.endOfRaceCounter / 80f) * 0.7f, 0.25f - dWidth / 2 - angle * 0.07f, (float)Math.Cos(followingCar.endOfRaceCounter / 80f) * ((right ? 0.4f : -0.4f) + dWidth - angle * 0.3f));
+                        Vector3 cameraPosition = followingCar.carModel.getRelativePosition((float)Math.Sin(followingCar.endOfRaceCounter / 80f) * 0.7f, 0.25f - dWidth / 2 - angle * 0.07f, (float)Math.Cos(followingCar.endOfRaceCounter / 80f) * ((lookingBack ? 0.4f : -0.4f) + dWidth - angle * 0.3f));
                         currentModelTranslation.Y += 0.25f - angle * 0.25f;
                         if (followingCar.endOfRaceCounter == 0)
                         {
@@ -194,22 +194,22 @@ namespace AvatarGrandPrix
                     {
                         // The medium camera sits further back (±0.7) and lower than the far one.
                         currentModelTranslation.Y += 0.14f - angle * 0.14f;
-                        view = Matrix.CreateLookAt(followingCar.carModel.getRelativePosition((float)Math.Sin(followingCar.endOfRaceCounter / 80f) * 0.7f, 0.18f - dWidth / 2, (float)Math.Cos(followingCar.endOfRaceCounter / 80f) * ((right ? 0.7f : -0.7f) + dWidth)), currentModelTranslation, questionMarkEffectUpVector[Math.Min(followingCar.questionMarkEffect, questionMarkEffectUpVector.Length - 1)]);
+                        view = Matrix.CreateLookAt(followingCar.carModel.getRelativePosition((float)Math.Sin(followingCar.endOfRaceCounter / 80f) * 0.7f, 0.18f - dWidth / 2, (float)Math.Cos(followingCar.endOfRaceCounter / 80f) * ((lookingBack ? 0.7f : -0.7f) + dWidth)), currentModelTranslation, questionMarkEffectUpVector[Math.Min(followingCar.questionMarkEffect, questionMarkEffectUpVector.Length - 1)]);
                     }
                     else
                     {
                         // The far camera sits ±2 back, and after the finish it pulls out a further
                         // 1.3 as angle reaches 1.
                         currentModelTranslation.Y += 0.5f - angle * 0.5f;
-                        view = Matrix.CreateLookAt(followingCar.carModel.getRelativePosition((float)Math.Sin(followingCar.endOfRaceCounter / 80f) * 0.7f, 0.6f - dWidth / 2 - angle * 0.42f, (float)Math.Cos(followingCar.endOfRaceCounter / 80f) * ((right ? 2 : -2) + dWidth + angle * 1.3f)), currentModelTranslation, questionMarkEffectUpVector[Math.Min(followingCar.questionMarkEffect, questionMarkEffectUpVector.Length - 1)]);
+                        view = Matrix.CreateLookAt(followingCar.carModel.getRelativePosition((float)Math.Sin(followingCar.endOfRaceCounter / 80f) * 0.7f, 0.6f - dWidth / 2 - angle * 0.42f, (float)Math.Cos(followingCar.endOfRaceCounter / 80f) * ((lookingBack ? 2 : -2) + dWidth + angle * 1.3f)), currentModelTranslation, questionMarkEffectUpVector[Math.Min(followingCar.questionMarkEffect, questionMarkEffectUpVector.Length - 1)]);
                     }
                     // Yaw turns by pi when looking back and follows the orbit after the finish.
                     // Pitch and roll are scaled by (|c%80-40|-20)/20, which is 1 at counter 0, and
                     // are negated when looking back.
-                    rotation = Matrix.CreateFromYawPitchRoll(followingCar.carModel.yaw + (right ? (float)Math.PI : 0) - followingCar.endOfRaceCounter / 80f, followingCar.carModel.pitch * (right ? -1 : 1) * ((Math.Abs(followingCar.endOfRaceCounter % 80 - 40) - 20) / 20) + (float)Math.PI / 2, -followingCar.carModel.roll * (right ? -1 : 1) * ((Math.Abs(followingCar.endOfRaceCounter % 80 - 40) - 20) / 20));
-                    followingCar.turn(0f, (float)(-followingCar.driftAmount) / (Game1.playerStorage[Input.playerControllers[index]].playerSaveData.cameraAngle == 0 ? 150 : 100), followingCar.flyingThroughAirRoll);
+                    rotation = Matrix.CreateFromYawPitchRoll(followingCar.carModel.yaw + (lookingBack ? MathHelper.Pi : 0) - followingCar.endOfRaceCounter / 80f, followingCar.carModel.pitch * (lookingBack ? -1 : 1) * ((Math.Abs(followingCar.endOfRaceCounter % 80 - 40) - 20) / 20) + MathHelper.PiOver2, -followingCar.carModel.roll * (lookingBack ? -1 : 1) * ((Math.Abs(followingCar.endOfRaceCounter % 80 - 40) - 20) / 20));
+                    followingCar.turn(0f, -followingCar.driftAmount / (Game1.playerStorage[Input.playerControllers[index]].playerSaveData.cameraAngle == 0 ? 150 : 100), followingCar.flyingThroughAirRoll);
                 }
-                else if (Game1.gameState == 0)
+                else if (Game1.gameState == GameState.Intro)
                 {
                     if (Game1.animationLoopCounter < 450)
                     {
@@ -228,10 +228,10 @@ namespace AvatarGrandPrix
                         // The camera moves from z = 6 to about 8.31 (6 + 150/65). Its target
                         // sweeps sideways and back over half a sine period.
                         view = Matrix.CreateLookAt(new Vector3(0, 0.25f, (float)(Game1.animationLoopCounter - 600) / 65 + 6), new Vector3((float)Math.Sin((Game1.animationLoopCounter - 600) * Math.PI / 150), 0, 7), Vector3.Up);
-                        rotation = Matrix.CreateFromYawPitchRoll((Game1.animationLoopCounter - 600) * (float)Math.PI / 150, MathHelper.PiOver2, 0f);
+                        rotation = Matrix.CreateFromYawPitchRoll((Game1.animationLoopCounter - 600) * MathHelper.Pi / 150, MathHelper.PiOver2, 0f);
                     }
                 }
-                else if (Game1.gameState == 1 || Game1.gameState == 4 || Game1.gameState == 6)
+                else if (Game1.gameState == 1 || Game1.gameState == GameState.RaceResults || Game1.gameState == 6)
                 {
                     // Bobs the menu flyover up and down by at most 1/3 unit. The same offset is
                     // added to eye and target, so the viewing direction does not change.
@@ -275,9 +275,9 @@ namespace AvatarGrandPrix
         {
             // Flyover states always use the far projection, unmirrored. Its near plane of 1
             // instead of 0.1 suits the large distances.
-            if (Game1.gameState == 1 || Game1.gameState == 4 || Game1.gameState == 6)
+            if (Game1.gameState == 1 || Game1.gameState == GameState.RaceResults || Game1.gameState == 6)
                 return wideScreenProjectionFromADistance;
-            else if (Game1.gameState == 3 && Race.mirrorMode && !doNotFlipProjection)
+            else if (Game1.gameState == GameState.Race && Race.mirrorMode && !doNotFlipProjection)
             {
                 // Only two players get a non-16:9 projection. Three or four players each get a
                 // 640x360 quadrant, which is still 16:9.

@@ -43,7 +43,7 @@ namespace AvatarGrandPrix
         public static int[] activeShields;
         public static bool insanePowerups;
         static Vector3[] carPositions;
-        static int[] racePositions;
+        static int[] previousRacePositions;
         public static float[] volumes;
         public static int[] gridPositions;
 
@@ -82,7 +82,7 @@ namespace AvatarGrandPrix
             rockets = new List<RocketData>(100);
             activeShields = new int[Game1.cars.Length];
             carPositions = new Vector3[Game1.cars.Length];
-            racePositions = new int[Game1.cars.Length];
+            previousRacePositions = new int[Game1.cars.Length];
             volumes = new float[Game1.cars.Length];
             gridPositions = new int[] { -1, -1, -1, -1, -1, -1, -1, -1 };
             
@@ -112,7 +112,7 @@ namespace AvatarGrandPrix
             {
                 // The old positions must be copied before the reset below, because the overtake
                 // counters and the frame counters compare against them.
-                racePositions[a] = Game1.cars[a].racePosition; //store previous race positions
+                previousRacePositions[a] = Game1.cars[a].racePosition; //store previous race positions
                 Game1.cars[a].racePosition = Car.activeCars;
             }
 
@@ -131,13 +131,13 @@ namespace AvatarGrandPrix
 
             for (int a = 0; a < Car.activeCars; a++)
             {
-                if (racePositions[a] != Game1.cars[a].racePosition)
+                if (previousRacePositions[a] != Game1.cars[a].racePosition)
                 {
                     if (!qualifyingLap && Game1.cars[a].playerIndex >= 0)
                     {
                         // A lower number is a better place, so a previous position greater than
                         // the new one means the car gained a place.
-                        if (racePositions[a] > Game1.cars[a].racePosition)
+                        if (previousRacePositions[a] > Game1.cars[a].racePosition)
                         {
                             Game1.playerStorage[Input.playerControllers[Game1.cars[a].playerIndex]].playerSaveData.overtakes++;
                         }
@@ -384,7 +384,7 @@ namespace AvatarGrandPrix
                 }
                 else if (!qualifyingLap && !Game1.mainStorage.gameSaveData.track7Unlocked && Tournament.tournamentType == Tournament.TournamentType.GrandPrix)
                 {
-                    bool firstPlace = false;
+                    bool humanInFirstPlace = false;
 
                     // The unlock only counts when the car in first place is a human one, meaning
                     // its index is below Camera.activeCameras.
@@ -392,11 +392,11 @@ namespace AvatarGrandPrix
                     {
                         if (Game1.cars[a].racePosition == 1)
                         {
-                            firstPlace = (a < Camera.activeCameras);
+                            humanInFirstPlace = (a < Camera.activeCameras);
                             break;
                         }
                     }
-                    if (firstPlace)
+                    if (humanInFirstPlace)
                     {
                         Game1.mainStorage.gameSaveData.track7Unlocked = true;
                         Game1.message.setMessage("Track Unlocked!", "You have unlocked track 8 - " + Game1.trackNames[7] + "!", "", "", "OK", "", 0, true, true);
@@ -445,9 +445,9 @@ namespace AvatarGrandPrix
                         // the track is held at 7 and the podium is shown instead.
                         track++;
 
-                        if (track == 8)
+                        if (track == TrackConstants.totalTracks)
                         {
-                            track = 7;
+                            track = TrackConstants.totalTracks - 1;
                             Game1.goToPodium(); //performs save
                             // goToPodium saves on its own, so the save at the end is skipped to
                             // avoid doing it twice.
@@ -489,13 +489,13 @@ namespace AvatarGrandPrix
                     {
                         // Cars with flyingThroughAirHeight of π/4 or more take no part in
                         // car-to-car contact.
-                        if (Game1.cars[a].flyingThroughAirHeight < (float)(Math.PI / 4.0f))
+                        if (Game1.cars[a].flyingThroughAirHeight < MathHelper.PiOver4)
                         {
                             for (int b = 0; b < Car.activeCars; b++)
                             {
                                 // A cheap per-axis 0.5 distance check runs first. The rectangle
                                 // test only runs for pairs that are already close.
-                                if (Game1.cars[b].flyingThroughAirHeight < (float)(Math.PI / 4.0f) &&
+                                if (Game1.cars[b].flyingThroughAirHeight < MathHelper.PiOver4 &&
                                     a != b &&
                                     Math.Abs(carPositions[a].X - carPositions[b].X) < 0.5f &&
                                     Math.Abs(carPositions[a].Y - carPositions[b].Y) < 0.5f &&
@@ -524,14 +524,14 @@ namespace AvatarGrandPrix
                                             // footprint. c % 2 * 2 - 1 gives -1 or +1 across the
                                             // car, and c / 2 * 2 - 1 gives -1 or +1 along it, with
                                             // half-extents of 0.1 by 0.226 in model space.
-                                            Vector3 pointMinusCorner3 = Game1.cars[b].carModel.getRelativePosition(0.1f * ((c % 2 * 2) - 1), 0f, 0.226f * ((c / 2 * 2) - 1));
-                                            Vector2 pointMinusCorner2 = new Vector2(pointMinusCorner3.X, pointMinusCorner3.Z);
-                                            carRectanglesIntersect = pointInRectangle(pointMinusCorner2 - rectCorner2, rectSide1, rectSide2);
+                                            Vector3 carBCorner3 = Game1.cars[b].carModel.getRelativePosition(0.1f * ((c % 2 * 2) - 1), 0f, 0.226f * ((c / 2 * 2) - 1));
+                                            Vector2 carBCorner2 = new Vector2(carBCorner3.X, carBCorner3.Z);
+                                            carRectanglesIntersect = pointInRectangle(carBCorner2 - rectCorner2, rectSide1, rectSide2);
 
                                             if (carRectanglesIntersect) break;
                                         }
 
-                                        int carAMultiplier, carBMultiplier;
+                                        int carAPushDivisor, carBPushDivisor;
 
                                         // A boosted car (speedBoost above 1.01) moves 1/400 per
                                         // pass while the unboosted car moves 1/100. The boosted
@@ -540,29 +540,29 @@ namespace AvatarGrandPrix
                                         // both move 1/100.
                                         if (Game1.cars[a].speedBoost > 1.01 && Game1.cars[b].speedBoost < 1.01)
                                         {
-                                            carAMultiplier = 400;
-                                            carBMultiplier = 100;
+                                            carAPushDivisor = 400;
+                                            carBPushDivisor = 100;
                                         }
                                         else if (Game1.cars[b].speedBoost > 1.01 && Game1.cars[a].speedBoost < 1.01)
                                         {
-                                            carAMultiplier = 100;
-                                            carBMultiplier = 400;
+                                            carAPushDivisor = 100;
+                                            carBPushDivisor = 400;
                                         }
                                         else
                                         {
-                                            carAMultiplier = 100;
-                                            carBMultiplier = 100;
+                                            carAPushDivisor = 100;
+                                            carBPushDivisor = 100;
                                         }
 
                                         if (carRectanglesIntersect)
                                         {
                                             //Bounce carA off carB
-                                            Game1.cars[a].translate(Math.Sign(carPositions[a].X - carPositions[b].X) / (float)carAMultiplier, 0.0f, Math.Sign(carPositions[a].Z - carPositions[b].Z) / (float)carAMultiplier);
-                                            Game1.cars[b].translate(Math.Sign(carPositions[b].X - carPositions[a].X) / (float)carBMultiplier, 0.0f, Math.Sign(carPositions[b].Z - carPositions[a].Z) / (float)carBMultiplier);
+                                            Game1.cars[a].translate(Math.Sign(carPositions[a].X - carPositions[b].X) / (float)carAPushDivisor, 0.0f, Math.Sign(carPositions[a].Z - carPositions[b].Z) / (float)carAPushDivisor);
+                                            Game1.cars[b].translate(Math.Sign(carPositions[b].X - carPositions[a].X) / (float)carBPushDivisor, 0.0f, Math.Sign(carPositions[b].Z - carPositions[a].Z) / (float)carBPushDivisor);
 
                                             //angles more extreme, but not simplified here for readability
-                                            Game1.cars[a].yawTransition -= (Math.Sign(carPositions[a].X - carPositions[b].X) / (float)(carAMultiplier / 4.0) * (float)Math.Cos(Game1.cars[a].carModel.yaw) - Math.Sign(carPositions[a].Z - carPositions[b].Z) / (float)(carAMultiplier / 4.0) * (float)Math.Sin(Game1.cars[a].carModel.yaw));
-                                            Game1.cars[b].yawTransition -= (Math.Sign(carPositions[b].X - carPositions[a].X) / (float)(carBMultiplier / 4.0) * (float)Math.Cos(Game1.cars[b].carModel.yaw) - Math.Sign(carPositions[b].Z - carPositions[a].Z) / (float)(carBMultiplier / 4.0) * (float)Math.Sin(Game1.cars[b].carModel.yaw));
+                                            Game1.cars[a].yawTransition -= (Math.Sign(carPositions[a].X - carPositions[b].X) / (float)(carAPushDivisor / 4.0) * (float)Math.Cos(Game1.cars[a].carModel.yaw) - Math.Sign(carPositions[a].Z - carPositions[b].Z) / (float)(carAPushDivisor / 4.0) * (float)Math.Sin(Game1.cars[a].carModel.yaw));
+                                            Game1.cars[b].yawTransition -= (Math.Sign(carPositions[b].X - carPositions[a].X) / (float)(carBPushDivisor / 4.0) * (float)Math.Cos(Game1.cars[b].carModel.yaw) - Math.Sign(carPositions[b].Z - carPositions[a].Z) / (float)(carBPushDivisor / 4.0) * (float)Math.Sin(Game1.cars[b].carModel.yaw));
 
                                             //Slow down lower-placed (hindering car)
                                             if (Game1.cars[a].playerIndex == -99 && Game1.cars[b].playerIndex == -99)
@@ -1015,21 +1015,21 @@ namespace AvatarGrandPrix
                 {
                     // Next(40) only picks a car when the result is below activeCars, so each car
                     // has about a 1 in 40 chance per frame of looking around.
-                    int random = Game1.random.Next(40);
-                    if (random < Car.activeCars && Game1.cars[random].lap > 0 && Game1.cars[random].speed > Car.terminalVelocity[CC] / 2.0f)
+                    int lookingCar = Game1.random.Next(40);
+                    if (lookingCar < Car.activeCars && Game1.cars[lookingCar].lap > 0 && Game1.cars[lookingCar].speed > Car.terminalVelocity[CC] / 2.0f)
                     {
                         for (int a = 0; a < Car.activeCars; a++)
                         {
-                            if (random != a &&
-                                Math.Abs(carPositions[random].X - carPositions[a].X) < 2.5 &&
-                                Math.Abs(carPositions[random].Y - carPositions[a].Y) < 2.5 &&
-                                Math.Abs(carPositions[random].Z - carPositions[a].Z) < 2.5 &&
-                                Game1.cars[random].onRightSideOfTrack != Game1.cars[a].onRightSideOfTrack)
+                            if (lookingCar != a &&
+                                Math.Abs(carPositions[lookingCar].X - carPositions[a].X) < 2.5 &&
+                                Math.Abs(carPositions[lookingCar].Y - carPositions[a].Y) < 2.5 &&
+                                Math.Abs(carPositions[lookingCar].Z - carPositions[a].Z) < 2.5 &&
+                                Game1.cars[lookingCar].onRightSideOfTrack != Game1.cars[a].onRightSideOfTrack)
                             {
                                 // The head turns π/6 when the looking car is behind the other car
                                 // and π/3 otherwise. The sign follows the car's side of the track,
-                                // and ±0.2 of random jitter is added.
-                                Game1.cars[random].avatar.targetHeadTurn = ((Game1.cars[random].racePosition > Game1.cars[a].racePosition ? (MathHelper.Pi / 6.0f) : (MathHelper.Pi / 3.0f)) * (Game1.cars[random].onRightSideOfTrack ? 1 : -1)) + (float)(Game1.random.NextDouble() * 0.4f - 0.2f);
+                                // and ±0.2 of lookingCar jitter is added.
+                                Game1.cars[lookingCar].avatar.targetHeadTurn = ((Game1.cars[lookingCar].racePosition > Game1.cars[a].racePosition ? (MathHelper.Pi / 6.0f) : (MathHelper.Pi / 3.0f)) * (Game1.cars[lookingCar].onRightSideOfTrack ? 1 : -1)) + (float)(Game1.random.NextDouble() * 0.4f - 0.2f);
                             }
                         }
                     }

@@ -44,7 +44,7 @@ namespace AvatarGrandPrix
         public static TournamentType tournamentType;
 
         /// <summary>
-        /// Indexed as [?, ?, track]; the last dimension has 8 entries. The values are in ticks, for
+        /// Indexed as [CC, orientation, track]; the last dimension has 8 entries. The values are in ticks, for
         /// example 200000000 ticks is 20 seconds.
         /// </summary>
         public static readonly long[,,] timeTrialTimes = 
