@@ -34,7 +34,6 @@ namespace AvatarGrandPrix
         BasicEffect effect;
         BasicEffect ghostCarEffect;
         AlphaTestEffect shadowEffect;
-        VertexDeclaration vertexDeclaration;
         bool usingBuffer1 = true;
         VertexBuffer carVertexBuffer1;
         VertexBuffer carVertexBuffer2;
@@ -90,7 +89,7 @@ namespace AvatarGrandPrix
 
             // Car, steering-wheel and shadow indices are repeated for 8 cars, and wheel indices
             // for 8 cars times 4 wheels.
-            short[] allCarsIndexData = new short[(carIndices.Length + steeringWheelIndices.Length + carShadowIndices.Length) * 8 + wheelIndices.Length * 32];
+            short[] allCarsIndexData = new short[(carIndices.Length + steeringWheelIndices.Length + carShadowIndices.Length) * Game1.cars.Length + wheelIndices.Length * Game1.cars.Length * 4];
             // Vertex count of one car block (body + steering wheel + 4 wheels). Each car's indices
             // are shifted by a multiple of this.
             totalCarVertices = (carVertexData.Length + steeringWheelVertexData.Length + wheelVertexData.Length * 4) / 8;
@@ -163,8 +162,6 @@ namespace AvatarGrandPrix
             shadowEffect.AlphaFunction = CompareFunction.Greater;
             shadowEffect.ReferenceAlpha = 40;
 
-            vertexDeclaration = VertexPositionNormalTexture.VertexDeclaration;
-
             // Two equal vertex buffers are used alternately, one per frame, so SetData does not
             // overwrite a buffer the previous frame's draw may still be reading.
             carVertexBuffer1 = new VertexBuffer(game.GraphicsDevice, VertexPositionNormalTexture.VertexDeclaration, carVertexData.Length + steeringWheelVertexData.Length + carShadowVertexData.Length + wheelVertexData.Length * 4, BufferUsage.WriteOnly);
@@ -235,7 +232,7 @@ namespace AvatarGrandPrix
 
         public override void Draw(GameTime gameTime)
         {
-            // Cars are only built and drawn in race and map states.
+            // Cars are only built and drawn in race and intro states.
             if (Game1.gameState != GameState.Race && Game1.gameState != GameState.Intro)
                 return;
 
@@ -249,7 +246,7 @@ namespace AvatarGrandPrix
                 // Reset from the untransformed model, since the loop below changes it in place.
                 Array.Copy(steeringWheelVertexData, currentSteeringWheel, steeringWheelVertexData.Length);
 
-                int intYaw = 0;
+                int ghostFrame = 0;
                 float yaw = 0;
                 float pitch = 0;
                 float roll = 0;
@@ -261,18 +258,18 @@ namespace AvatarGrandPrix
                 {
                     // Replay frame = animation counter minus 325, clamped to the recorded lap.
                     // Frame 0 (before the start) makes the ghost invisible.
-                    intYaw = (int)(Math.Min(Math.Max(Game1.animationLoopCounter - 325, 0), Game1.mainStorage.gameSaveDataGhostCar[Race.track].ghostCar[Race.CC][Race.orientation].Length - 1));
-                    if (intYaw == 0)
+                    ghostFrame = (int)(Math.Min(Math.Max(Game1.animationLoopCounter - 325, 0), Game1.mainStorage.gameSaveDataGhostCar[Race.track].ghostCar[Race.CC][Race.orientation].Length - 1));
+                    if (ghostFrame == 0)
                         ghostCarEffect.Alpha = 0.0f;
-                    else if (Game1.mainStorage.gameSaveDataGhostCar[Race.track].ghostCar[Race.CC][Race.orientation].Length - intYaw < 60)
-                        ghostCarEffect.Alpha = (Game1.mainStorage.gameSaveDataGhostCar[Race.track].ghostCar[Race.CC][Race.orientation].Length - intYaw) / 200.0f;
+                    else if (Game1.mainStorage.gameSaveDataGhostCar[Race.track].ghostCar[Race.CC][Race.orientation].Length - ghostFrame < 60)
+                        ghostCarEffect.Alpha = (Game1.mainStorage.gameSaveDataGhostCar[Race.track].ghostCar[Race.CC][Race.orientation].Length - ghostFrame) / 200.0f;
                     else
                         ghostCarEffect.Alpha = 0.3f;
 
                     // One long packs the whole pose, lowest digits first: pitch 128 steps, yaw
                     // 256, roll 128, X 16384, Y 4096, Z 16384. The divides must stay in this
                     // order.
-                    long loadedData = Game1.mainStorage.gameSaveDataGhostCar[Race.track].ghostCar[Race.CC][Race.orientation][(int)intYaw];
+                    long loadedData = Game1.mainStorage.gameSaveDataGhostCar[Race.track].ghostCar[Race.CC][Race.orientation][ghostFrame];
                     // Pitch and roll use steps of pi/128 over -pi/2..pi/2. For example, 64 gives
                     // 0.
                     pitch = (float)(loadedData % 128) * MathHelper.Pi / 128.0f - MathHelper.Pi / 2.0f;
@@ -338,19 +335,19 @@ namespace AvatarGrandPrix
                         allCarsVertexData[index++].Position = allCarsVertexData[index - (d / 8 - carDuplicateVertices[d / 8])].Position;
                 }
 
-                float yValue;
-                float zValue;
+                float steeringSin;
+                float steeringCos;
                 if (c == carCount - 1 && Race.ghostCarExists)
                 {
-                    yValue = 0;
-                    zValue = 1;
+                    steeringSin = 0;
+                    steeringCos = 1;
                 }
                 else
                 {
                     // The wheel's spin angle is the car's turning amount divided by 0.0185. The
                     // ghost's wheel stays straight (sin 0, cos 1).
-                    yValue = (float)Math.Sin(Game1.cars[c].turningAmount / 0.0185f);
-                    zValue = (float)Math.Cos(Game1.cars[c].turningAmount / 0.0185f);
+                    steeringSin = (float)Math.Sin(Game1.cars[c].turningAmount / 0.0185f);
+                    steeringCos = (float)Math.Cos(Game1.cars[c].turningAmount / 0.0185f);
                 }
                 for (int d = 0; d < currentSteeringWheel.Length; d += 8)
                 {
@@ -362,8 +359,8 @@ namespace AvatarGrandPrix
                         currentSteeringWheel[d + 1] *= Game1.cars[c].avatar.steeringWheelScale;
                     }
                     float carXTemp = currentSteeringWheel[d];
-                    currentSteeringWheel[d] = currentSteeringWheel[d + 1] * yValue + currentSteeringWheel[d] * zValue;
-                    currentSteeringWheel[d + 1] = currentSteeringWheel[d + 1] * zValue - carXTemp * yValue;
+                    currentSteeringWheel[d] = currentSteeringWheel[d + 1] * steeringSin + currentSteeringWheel[d] * steeringCos;
+                    currentSteeringWheel[d + 1] = currentSteeringWheel[d + 1] * steeringCos - carXTemp * steeringSin;
                     // After the spin, the wheel is moved into place in car space, and then it
                     // follows the same roll, pitch and yaw as the body.
                     currentSteeringWheel[d + 1] += 0.056f;
@@ -395,8 +392,7 @@ namespace AvatarGrandPrix
                     if (c != carCount - 1 || !Race.ghostCarExists)
                     {
                         GameModel wheel = (w == 0 ? Game1.cars[c].frontLeftWheel : (w == 1 ? Game1.cars[c].frontRightWheel : (w == 2 ? Game1.cars[c].backLeftWheel : Game1.cars[c].backRightWheel)));
-                        Matrix translationMatrix = wheel.offsetPositionMatrix * carMatrix;
-                        wheelTranslation = translationMatrix.Translation;
+                        wheelTranslation = (wheel.offsetPositionMatrix * carMatrix).Translation;
                         // The right-side wheels (1 and 3) are turned by pi so the same wheel mesh
                         // faces outward. Their roll sign is also flipped below.
                         float positionOffsetRotation = (w == 1 || w == 3) ? MathHelper.Pi : 0;
@@ -458,7 +454,7 @@ namespace AvatarGrandPrix
 
             // Shadows start after eight car blocks, matching the offset used by the shadow draw
             // call below.
-            index = totalCarVertices * 8;
+            index = totalCarVertices * Game1.cars.Length;
             // Only real cars get shadows. The ghost's shadow slot is never filled.
             for (int c = 0; c < (Race.qualifyingLap ? Camera.activeCameras : Car.activeCars); c++)
             {
@@ -466,12 +462,12 @@ namespace AvatarGrandPrix
 
                 // Maps the heading (with drift added) to a 0-128 step that selects a cell of a
                 // 16x16 shadow texture. For example, 37 gives the cell (5/16, 2/16).
-                int pitchRollValue = (int)((MathHelper.Pi - MathHelper.WrapAngle(Game1.cars[c].carModel.yaw + (float)(Game1.cars[c].driftAmount) / 100)) * 128 / MathHelper.TwoPi);
-                float shadowTextureX = (pitchRollValue % 16) / 16.0f;
-                float shadowTextureY = (pitchRollValue / 16) / 16.0f;
+                int shadowHeadingStep = (int)((MathHelper.Pi - MathHelper.WrapAngle(Game1.cars[c].carModel.yaw + Game1.cars[c].driftAmount / 100)) * 128 / MathHelper.TwoPi);
+                float shadowTextureX = (shadowHeadingStep % 16) / 16.0f;
+                float shadowTextureY = (shadowHeadingStep / 16) / 16.0f;
                 // For steps 16-79, X limits the sampled vertices from below. For other steps, it
                 // limits them from above.
-                bool xIsPositive = (pitchRollValue >= 16 && pitchRollValue < 80);
+                bool xIsPositive = (shadowHeadingStep >= 16 && shadowHeadingStep < 80);
 
                 for (int i = 0; i < currentCarShadow.Length; i += 8)
                 {
@@ -571,9 +567,9 @@ namespace AvatarGrandPrix
                     game.GraphicsDevice.DepthStencilState = shadowDepthStencilState;
                     game.GraphicsDevice.BlendState = shadowBlendState;
                     if (Race.qualifyingLap)
-                        game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, totalCarVertices * 8 + totalShadowVertices * i, totalShadowVertices, totalCarPrimitives * 8 * 3 + totalShadowPrimitives * i * 3, totalShadowPrimitives);
+                        game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, totalCarVertices * Game1.cars.Length + totalShadowVertices * i, totalShadowVertices, totalCarPrimitives * Game1.cars.Length * 3 + totalShadowPrimitives * i * 3, totalShadowPrimitives);
                     else
-                        game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, totalCarVertices * 8, totalShadowVertices * Car.activeCars, totalCarPrimitives * 8 * 3, totalShadowPrimitives * Car.activeCars);
+                        game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, totalCarVertices * Game1.cars.Length, totalShadowVertices * Car.activeCars, totalCarPrimitives * Game1.cars.Length * 3, totalShadowPrimitives * Car.activeCars);
 
                     // Turns the stencil off and restores normal alpha blending, which the ghost
                     // and later drawing rely on.

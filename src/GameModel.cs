@@ -91,9 +91,9 @@ namespace AvatarGrandPrix
                         game.GraphicsDevice.DepthStencilState = stencilOnlyDepthStencilState;
                         game.GraphicsDevice.BlendState = stencilOnlyBlendState;
 
-                        // While racing or in the in-game menu the model is lifted 0.05 along its
-                        // own rotated up axis for the stencil pass, and lowered again after
-                        // drawing so the net movement is zero.
+                        // During the intro or a race (including its pause menu) the model is
+                        // lifted 0.05 along its own rotated up axis for the stencil pass, and
+                        // lowered again after drawing so the net movement is zero.
                         if (Game1.gameState == GameState.Intro || Game1.gameState == GameState.Race)
                         {
                             move(0, 0.05f, 0);

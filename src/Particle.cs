@@ -319,10 +319,10 @@ namespace AvatarGrandPrix
                         for (int s = 0; s < Camera.activeCameras; s++)
                         {
                             tempMatrix = Game1.cameras[s].rotation * Matrix.CreateTranslation(position);
-                            particleVerticesOneCamera[s][0] = new VertexPositionColorTexture((AvatarGrandPrix.Particle.smoke_topLeftVertex * tempMatrix).Translation, Color.White, new Vector2(offset1, offset2));
-                            particleVerticesOneCamera[s][1] = new VertexPositionColorTexture((AvatarGrandPrix.Particle.smoke_bottomLeftVertex * tempMatrix).Translation, Color.White, new Vector2(offset1, offset2 + 0.125f));
-                            particleVerticesOneCamera[s][2] = new VertexPositionColorTexture((AvatarGrandPrix.Particle.smoke_topRightVertex * tempMatrix).Translation, Color.White, new Vector2(offset1 + 0.125f, offset2));
-                            particleVerticesOneCamera[s][3] = new VertexPositionColorTexture((AvatarGrandPrix.Particle.smoke_bottomRightVertex * tempMatrix).Translation, Color.White, new Vector2(offset1 + 0.125f, offset2 + 0.125f));
+                            particleVerticesOneCamera[s][0] = new VertexPositionColorTexture((smoke_topLeftVertex * tempMatrix).Translation, Color.White, new Vector2(offset1, offset2));
+                            particleVerticesOneCamera[s][1] = new VertexPositionColorTexture((smoke_bottomLeftVertex * tempMatrix).Translation, Color.White, new Vector2(offset1, offset2 + 0.125f));
+                            particleVerticesOneCamera[s][2] = new VertexPositionColorTexture((smoke_topRightVertex * tempMatrix).Translation, Color.White, new Vector2(offset1 + 0.125f, offset2));
+                            particleVerticesOneCamera[s][3] = new VertexPositionColorTexture((smoke_bottomRightVertex * tempMatrix).Translation, Color.White, new Vector2(offset1 + 0.125f, offset2 + 0.125f));
                             // Quads are two triangles, 0-1-2 and 2-1-3, so slots 4 and 5 repeat
                             // vertices 2 and 1.
                             particleVerticesOneCamera[s][4] = particleVerticesOneCamera[s][2];
@@ -344,32 +344,32 @@ namespace AvatarGrandPrix
                         break;
                     }
                 case ParticleType.Spark:
-                    Matrix spark_leftWorld;
-                    Matrix spark_rightWorld;
+                    Matrix spark_tailWorld;
+                    Matrix spark_contactWorld;
                     Color sparkColour;
                     float offsetX;
-                    Matrix spark_offsetLeftName;
-                    Matrix spark_offsetRightName;
+                    Matrix spark_tailLeftOffset;
+                    Matrix spark_tailRightOffset;
 
                     movement.Normalize();
 
                     // The far end of the spark trails 0.2 to 0.3 units behind the contact point,
                     // against the normalised movement. A zero movement vector would leave no trail
                     // direction.
-                    spark_leftWorld = carRotations[carIndex] * Matrix.CreateTranslation((position - movement * ((float)(Game1.random.NextDouble() * 0.1) + 0.2f)));
-                    spark_rightWorld = carRotations[carIndex] * Matrix.CreateTranslation(position);
+                    spark_tailWorld = carRotations[carIndex] * Matrix.CreateTranslation((position - movement * ((float)(Game1.random.NextDouble() * 0.1) + 0.2f)));
+                    spark_contactWorld = carRotations[carIndex] * Matrix.CreateTranslation(position);
 
                     // The green channel runs from 128 to 255, giving orange to yellow, and the
                     // alpha is fixed at 96.
                     sparkColour = new Color((byte)255, (byte)(Game1.random.Next(128) + 128), (byte)0, (byte)96);
                     offsetX = (float)(Game1.random.NextDouble() * 0.1 - 0.05);
-                    spark_offsetLeftName = Matrix.CreateTranslation(offsetX - 0.1f, 0.0f, 0.0f);
-                    spark_offsetRightName = Matrix.CreateTranslation(offsetX + 0.1f, 0.0f, 0.0f);
+                    spark_tailLeftOffset = Matrix.CreateTranslation(offsetX - 0.1f, 0.0f, 0.0f);
+                    spark_tailRightOffset = Matrix.CreateTranslation(offsetX + 0.1f, 0.0f, 0.0f);
 
-                    particleVerticesAllCameras[0] = new VertexPositionColorTexture((spark_offsetLeftName * spark_leftWorld).Translation, sparkColour, spark_topLeftUV);
-                    particleVerticesAllCameras[2] = new VertexPositionColorTexture((spark_bottomLeftVertex * spark_rightWorld).Translation, sparkColour, spark_bottomLeftUV);
-                    particleVerticesAllCameras[1] = new VertexPositionColorTexture((spark_offsetRightName * spark_leftWorld).Translation, sparkColour, spark_topRightUV);
-                    particleVerticesAllCameras[3] = new VertexPositionColorTexture((spark_bottomRightVertex * spark_rightWorld).Translation, sparkColour, spark_bottomRightUV);
+                    particleVerticesAllCameras[0] = new VertexPositionColorTexture((spark_tailLeftOffset * spark_tailWorld).Translation, sparkColour, spark_topLeftUV);
+                    particleVerticesAllCameras[2] = new VertexPositionColorTexture((spark_bottomLeftVertex * spark_contactWorld).Translation, sparkColour, spark_bottomLeftUV);
+                    particleVerticesAllCameras[1] = new VertexPositionColorTexture((spark_tailRightOffset * spark_tailWorld).Translation, sparkColour, spark_topRightUV);
+                    particleVerticesAllCameras[3] = new VertexPositionColorTexture((spark_bottomRightVertex * spark_contactWorld).Translation, sparkColour, spark_bottomRightUV);
                     particleVerticesAllCameras[5] = particleVerticesAllCameras[1];
                     particleVerticesAllCameras[4] = particleVerticesAllCameras[2];
 
@@ -388,12 +388,12 @@ namespace AvatarGrandPrix
                     {
                         // A second quad, offset 0.02 down and back, is added so the spark is
                         // visible from more angles across all cameras.
-                        spark_offsetLeftName = Matrix.CreateTranslation(offsetX - 0.1f, -0.02f, -0.02f);
-                        spark_offsetRightName = Matrix.CreateTranslation(offsetX + 0.1f, -0.02f, -0.02f);
-                        particleVerticesAllCameras[6] = new VertexPositionColorTexture((spark_offsetLeftName * spark_leftWorld).Translation, sparkColour, spark_topLeftUV);
-                        particleVerticesAllCameras[7] = new VertexPositionColorTexture((spark_bottomLeftVertex * spark_rightWorld).Translation, sparkColour, spark_bottomLeftUV);
-                        particleVerticesAllCameras[8] = new VertexPositionColorTexture((spark_offsetRightName * spark_leftWorld).Translation, sparkColour, spark_topRightUV);
-                        particleVerticesAllCameras[9] = new VertexPositionColorTexture((spark_bottomRightVertex * spark_rightWorld).Translation, sparkColour, spark_bottomRightUV);
+                        spark_tailLeftOffset = Matrix.CreateTranslation(offsetX - 0.1f, -0.02f, -0.02f);
+                        spark_tailRightOffset = Matrix.CreateTranslation(offsetX + 0.1f, -0.02f, -0.02f);
+                        particleVerticesAllCameras[6] = new VertexPositionColorTexture((spark_tailLeftOffset * spark_tailWorld).Translation, sparkColour, spark_topLeftUV);
+                        particleVerticesAllCameras[7] = new VertexPositionColorTexture((spark_bottomLeftVertex * spark_contactWorld).Translation, sparkColour, spark_bottomLeftUV);
+                        particleVerticesAllCameras[8] = new VertexPositionColorTexture((spark_tailRightOffset * spark_tailWorld).Translation, sparkColour, spark_topRightUV);
+                        particleVerticesAllCameras[9] = new VertexPositionColorTexture((spark_bottomRightVertex * spark_contactWorld).Translation, sparkColour, spark_bottomRightUV);
                         particleVerticesAllCameras[11] = particleVerticesAllCameras[7];
                         particleVerticesAllCameras[10] = particleVerticesAllCameras[8];
 
@@ -422,23 +422,23 @@ namespace AvatarGrandPrix
 
                     break;
                 case ParticleType.Explosion:
-                    Matrix explosion_toEdge;
+                    Matrix explosion_scale;
                     Color explosionColour;
 
                     alpha = 50;
 
                     // A random scale between 0.75 and 1.25 varies each explosion's size. The green
                     // channel is random, so colours range from red to yellow.
-                    explosion_toEdge = Matrix.CreateScale((float)(Game1.random.NextDouble() * 0.5 + 0.75));
+                    explosion_scale = Matrix.CreateScale((float)(Game1.random.NextDouble() * 0.5 + 0.75));
                     explosionColour = new Color((byte)255, (byte)Game1.random.Next(256), (byte)0, (byte)64);
 
                     for (int s = 0; s < Camera.activeCameras; s++)
                     {
                         Matrix matrix = Game1.cameras[s].rotation * Matrix.CreateTranslation(position);
-                        particleVerticesOneCamera[s][0] = new VertexPositionColorTexture((explosion_topLeftVertex * explosion_toEdge * matrix).Translation, explosionColour, explosion_topLeftUV);
-                        particleVerticesOneCamera[s][1] = new VertexPositionColorTexture((explosion_bottomLeftVertex * explosion_toEdge * matrix).Translation, explosionColour, explosion_bottomLeftUV);
-                        particleVerticesOneCamera[s][2] = new VertexPositionColorTexture((explosion_topRightVertex * explosion_toEdge * matrix).Translation, explosionColour, explosion_topRightUV);
-                        particleVerticesOneCamera[s][3] = new VertexPositionColorTexture((explosion_bottomRightVertex * explosion_toEdge * matrix).Translation, explosionColour, explosion_bottomRightUV);
+                        particleVerticesOneCamera[s][0] = new VertexPositionColorTexture((explosion_topLeftVertex * explosion_scale * matrix).Translation, explosionColour, explosion_topLeftUV);
+                        particleVerticesOneCamera[s][1] = new VertexPositionColorTexture((explosion_bottomLeftVertex * explosion_scale * matrix).Translation, explosionColour, explosion_bottomLeftUV);
+                        particleVerticesOneCamera[s][2] = new VertexPositionColorTexture((explosion_topRightVertex * explosion_scale * matrix).Translation, explosionColour, explosion_topRightUV);
+                        particleVerticesOneCamera[s][3] = new VertexPositionColorTexture((explosion_bottomRightVertex * explosion_scale * matrix).Translation, explosionColour, explosion_bottomRightUV);
                         particleVerticesOneCamera[s][4] = particleVerticesOneCamera[s][2];
                         particleVerticesOneCamera[s][5] = particleVerticesOneCamera[s][1];
                     }
@@ -481,23 +481,23 @@ namespace AvatarGrandPrix
 
                     break;
                 case ParticleType.Light:
-                    Matrix light_findPosition;
+                    Matrix light_world;
 
                     tag = 0;
 
                     // Multiplying the translation by the rotation afterwards turns the position
                     // about the world origin, not the quad's centre. So carIndex -1 mirrors the
                     // light through the origin.
-                    light_findPosition = Matrix.CreateTranslation(position);
+                    light_world = Matrix.CreateTranslation(position);
                     if (carIndex == -1)
                     {
-                        light_findPosition *= Matrix.CreateRotationY((float)Math.PI);
+                        light_world *= Matrix.CreateRotationY(MathHelper.Pi);
                     }
 
-                    particleVerticesAllCameras[0] = new VertexPositionColorTexture((AvatarGrandPrix.Particle.light_topLeftVertex * light_findPosition).Translation, Color.White, light_topLeftUV);
-                    particleVerticesAllCameras[2] = new VertexPositionColorTexture((AvatarGrandPrix.Particle.light_bottomLeftVertex * light_findPosition).Translation, Color.White, light_bottomLeftUV);
-                    particleVerticesAllCameras[1] = new VertexPositionColorTexture((AvatarGrandPrix.Particle.light_topRightVertex * light_findPosition).Translation, Color.White, light_topRightUV);
-                    particleVerticesAllCameras[3] = new VertexPositionColorTexture((AvatarGrandPrix.Particle.light_bottomRightVertex * light_findPosition).Translation, Color.White, light_bottomRightUV);
+                    particleVerticesAllCameras[0] = new VertexPositionColorTexture((light_topLeftVertex * light_world).Translation, Color.White, light_topLeftUV);
+                    particleVerticesAllCameras[2] = new VertexPositionColorTexture((light_bottomLeftVertex * light_world).Translation, Color.White, light_bottomLeftUV);
+                    particleVerticesAllCameras[1] = new VertexPositionColorTexture((light_topRightVertex * light_world).Translation, Color.White, light_topRightUV);
+                    particleVerticesAllCameras[3] = new VertexPositionColorTexture((light_bottomRightVertex * light_world).Translation, Color.White, light_bottomRightUV);
                     particleVerticesAllCameras[5] = particleVerticesAllCameras[1];
                     particleVerticesAllCameras[4] = particleVerticesAllCameras[2];
 
@@ -669,7 +669,7 @@ namespace AvatarGrandPrix
                         // The colours are set on the first frame and then refreshed once every 10
                         // frames, when counter % 10 is 8. Each vertex is offset by 6 entries along
                         // the rainbow.
-                        if (age == 1 || Game1.globalAnimationLoopCounter % 10 == 10 - 2)
+                        if (age == 1 || Game1.globalAnimationLoopCounter % 10 == 8)
                         {
                             particleVerticesAllCameras[s].Color = itemBox_Colours[(Game1.globalAnimationLoopCounter + s * 6) % itemBox_Colours.Length];
                         }
@@ -710,10 +710,10 @@ namespace AvatarGrandPrix
                     {
                         // Each corner moves outward along its own camera-facing direction by 0.3
                         // of its offset, so the quad grows about its centre in every view.
-                        explosion_topLeftMove = (AvatarGrandPrix.Particle.explosion_topLeftVertex * Game1.cameras[s].rotation).Translation * 0.3f;
-                        explosion_bottomLeftMove = (AvatarGrandPrix.Particle.explosion_bottomLeftVertex * Game1.cameras[s].rotation).Translation * 0.3f;
-                        explosion_topRightMove = (AvatarGrandPrix.Particle.explosion_topRightVertex * Game1.cameras[s].rotation).Translation * 0.3f;
-                        explosion_bottomRightMove = (AvatarGrandPrix.Particle.explosion_bottomRightVertex * Game1.cameras[s].rotation).Translation * 0.3f;
+                        explosion_topLeftMove = (explosion_topLeftVertex * Game1.cameras[s].rotation).Translation * 0.3f;
+                        explosion_bottomLeftMove = (explosion_bottomLeftVertex * Game1.cameras[s].rotation).Translation * 0.3f;
+                        explosion_topRightMove = (explosion_topRightVertex * Game1.cameras[s].rotation).Translation * 0.3f;
+                        explosion_bottomRightMove = (explosion_bottomRightVertex * Game1.cameras[s].rotation).Translation * 0.3f;
 
                         particleVerticesOneCamera[s][0].Position += explosion_topLeftMove;
                         particleVerticesOneCamera[s][1].Position += explosion_bottomLeftMove;
@@ -817,7 +817,7 @@ namespace AvatarGrandPrix
                 case ParticleType.Rocket:
                     Matrix rocketRotation;
                     float rocket_height1;
-                    float rocket_height2;
+                    float rocket_edgeAllowance;
                     float rocket_height3;
 
                     // An on-track rocket follows the track surface, using a shared helper car for
@@ -849,10 +849,10 @@ namespace AvatarGrandPrix
                                 // edge value. That value is blended between this quad's edge and
                                 // the next by progress through the quad, using the side the rocket
                                 // is on.
-                                rocket_height2 = ((Game1.inactiveParticleCar.onRightSideOfTrack ? TrackConstants.trackCollision[Race.track][tag + 5] : TrackConstants.trackCollision[Race.track][tag + 6]) * (1 - Game1.inactiveParticleCar.percentageThroughQuad) + (Game1.inactiveParticleCar.onRightSideOfTrack ? TrackConstants.trackCollision[Race.track][tag + 12] : TrackConstants.trackCollision[Race.track][tag + 13]) * Game1.inactiveParticleCar.percentageThroughQuad);
+                                rocket_edgeAllowance = ((Game1.inactiveParticleCar.onRightSideOfTrack ? TrackConstants.trackCollision[Race.track][tag + 5] : TrackConstants.trackCollision[Race.track][tag + 6]) * (1 - Game1.inactiveParticleCar.percentageThroughQuad) + (Game1.inactiveParticleCar.onRightSideOfTrack ? TrackConstants.trackCollision[Race.track][tag + 12] : TrackConstants.trackCollision[Race.track][tag + 13]) * Game1.inactiveParticleCar.percentageThroughQuad);
 
                                 // Beyond the edge, the step is undone and tag becomes -1.
-                                if (Game1.inactiveParticleCar.distanceFromCentre > TrackConstants.trackRadius[Race.track] + rocket_height2)
+                                if (Game1.inactiveParticleCar.distanceFromCentre > TrackConstants.trackRadius[Race.track] + rocket_edgeAllowance)
                                 {
                                     position += (rocketMovementBackwards * rocketHeightTestBackwards * rocketRotation).Translation;
                                     tag = -1;
@@ -893,7 +893,7 @@ namespace AvatarGrandPrix
 
                     break;
                 case ParticleType.Shield:
-                    float zToScale;
+                    float shieldScale;
                     float blowOutAmount;
 
                     // Tag 0 keeps the shield floating over the car. Tags 1 to 24 slide it to the
@@ -903,12 +903,12 @@ namespace AvatarGrandPrix
                     {
                         position = Game1.cars[carIndex].carModel.getRelativePosition(0, (float)(Math.Sin(MathHelper.ToRadians(Game1.globalAnimationLoopCounter * 4)) * 0.01) + 0.125f, 0.1f);
 
-                        zToScale = 1;
+                        shieldScale = 1;
                     }
                     else if (tag == 25)
                     {
                         position = Game1.cars[carIndex].carModel.world.Translation;
-                        zToScale = 4.5f;
+                        shieldScale = 4.5f;
                         tag2++;
                     }
                     else
@@ -918,7 +918,7 @@ namespace AvatarGrandPrix
                         position = Game1.cars[carIndex].carModel.getRelativePosition(0, (float)(Math.Sin(MathHelper.ToRadians(Game1.globalAnimationLoopCounter * 4)) * 0.01) + 0.125f, 0.1f) * ((25 - tag) / 25f) + Game1.cars[carIndex].carModel.world.Translation * (tag / 25f);
 
                         // For example, tag 10 gives a scale of 10/25 * 3.5 + 1 = 2.4.
-                        zToScale = tag / 25f * 3.5f + 1f;
+                        shieldScale = tag / 25f * 3.5f + 1f;
                     }
 
                     // The expanded shield lasts 600 frames, then blows apart over 50 frames and
@@ -950,11 +950,11 @@ namespace AvatarGrandPrix
                         }
                         else if (blowOutAmount == 0)
                         {
-                            particleVerticesAllCameras[s].Position = (Matrix.CreateTranslation(shieldVertices[s].Position * zToScale) * itemBox_Rotation[(Game1.globalAnimationLoopCounter / 2) % itemBox_Rotation.Length]).Translation + position;
+                            particleVerticesAllCameras[s].Position = (Matrix.CreateTranslation(shieldVertices[s].Position * shieldScale) * itemBox_Rotation[(Game1.globalAnimationLoopCounter / 2) % itemBox_Rotation.Length]).Translation + position;
                         }
                         else
                         {
-                            particleVerticesAllCameras[s].Position = (Matrix.CreateTranslation((shieldVertices[s].Position + shieldTriangleExpand[s / 3] * blowOutAmount) * zToScale) * itemBox_Rotation[(Game1.globalAnimationLoopCounter / 2) % itemBox_Rotation.Length]).Translation + position;
+                            particleVerticesAllCameras[s].Position = (Matrix.CreateTranslation((shieldVertices[s].Position + shieldTriangleExpand[s / 3] * blowOutAmount) * shieldScale) * itemBox_Rotation[(Game1.globalAnimationLoopCounter / 2) % itemBox_Rotation.Length]).Translation + position;
                         }
                         // The shield colour cycles along the rainbow, shifting by one entry every
                         // 10 vertices.
@@ -991,10 +991,10 @@ namespace AvatarGrandPrix
                     {
                         Matrix world = Game1.cameras[lightning_z].rotation * Matrix.CreateTranslation(position);
 
-                        particleVerticesOneCamera[lightning_z][0].Position = (AvatarGrandPrix.Particle.lightning_topLeftVertex * world).Translation;
-                        particleVerticesOneCamera[lightning_z][1].Position = (AvatarGrandPrix.Particle.lightning_bottomLeftVertex * world).Translation;
-                        particleVerticesOneCamera[lightning_z][2].Position = (AvatarGrandPrix.Particle.lightning_topRightVertex * world).Translation;
-                        particleVerticesOneCamera[lightning_z][3].Position = (AvatarGrandPrix.Particle.lightning_bottomRightVertex * world).Translation;
+                        particleVerticesOneCamera[lightning_z][0].Position = (lightning_topLeftVertex * world).Translation;
+                        particleVerticesOneCamera[lightning_z][1].Position = (lightning_bottomLeftVertex * world).Translation;
+                        particleVerticesOneCamera[lightning_z][2].Position = (lightning_topRightVertex * world).Translation;
+                        particleVerticesOneCamera[lightning_z][3].Position = (lightning_bottomRightVertex * world).Translation;
                         particleVerticesOneCamera[lightning_z][4] = particleVerticesOneCamera[lightning_z][2];
                         particleVerticesOneCamera[lightning_z][5] = particleVerticesOneCamera[lightning_z][1];
 

@@ -23,7 +23,6 @@ namespace AvatarGrandPrix
         int totalActiveParticles = 0;
 
         BasicEffect effect;
-        VertexDeclaration vertexDeclaration;
         VertexBuffer particlesVertexBuffer1, particlesVertexBuffer2;  // use two different buffers
         VertexPositionColorTexture[] particlesVertices = new VertexPositionColorTexture[maxParticleVertices];
         /// <summary>
@@ -34,7 +33,6 @@ namespace AvatarGrandPrix
         short totalVerticesOneCamera = 0;
         bool usingBuffer1 = true;  // which buffer is being used
 
-        static Thread mainProgramThread = Thread.CurrentThread;
         static Thread updateParticleThread;
         bool particleUpdateRequired = false;
         public object threadLock;  // prevents bad stuff from happening if this object is manipulated at the same time in different threads
@@ -52,7 +50,6 @@ namespace AvatarGrandPrix
             effect.VertexColorEnabled = true;
             effect.TextureEnabled = true;
             effect.Texture = game.Content.Load<Texture2D>(@"models\particles");
-            vertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
             particlesVertexBuffer1 = new VertexBuffer(game.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, maxParticleVertices, BufferUsage.WriteOnly);
             particlesVertexBuffer2 = new VertexBuffer(game.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, maxParticleVertices, BufferUsage.WriteOnly);
 
@@ -148,10 +145,10 @@ namespace AvatarGrandPrix
                 {
                     if (particles[nextParticleIndex].active)
                     {
-                        // Skip particles whose particlePriority is 0, at most one full lap of the
-                        // pool. If every slot is active with priority 0, the search stops on one
+                        // Skip particles whose particlePriority is High, at most one full lap of the
+                        // pool. If every slot is active with priority High, the search stops on one
                         // of them and that particle is overwritten.
-                        for (int i = 0; particles[nextParticleIndex].particlePriority == 0 && i < maxParticles; i++)
+                        for (int i = 0; particles[nextParticleIndex].particlePriority == Particle.ParticlePriority.High && i < maxParticles; i++)
                             nextParticleIndex = (nextParticleIndex + 1) % maxParticles;
 
                         // Reusing a live slot: its vertices come off the per-camera totals before
@@ -265,7 +262,7 @@ namespace AvatarGrandPrix
             {
                 game.GraphicsDevice.Viewport = Camera.getViewport(cameraNum, false);
                 effect.View = Game1.cameras[cameraNum].view;
-                // totalVerticesAllCameras / 3: each triangle takes three vertices from the list.
+                // verticesAllCameras / 3: each triangle takes three vertices from the list.
                 for (int pass = 0; pass < effect.CurrentTechnique.Passes.Count; pass++)
                 {
                     effect.CurrentTechnique.Passes[pass].Apply();

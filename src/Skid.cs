@@ -12,10 +12,8 @@ namespace AvatarGrandPrix
         //Things you need for AT LEAST one set of skidmarks (each car has it's own set)
         public bool active;
         int maxSkidPrimitives = 10000;
-        VertexDeclaration vertexDeclaration;
         VertexPositionColor[] skidVertices;
         VertexBuffer skidVertexBuffer;
-        short[] skidPrimitives;
         BasicEffect effect;
         int camera;
         /// <summary>
@@ -38,7 +36,6 @@ namespace AvatarGrandPrix
         this.camera = camera;
 
             skidVertices = new VertexPositionColor[maxSkidPrimitives * 3];
-            skidPrimitives = new short[maxSkidPrimitives * 3];
 
         effect = new BasicEffect(game.GraphicsDevice);
         // All marks take their colour from DiffuseColor and Alpha, not from the vertex colour.
@@ -51,7 +48,6 @@ namespace AvatarGrandPrix
         reset();
 
         // Go create a vertex buffer
-        vertexDeclaration = VertexPositionColor.VertexDeclaration;
         skidVertexBuffer = new VertexBuffer(game.GraphicsDevice, VertexPositionColor.VertexDeclaration, maxSkidPrimitives*3, BufferUsage.WriteOnly);
     }
 
@@ -81,16 +77,16 @@ namespace AvatarGrandPrix
 
                 // Each step adds a quad between the new edge (vertex1, vertex2) and the previous
                 // edge (p1, p2) as two triangles, six vertices in all.
-                skidVertices[nextIndex++] = new VertexPositionColor(new Vector3(vertex1.X, vertex1.Y, vertex1.Z), skidColour);
-                skidVertices[nextIndex++] = new VertexPositionColor(new Vector3(vertex2.X, vertex2.Y, vertex2.Z), skidColour);
-                skidVertices[nextIndex++] = new VertexPositionColor(new Vector3(p1.X, p1.Y, p1.Z), skidColour);
-                skidVertices[nextIndex++] = new VertexPositionColor(new Vector3(vertex2.X, vertex2.Y, vertex2.Z), skidColour);
-                skidVertices[nextIndex++] = new VertexPositionColor(new Vector3(p2.X, p2.Y, p2.Z), skidColour);
-                skidVertices[nextIndex++] = new VertexPositionColor(new Vector3(p1.X, p1.Y, p1.Z), skidColour);
+                skidVertices[nextIndex++] = new VertexPositionColor(vertex1, skidColour);
+                skidVertices[nextIndex++] = new VertexPositionColor(vertex2, skidColour);
+                skidVertices[nextIndex++] = new VertexPositionColor(p1, skidColour);
+                skidVertices[nextIndex++] = new VertexPositionColor(vertex2, skidColour);
+                skidVertices[nextIndex++] = new VertexPositionColor(p2, skidColour);
+                skidVertices[nextIndex++] = new VertexPositionColor(p1, skidColour);
 
                 // Each quad adds two triangles. Once the count reaches maxSkidPrimitives it stays
                 // there, so the whole ring is drawn after the buffer first fills.
-                totalPrimitives = (int)MathHelper.Clamp(totalPrimitives + 2, 0, maxSkidPrimitives);
+                totalPrimitives = MathHelper.Clamp(totalPrimitives + 2, 0, maxSkidPrimitives);
                 // The buffer holds maxSkidPrimitives * 3 vertices and each call writes six, so
                 // nextIndex wraps back to 0 and the oldest marks are overwritten. For example,
                 // with 10000 primitives the ring holds 30000 vertices, which is 5000 quads.
@@ -121,7 +117,7 @@ namespace AvatarGrandPrix
 
         public override void Draw(GameTime gameTime)
         {
-            if (!active || ((Game1.gameState != 0) && (Game1.gameState != 3)) || totalPrimitives == 0)
+            if (!active || (Game1.gameState != GameState.Intro && Game1.gameState != GameState.Race) || totalPrimitives == 0)
             {
                 return;
             } else
