@@ -151,23 +151,23 @@ namespace AvatarGrandPrix
 
                     // A blend factor from 0 to 1 over counter 20 to 60, used to slide the badge
                     // from its corner toward a centred spot.
-                    float partyHornPositionAmount = Math.Min((cars[i].endOfRaceCounter - 20f) / 40f, 1f);
+                    float badgeSlideAmount = Math.Min((cars[i].endOfRaceCounter - 20f) / 40f, 1f);
 
                     //move finished position
                     if (Camera.activeCameras == 1 || (Camera.activeCameras == 2 && mainStorage.gameSaveData.verticalSplitScreen))
                     {
-                        raceFinishedPositionX = (int)(raceFinishedPositionX * (1f - partyHornPositionAmount) + middleX * partyHornPositionAmount);
-                        raceFinishedPositionY = (int)(raceFinishedPositionY * (1f - partyHornPositionAmount) + (topY + 138) * partyHornPositionAmount);
+                        raceFinishedPositionX = (int)(raceFinishedPositionX * (1f - badgeSlideAmount) + middleX * badgeSlideAmount);
+                        raceFinishedPositionY = (int)(raceFinishedPositionY * (1f - badgeSlideAmount) + (topY + 138) * badgeSlideAmount);
                     }
                     else if (Camera.activeCameras == 2)
                     {
-                        raceFinishedPositionX = (int)(raceFinishedPositionX * (1f - partyHornPositionAmount) + (leftX + 200) * partyHornPositionAmount);
-                        raceFinishedPositionY = (int)(raceFinishedPositionY * (1f - partyHornPositionAmount) + middleY * partyHornPositionAmount);
+                        raceFinishedPositionX = (int)(raceFinishedPositionX * (1f - badgeSlideAmount) + (leftX + 200) * badgeSlideAmount);
+                        raceFinishedPositionY = (int)(raceFinishedPositionY * (1f - badgeSlideAmount) + middleY * badgeSlideAmount);
                     }
                     else
                     {
-                        raceFinishedPositionX = (int)(raceFinishedPositionX * (1f - partyHornPositionAmount) + (leftX + 115) * partyHornPositionAmount);
-                        raceFinishedPositionY = (int)(raceFinishedPositionY * (1f - partyHornPositionAmount) + middleY * partyHornPositionAmount);
+                        raceFinishedPositionX = (int)(raceFinishedPositionX * (1f - badgeSlideAmount) + (leftX + 115) * badgeSlideAmount);
+                        raceFinishedPositionY = (int)(raceFinishedPositionY * (1f - badgeSlideAmount) + middleY * badgeSlideAmount);
                     }
 
                     // With more than three laps, only the total is listed (loop 3). Otherwise laps
@@ -361,7 +361,7 @@ namespace AvatarGrandPrix
                 if (Tournament.tournamentType != Tournament.TournamentType.TestDrive && cars[i].inRaceMessageCounter <= 312)
                 {
                     int maxWidth;
-                    byte spriteFont = 1;
+                    byte messageFontSize = 1;
                     int inRaceMessageWidth = 0;
 
                     // Messages may span 512 pixels each side of centre in full-width views, and
@@ -383,7 +383,7 @@ namespace AvatarGrandPrix
                     if (inRaceMessageWidth > maxWidth)
                     {
                         inRaceMessageWidth = (int)(Text.smallFont.MeasureString(cars[i].inRaceMessage).X / 2) + 42;
-                        spriteFont = 0;
+                        messageFontSize = 0;
                     }
 
                     byte messageAlpha;
@@ -456,7 +456,7 @@ namespace AvatarGrandPrix
                         messageAlpha = (byte)MathHelper.Clamp(1424 - cars[i].inRaceMessageCounter * 8, 0, 255);
                     }
 
-                    Text.drawText(cars[i].inRaceMessage, spriteFont, middleX - extendedBoxWidth + 76, playerBoxY + 49 - (int)(spriteFont == 1 ? Text.mediumFont.MeasureString(cars[i].inRaceMessage).Y / 2 : Text.smallFont.MeasureString(cars[i].inRaceMessage).Y / 2), new Color(carColours[i].R, carColours[i].G, carColours[i].B, messageAlpha), new Color((byte)0, (byte)0, (byte)0, messageAlpha));
+                    Text.drawText(cars[i].inRaceMessage, messageFontSize, middleX - extendedBoxWidth + 76, playerBoxY + 49 - (int)(messageFontSize == 1 ? Text.mediumFont.MeasureString(cars[i].inRaceMessage).Y / 2 : Text.smallFont.MeasureString(cars[i].inRaceMessage).Y / 2), new Color(carColours[i].R, carColours[i].G, carColours[i].B, messageAlpha), new Color((byte)0, (byte)0, (byte)0, messageAlpha));
                 }
 
                 //draw power up information

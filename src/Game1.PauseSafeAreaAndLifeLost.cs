@@ -99,37 +99,37 @@ namespace AvatarGrandPrix {
 				spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(0, 0, 0, 224));
 
 			if (paused >= 0 && paused < 4) {
-				int sw;
+				int boxCentreX;
 				// The pause box is centred on the pausing player's viewport. One full screen, or
 				// two horizontal halves, share the horizontal centre 640.
 				if (Camera.activeCameras == 1 || (Camera.activeCameras == 2 && !mainStorage.gameSaveData.verticalSplitScreen))
-					sw = 640;
+					boxCentreX = 640;
 				else if (paused % 2 == 0)
-					sw = 320 + mainStorage.gameSaveData.horizontalCutOff / 2;
+					boxCentreX = 320 + mainStorage.gameSaveData.horizontalCutOff / 2;
 				else
-					sw = 960 - mainStorage.gameSaveData.horizontalCutOff / 2;
+					boxCentreX = 960 - mainStorage.gameSaveData.horizontalCutOff / 2;
 
-				int sh;
+				int boxCentreY;
 				if (Camera.activeCameras == 1 || (Camera.activeCameras == 2 && mainStorage.gameSaveData.verticalSplitScreen))
-					sh = 360;
+					boxCentreY = 360;
 				else if ((Camera.activeCameras == 2 && paused == 0) || (Camera.activeCameras > 2 && paused / 2 == 0))
-					sh = 180 + mainStorage.gameSaveData.verticalCutOff / 2;
+					boxCentreY = 180 + mainStorage.gameSaveData.verticalCutOff / 2;
 				else
-					sh = 540 - mainStorage.gameSaveData.verticalCutOff / 2;
+					boxCentreY = 540 - mainStorage.gameSaveData.verticalCutOff / 2;
 
 				// The guide sprite sheet has 80-pixel frames, and the controller index plus one
 				// chooses the frame.
-				spriteBatch.Draw(guideButtonImage, new Vector2(sw - 220, sh - 140), new Rectangle((Input.playerControllers[paused] + 1) * 80, 0, 80, 80), Color.White);
+				spriteBatch.Draw(guideButtonImage, new Vector2(boxCentreX - 220, boxCentreY - 140), new Rectangle((Input.playerControllers[paused] + 1) * 80, 0, 80, 80), Color.White);
 
 				// controller disconnected
 				if (!GamePad.GetState(Input.intToPlayerIndex(Input.playerControllers[paused])).IsConnected)
-					Text.drawText("Controller Disconnected!", 0, sw, sh + 120, Color.Red, Color.Black);
-				Text.drawText("PAUSED", 1, sw, sh - 100, carColours[paused], Color.Black);
-				spriteBatch.Draw(Input.getGamerPicture(paused), new Vector2(sw + 140, sh - 140), Color.White);
+					Text.drawText("Controller Disconnected!", 0, boxCentreX, boxCentreY + 120, Color.Red, Color.Black);
+				Text.drawText("PAUSED", 1, boxCentreX, boxCentreY - 100, carColours[paused], Color.Black);
+				spriteBatch.Draw(Input.getGamerPicture(paused), new Vector2(boxCentreX + 140, boxCentreY - 140), Color.White);
 
-				Text.drawText("Resume Race", 1, sw, sh - 20, pausedMenuOption == 0 ? lightCarColours[paused] : Color.White, Color.Black, pausedMenuOption == 0 ? getScale(animationLoopCounter2) : 1);
-				Text.drawText("Return to Main Menu", 1, sw, sh + 30, pausedMenuOption == 1 ? lightCarColours[paused] : Color.White, Color.Black, pausedMenuOption == 1 ? getScale(animationLoopCounter2) : 1);
-				Text.drawText("Quit Game", 1, sw, sh + 80, pausedMenuOption == 2 ? lightCarColours[paused] : Color.White, Color.Black, pausedMenuOption == 2 ? getScale(animationLoopCounter2) : 1);
+				Text.drawText("Resume Race", 1, boxCentreX, boxCentreY - 20, pausedMenuOption == 0 ? lightCarColours[paused] : Color.White, Color.Black, pausedMenuOption == 0 ? getScale(animationLoopCounter2) : 1);
+				Text.drawText("Return to Main Menu", 1, boxCentreX, boxCentreY + 30, pausedMenuOption == 1 ? lightCarColours[paused] : Color.White, Color.Black, pausedMenuOption == 1 ? getScale(animationLoopCounter2) : 1);
+				Text.drawText("Quit Game", 1, boxCentreX, boxCentreY + 80, pausedMenuOption == 2 ? lightCarColours[paused] : Color.White, Color.Black, pausedMenuOption == 2 ? getScale(animationLoopCounter2) : 1);
 			}
 		}
 
@@ -183,11 +183,11 @@ namespace AvatarGrandPrix {
 			}
 
 			if (Input.stateStart(true) || Input.stateA(true)) {
-				// On first run, confirming goes to game state 0 and clears the flag; otherwise it
+				// On first run, confirming goes to the intro and clears the flag; otherwise it
 				// returns to the options menu. It saves in both cases.
 				if (mainStorage.gameSaveData.firstRun) {
 					animationLoopCounter = 0;
-					gameState = 0;
+					gameState = GameState.Intro;
 					mainStorage.gameSaveData.firstRun = false;
 				} else {
 					goToOptionsMenu();
@@ -262,18 +262,18 @@ namespace AvatarGrandPrix {
 		static void adjustMusicVolume(bool increase) {
 			// Volumes stay between 0 and 100. The options are still flagged as changed and
 			// reapplied even when the value is already at a limit.
-			if (mainStorage.gameSaveData.musicVolume < 100 && increase == true)
+			if (mainStorage.gameSaveData.musicVolume < 100 && increase)
 				mainStorage.gameSaveData.musicVolume++;
-			else if (mainStorage.gameSaveData.musicVolume > 0 && increase == false)
+			else if (mainStorage.gameSaveData.musicVolume > 0 && !increase)
 				mainStorage.gameSaveData.musicVolume--;
 			optionsChanged = true;
 			Audio.setMediaPlayerVolume();
 		}
 
 		static void adjustSoundEffectVolume(bool increase) {
-			if (mainStorage.gameSaveData.soundEffectVolume < 100 && increase == true)
+			if (mainStorage.gameSaveData.soundEffectVolume < 100 && increase)
 				mainStorage.gameSaveData.soundEffectVolume++;
-			else if (mainStorage.gameSaveData.soundEffectVolume > 0 && increase == false)
+			else if (mainStorage.gameSaveData.soundEffectVolume > 0 && !increase)
 				mainStorage.gameSaveData.soundEffectVolume--;
 			optionsChanged = true;
 			Audio.setSoundEffectVolume();
@@ -327,35 +327,35 @@ namespace AvatarGrandPrix {
 		static void drawLifeLost() {
 			spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(Color.Black, (byte)64));
 			Text.drawText("Lives:", 2, 590, 360, Color.White, Color.Black);
-			int vpos;
+			int previousLivesY;
 			if (animationLoopCounter < 50)
-				vpos = 360;
+				previousLivesY = 360;
 			else if (animationLoopCounter > 100)
-				vpos = 1000;
+				previousLivesY = 1000;
 			else
-				vpos = (int)(Math.Sin((animationLoopCounter - 50) * 0.03141593f) * 560) + 360;
-			int vposOld;
+				previousLivesY = (int)(Math.Sin((animationLoopCounter - 50) * 0.03141593f) * 560) + 360;
+			int remainingLivesY;
 			if (animationLoopCounter < 100)
-				vposOld = -1000;
+				remainingLivesY = -1000;
 			else if (animationLoopCounter > 150)
-				vposOld = 360;
+				remainingLivesY = 360;
 			else
-				vposOld = (int)(Math.Sin((animationLoopCounter - 100) * 0.03141593f) * 560) - 200;
-			Text.drawText((Tournament.TTLives + 1).ToString(), 2, 774, vpos, Color.White, Color.Black);
-			Text.drawText(Tournament.TTLives.ToString(), 2, 774, vposOld, Color.White, Color.Black);
+				remainingLivesY = (int)(Math.Sin((animationLoopCounter - 100) * 0.03141593f) * 560) - 200;
+			Text.drawText((Tournament.TTLives + 1).ToString(), 2, 774, previousLivesY, Color.White, Color.Black);
+			Text.drawText(Tournament.TTLives.ToString(), 2, 774, remainingLivesY, Color.White, Color.Black);
 
 			if (Tournament.TTLives == 0 && animationLoopCounter > 150) {
-				int xposn;
+				int gameOverSlide;
 				if (animationLoopCounter > 200) {
-					xposn = 900;
+					gameOverSlide = 900;
 				} else {
-					xposn = (int)(Math.Sin((animationLoopCounter - 150) * 0.03141593f) * 900);
+					gameOverSlide = (int)(Math.Sin((animationLoopCounter - 150) * 0.03141593f) * 900);
 				}
 				// The -999099 and -1000899 offsets move the draw position relative to the -999999
 				// value used elsewhere in drawTVSafeArea: one line slides in from one side and the
 				// other from the opposite side, by up to 900 pixels.
-				Text.drawText("Game Over", 1, -999099 - xposn, 100, Color.White);
-				Text.drawText("Game Over", 1, -1000899 + xposn, 620 - (int)Text.mediumFont.MeasureString("Game Over").Y, Color.White);
+				Text.drawText("Game Over", 1, -999099 - gameOverSlide, 100, Color.White);
+				Text.drawText("Game Over", 1, -1000899 + gameOverSlide, 620 - (int)Text.mediumFont.MeasureString("Game Over").Y, Color.White);
 			}
 
 			if (animationLoopCounter > 350) {

@@ -28,12 +28,12 @@ namespace AvatarGrandPrix
 
             if (includeHours)
             {
-                hours = Convert.ToInt64(time / (3600 * 1000));
+                hours = time / (3600 * 1000);
                 minutes = Convert.ToInt16((time / (60 * 1000)) % 60);
             }
             else
             {
-                minutes = Convert.ToInt64(time / (60 * 1000));
+                minutes = time / (60 * 1000);
             }
 
             return (includeHours ? hours.ToString("0") + ":" + minutes.ToString("00") : minutes.ToString("0")) + ":" + seconds.ToString("00") + (includeHours ? "" : "." + milliseconds.ToString("000"));
@@ -406,11 +406,11 @@ namespace AvatarGrandPrix
                         Race.track++;
                     }
 
-                    // After the eighth track the podium shows the last track, so the index is
+                    // After the last track the podium shows that track, so the index is
                     // pulled back into range.
-                    if (Race.track == 8)
+                    if (Race.track == TrackConstants.totalTracks)
                     {
-                        Race.track = 7;
+                        Race.track = TrackConstants.totalTracks - 1;
                         goToPodium();
                     }
                     else
@@ -459,9 +459,9 @@ namespace AvatarGrandPrix
 
             // 50.92958 is 160/π, so the sine of f/50.93 reaches its peak at frame 80 and returns
             // to zero at 160. This slides the rows in and then out again.
-            int sin1 = SW - (int)(Math.Abs(Math.Sin(Math.Min(animationLoopCounter, 240) / 50.92958f)) * 1280);
-            int sin2 = (int)(Math.Abs(Math.Sin(Math.Min(Math.Max(animationLoopCounter - 360, 0), 80) / 50.92958f)) * 1280);
-            int sin3 = SW - (int)(Math.Abs(Math.Sin(Math.Min(Math.Max(animationLoopCounter - 350, 0), 80) / 50.92958f)) * 1280);
+            int sin1 = SW - (int)(Math.Abs(Math.Sin(Math.Min(animationLoopCounter, 240) / 50.92958f)) * SW);
+            int sin2 = (int)(Math.Abs(Math.Sin(Math.Min(Math.Max(animationLoopCounter - 360, 0), 80) / 50.92958f)) * SW);
+            int sin3 = SW - (int)(Math.Abs(Math.Sin(Math.Min(Math.Max(animationLoopCounter - 350, 0), 80) / 50.92958f)) * SW);
 
             for (int i = 0; i < Car.activeCars; i++)
             {
@@ -736,7 +736,7 @@ namespace AvatarGrandPrix
             spriteBatch.Draw(gameLogoFlag, new Vector2(640, ((float)(Math.Sin(MathHelper.ToRadians(MathHelper.Clamp(animationLoopCounter - 920, 0, 90))) * 648) - 320) * zoom + 72), null, Color.White, 0f, new Vector2(342, 248), zoom, SpriteEffects.None, 0f);
             spriteBatch.Draw(gameLogoAvatar, new Vector2(640, ((float)(Math.Sin(MathHelper.ToRadians(MathHelper.Clamp((animationLoopCounter - 980) * 2, 0, 90))) * 186) - 129) * zoom + 72), null, Color.White, 0f, new Vector2(206, 57), zoom, SpriteEffects.None, 0f);
             spriteBatch.Draw(gameLogoGrand, new Vector2((float)(Math.Sin(MathHelper.ToRadians(MathHelper.Clamp((animationLoopCounter - 980) * 2, 0, 90))) * 995) - 355, zoom * 232 + 72), null, Color.White, 0f, new Vector2(355, 116), zoom, SpriteEffects.None, 0f);
-            spriteBatch.Draw(gameLogoPrix, new Vector2(1280 - (float)(Math.Sin(MathHelper.ToRadians(MathHelper.Clamp((animationLoopCounter - 980) * 2, 0, 90))) * 893) + 253, zoom * 433 + 72), null, Color.White, 0f, new Vector2(253, 109), zoom, SpriteEffects.None, 0f);
+            spriteBatch.Draw(gameLogoPrix, new Vector2(SW - (float)(Math.Sin(MathHelper.ToRadians(MathHelper.Clamp((animationLoopCounter - 980) * 2, 0, 90))) * 893) + 253, zoom * 433 + 72), null, Color.White, 0f, new Vector2(253, 109), zoom, SpriteEffects.None, 0f);
         }
 
         private void drawPowerUpEffects()

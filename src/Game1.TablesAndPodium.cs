@@ -96,17 +96,17 @@ namespace AvatarGrandPrix
 
         ///BEGIN GAME WORLD MODELS///
 
-        public static GameModel[] trackModels = new GameModel[8]; //track models for each track
-        public static GameModel[] trackModelSkies = new GameModel[8]; //track sky models for each track
-        public static GameModel[] trackModelShadows = new GameModel[8]; //track shadow models for each track
+        public static GameModel[] trackModels = new GameModel[TrackConstants.totalTracks]; //track models for each track
+        public static GameModel[] trackModelSkies = new GameModel[TrackConstants.totalTracks]; //track sky models for each track
+        public static GameModel[] trackModelShadows = new GameModel[TrackConstants.totalTracks]; //track shadow models for each track
         public static Car[] cars = new Car[8]; //kart racers
 
         ///END GAME WORLD MODELS///
 
         ///BEGIN MAP RELATED TEXTURES///
 
-        public static Texture2D[] raceMaps = new Texture2D[8]; //map textures based on each track's outline
-        private static Texture2D[] overheadTrackImages = new Texture2D[8]; //overhead track images for displaying in the menu
+        public static Texture2D[] raceMaps = new Texture2D[TrackConstants.totalTracks]; //map textures based on each track's outline
+        private static Texture2D[] overheadTrackImages = new Texture2D[TrackConstants.totalTracks]; //overhead track images for displaying in the menu
 
         ///END MAP RELATED TEXTURES///
 
@@ -211,7 +211,7 @@ namespace AvatarGrandPrix
                 for (int a = 0; a < 8; a++)
                 {
                     // A time trial has a single racer, so only car 0 is shown.
-                    cars[a].avatar.active = a == 0 ? true : false;
+                    cars[a].avatar.active = a == 0;
                 }
                 cars[0].avatar.avatarWorldTranslation = new Vector3(0f, 0.316f, 1.03f);
                 cars[0].avatar.pitch = 0f;
@@ -446,13 +446,13 @@ namespace AvatarGrandPrix
                 {
                     // 0, 1 or 2 for the slots after the title. For example, frame 400 gives (400 -
                     // 180) / 180 = 1, which is 2nd place.
-                    int przn = (int)(animationLoopCounter2 % 720 - 180) / 180;
+                    int place = (int)(animationLoopCounter2 % 720 - 180) / 180;
                     // Racer indices 0-3 are the player slots. An index of 4 or more, or a slot
                     // with no controller, is shown by its CPU colour name instead of a gamer tag.
-                    textString = (przn == 0 ? "1st" : przn == 1 ? "2nd" : "3rd")
-                        + " - " + (orderedRacers[przn] >= 4 || Input.playerControllers[orderedRacers[przn]] == -1 ? CPUCarColours[orderedRacers[przn]] : Input.getGamerTag(orderedRacers[przn]))
-                            + " - " + Tournament.tournamentPoints[orderedRacers[przn]] + " Points";
-                    Text.drawText(textString, (byte)1, -999999, 513, new Color(racePositionColours[przn], alpha), new Color(Color.Black, alpha));
+                    textString = (place == 0 ? "1st" : place == 1 ? "2nd" : "3rd")
+                        + " - " + (orderedRacers[place] >= 4 || Input.playerControllers[orderedRacers[place]] == -1 ? CPUCarColours[orderedRacers[place]] : Input.getGamerTag(orderedRacers[place]))
+                            + " - " + Tournament.tournamentPoints[orderedRacers[place]] + " Points";
+                    Text.drawText(textString, (byte)1, -999999, 513, new Color(racePositionColours[place], alpha), new Color(Color.Black, alpha));
                 }
             }
             else
