@@ -249,7 +249,7 @@ namespace AvatarGrandPrix
             // minus the grid slot along Z instead.
             lastX = ((gridPosition % 2) == 0 ? -0.3f : 0.3f) * Race.reverseMode;
             lastY = 0;
-            lastZ = (float)((Race.reverseMode == 1) ? (8.2f - gridPosition) : (gridPosition - 0.2f));
+            lastZ = (Race.reverseMode == 1) ? (8.2f - gridPosition) : (gridPosition - 0.2f);
 
             flyingThroughAirHeight = 0;
             flyingThroughAirRoll = 0;
@@ -316,21 +316,21 @@ namespace AvatarGrandPrix
             {
                 CPURevving[c] = 0;
             }
-            for (int c1 = Game1.random.Next(15, 20), c2 = 0; c2 < c1; c2++)
+            for (int peakCount = Game1.random.Next(15, 20), c2 = 0; c2 < peakCount; c2++)
             {
                 // The peak height is between 0.625 and 1.25. For example 1.0 rises over 10 frames
-                // before c3 and falls over 20 after.
-                float maxNum = (float)(Game1.random.NextDouble() * (1 - 0.375f)) + 1 - 0.375f;
-                // c3 is at least 50 and the falls end before maxRevs, so each peak fits inside the
+                // before peakFrame and falls over 20 after.
+                float peakHeight = (float)(Game1.random.NextDouble() * (1 - 0.375f)) + 1 - 0.375f;
+                // peakFrame is at least 50 and the falls end before maxRevs, so each peak fits inside the
                 // 300-entry array.
-                int c3 = Game1.random.Next(50, maxRevs - 20);
-                for (int c = c3 - (int)(maxNum * 10); c < c3; c++)
+                int peakFrame = Game1.random.Next(50, maxRevs - 20);
+                for (int c = peakFrame - (int)(peakHeight * 10); c < peakFrame; c++)
                 {
-                    CPURevving[c] += maxNum - (c3 - c) / 10f;
+                    CPURevving[c] += peakHeight - (peakFrame - c) / 10f;
                 }
-                for (int c = c3; c < c3 + (int)(maxNum * 20); c++)
+                for (int c = peakFrame; c < peakFrame + (int)(peakHeight * 20); c++)
                 {
-                    CPURevving[c] += maxNum - (c - c3) / 20f;
+                    CPURevving[c] += peakHeight - (c - peakFrame) / 20f;
                 }
             }
             for (int c = maxRevs - 12; c < maxRevs; c++)
@@ -530,7 +530,7 @@ namespace AvatarGrandPrix
 
             framesOnThisLap++;
 
-            bool introspecial = (gameTime.TotalGameTime.TotalSeconds <= 1);
+            bool inFirstSecond = (gameTime.TotalGameTime.TotalSeconds <= 1);
 
             // The visual drift angle and yaw transition are taken out before the physics runs; the
             // drift offset is put back near the end of the frame, so movement follows the real
@@ -613,7 +613,7 @@ namespace AvatarGrandPrix
                 // spills into its neighbour; for example X = 0 gives (60 * 16384 / 120) = 8192 in
                 // the X field.
                 ghostCar[Game1.animationLoopCounter - 325] = ((long)((carModel.pitch + MathHelper.PiOver2) * 128 / MathHelper.Pi)) +
-                                                            ((long)((MathHelper.WrapAngle(carModel.yaw - (float)driftAmount / 100) + MathHelper.Pi) * 255 / MathHelper.TwoPi) * 128) +
+                                                            ((long)((MathHelper.WrapAngle(carModel.yaw - driftAmount / 100) + MathHelper.Pi) * 255 / MathHelper.TwoPi) * 128) +
                                                             ((long)((carModel.roll + MathHelper.PiOver2) * 128 / MathHelper.Pi) * 32768) +
                                                             ((long)((lastX + 60) * 16384 / 120) * 4194304) +
                                                             ((long)((lastY + 20) * 4096 / 40) * 68719476736) +
@@ -669,7 +669,7 @@ namespace AvatarGrandPrix
             else if (Race.raceStarted == true && flyingThroughAirHeight <= 0)
             {
                 float brake, accelerate;
-                bool accelerateCorrect, brakeCorrect;
+                bool accelerating, braking;
                 if (playerIndex >= 0)
                 {
                     if (Tournament.tournamentType != Tournament.TournamentType.TestDrive)
@@ -711,18 +711,18 @@ namespace AvatarGrandPrix
                     }
                     desiredTurningAmount *= (Race.mirrorMode ? -1 : 1);
 
-                    accelerateCorrect = (accelerate > 0.5f);
-                    brakeCorrect = (brake > 0.5f);
+                    accelerating = (accelerate > 0.5f);
+                    braking = (brake > 0.5f);
 
                     if (Tournament.tournamentType == Tournament.TournamentType.TestDrive)
                     {
-                        if ((testDriveProgress == 3 && accelerateCorrect) || (testDriveProgress == 4 && Math.Abs(desiredTurningAmount) > 0.25f) || (testDriveProgress == 306 && accelerateCorrect == false && brakeCorrect))
+                        if ((testDriveProgress == 3 && accelerating) || (testDriveProgress == 4 && Math.Abs(desiredTurningAmount) > 0.25f) || (testDriveProgress == 306 && accelerating == false && braking))
                         {
                             testDriveProgress++;
                         }
                     }
 
-                    if (accelerateCorrect == false)
+                    if (accelerating == false)
                     {
                         startLineWheelspin = 0;
                     }
@@ -833,7 +833,7 @@ namespace AvatarGrandPrix
                 }
                 else
                 {
-                    accelerateCorrect = true;
+                    accelerating = true;
                     //Variables relating to the car at the front of the vehicle
                     Vector3 carPosition = carModel.getRelativePosition(0, 0, 0.25f);
                     int oldTrackCollisionIndex = trackCollisionIndex;
@@ -841,7 +841,7 @@ namespace AvatarGrandPrix
                     if (trackCollisionIndex == -1)
                     {
                         trackCollisionIndex = oldTrackCollisionIndex;
-                        accelerateCorrect = false;
+                        accelerating = false;
                         carPosition = carModel.world.Translation;
                         getTrackCollisionIndex(carPosition);
                     }
@@ -857,7 +857,7 @@ namespace AvatarGrandPrix
                                 // A mine or question mark within 1.25 units bends the steering
                                 // target by up to Pi/8, in a direction set by the particle's tag3;
                                 // only the first such object found counts.
-                                trackAngleInterpolated += MathHelper.Pi / 4 * (minedist / 2.5f) * ((bool)Game1.particleEngine.particles[Race.mines[c]].tag3 ? 1 : -1);
+                                trackAngleInterpolated += MathHelper.Pi / 4 * (minedist / 2.5f) * (Game1.particleEngine.particles[Race.mines[c]].tag3 ? 1 : -1);
                                 break;
                             }
                         }
@@ -866,7 +866,7 @@ namespace AvatarGrandPrix
                             float minedist = Vector3.Distance(carPosition, Game1.particleEngine.particles[Race.questionMarks[c]].position);
                             if (minedist < 1.25f)
                             {
-                                trackAngleInterpolated += MathHelper.Pi / 4 * (minedist / 2.5f) * ((bool)Game1.particleEngine.particles[Race.questionMarks[c]].tag3 ? 1 : -1);
+                                trackAngleInterpolated += MathHelper.Pi / 4 * (minedist / 2.5f) * (Game1.particleEngine.particles[Race.questionMarks[c]].tag3 ? 1 : -1);
                                 break;
                             }
                         }
@@ -883,7 +883,7 @@ namespace AvatarGrandPrix
 
                     if (Math.Abs(angleDiff) > 0.2 && speed > terminalVelocity[Race.CC] * 0.6)
                     {
-                        accelerateCorrect = false;
+                        accelerating = false;
                     }
                     if (questionMarkEffect > 0)
                     {
@@ -928,9 +928,9 @@ namespace AvatarGrandPrix
                         framesAtMaximumTurning = 0;
                     }
 
-                    brakeCorrect = !accelerateCorrect;
+                    braking = !accelerating;
 
-                    if (playerIndex != -99 && introspecial == false)
+                    if (playerIndex != -99 && inFirstSecond == false)
                     {
                         //If logic for using the first power up that the CPU car has
                         if (powerUp == 1 && Math.Abs(turningAmount) < 0.0001)
@@ -1004,7 +1004,7 @@ namespace AvatarGrandPrix
                         //Stops CPU cars accelerating beyond their own share of the terminal velocity
                         if (speed > getTerminalVelocityAfterDrift() * computerCarSpeed)
                         {
-                            accelerateCorrect = false;
+                            accelerating = false;
                         }
                     }
                     else
@@ -1014,18 +1014,18 @@ namespace AvatarGrandPrix
                         // quarter and a third of the highest top speed.
                         if (brakeFrames > 0)
                         {
-                            brakeCorrect = true;
+                            braking = true;
                             brakeFrames--;
                         }
                         else
                         {
                             if (speed > terminalVelocity[2] / 4)
                             {
-                                accelerateCorrect = false;
+                                accelerating = false;
                             }
                             if (speed > terminalVelocity[2] / 3)
                             {
-                                brakeCorrect = true;
+                                braking = true;
                             }
                         }
                     }
@@ -1064,14 +1064,14 @@ namespace AvatarGrandPrix
                 turn(0, (turningAmount) * Math.Min(speed / terminalVelocity[Race.CC] * 4, 1), 0);
                 turningAmount *= 0.95f;
 
-                if (accelerateCorrect == true)
+                if (accelerating == true)
                 {
                     // A boost doubles acceleration on top of the multiplier; start-line wheelspin
                     // halves it.
                     speed += acceleration * speedBoost * (speedBoost > 1 ? 2 : 1) / (startLineWheelspin > 0 ? 2 : 1);
                 }
 
-                if (brakeCorrect == true && currentDrift == 0)
+                if (braking == true && currentDrift == 0)
                 {
                     speed -= brakingDeceleration;
                     if (playerIndex >= 0 && Tournament.tournamentType != Tournament.TournamentType.TestDrive)
@@ -1091,12 +1091,12 @@ namespace AvatarGrandPrix
                     speed = terminalVelocityAfterDrift;
                 }
 
-                if ((brakeCorrect == true) && speed < terminalReverseVelocity)
+                if ((braking == true) && speed < terminalReverseVelocity)
                 {
                     speed = terminalReverseVelocity;
                 }
 
-                if (accelerateCorrect == false && brakeCorrect == false)
+                if (accelerating == false && braking == false)
                 {
                     if (Math.Abs(speed) < .005f)
                     {
@@ -1122,7 +1122,7 @@ namespace AvatarGrandPrix
                 move(0, 0, speed);
             }
 
-            if (introspecial == false)
+            if (inFirstSecond == false)
             {
                 float rotateWheels = Math.Min(speed * 4, 0.2f); //Prevent wheels from spinning too fast
                 frontLeftWheel.offsetPitch += rotateWheels;
@@ -1215,8 +1215,8 @@ namespace AvatarGrandPrix
             // Puts the drift offset on the model for display; the next frame removes it again.
             turn(0, -driftAmount / 100, 0);
 
-            float leftWheels = 0;
-            float rightWheels = 0;
+            float leftVibration = 0;
+            float rightVibration = 0;
 
             float frontLeftHeight = 0;
             float frontRightHeight = 0;
@@ -1225,38 +1225,38 @@ namespace AvatarGrandPrix
 
             // During the first second of game time, only the car centre is probed, which skips
             // wheel heights and tilt.
-            for (int wheel = 0; wheel < (introspecial ? 1 : 5); wheel++)
+            for (int wheel = 0; wheel < (inFirstSecond ? 1 : 5); wheel++)
             {
-                Vector3 detectWall;
+                Vector3 probePosition;
                 if (wheel == 0)
                 {
-                    detectWall = carModel.world.Translation;
+                    probePosition = carModel.world.Translation;
                 }
                 else if (wheel == 1)
                 {
-                    detectWall = frontLeftWheel.getWorld().Translation;
+                    probePosition = frontLeftWheel.getWorld().Translation;
                 }
                 else if (wheel == 2)
                 {
-                    detectWall = frontRightWheel.getWorld().Translation;
+                    probePosition = frontRightWheel.getWorld().Translation;
                 }
                 else if (wheel == 3)
                 {
-                    detectWall = backLeftWheel.getWorld().Translation;
+                    probePosition = backLeftWheel.getWorld().Translation;
                 }
                 else
                 {
-                    detectWall = backRightWheel.getWorld().Translation;
+                    probePosition = backRightWheel.getWorld().Translation;
                 }
 
                 // Saved because a wheel probe can land in another quad or off the track (-1), and
                 // that must not replace the car's index.
-                int wheelTrackCollisionIndex = trackCollisionIndex;
-                getTrackCollisionIndex(detectWall);
+                int savedTrackCollisionIndex = trackCollisionIndex;
+                getTrackCollisionIndex(probePosition);
 
                 if (trackCollisionIndex != -1)
                 {
-                    setHeightAndDistanceFromCentreAndTrackAngle(detectWall, wheel != 0);
+                    setHeightAndDistanceFromCentreAndTrackAngle(probePosition, wheel != 0);
 
                     if (wheel == 0)
                     {
@@ -1267,7 +1267,7 @@ namespace AvatarGrandPrix
                             //If a car is taking a long time to finish the race (e.g. if it had been hit with the Star Made of Energy near the end of the race)
                             //let them finish the race and return them 3 to 18 (time period varies by number of laps) seconds behind the first place car to reduce the amount of time
                             //spent on the final lap
-                            time = ((long)(Race.winningRaceTime / 10000) * 10000) + ((long)MathHelper.Clamp(Race.totalLaps, 3, 18) * 100000000) + racePosition;
+                            time = ((Race.winningRaceTime / 10000) * 10000) + ((long)MathHelper.Clamp(Race.totalLaps, 3, 18) * 100000000) + racePosition;
                             endOfRaceCounter++;
                             playerIndex = -99;
                             powerUp = 0;
@@ -1278,13 +1278,13 @@ namespace AvatarGrandPrix
                         //Creates the race position code involving trackCollisionIndex and the percentage through that quad
                         if (lap <= Race.totalLaps && endOfRaceCounter == 0)
                         {
-                            int lap2 = lap;
+                            int rankingLap = lap;
                             // A car just past the line but not yet through checkpoint 0 is treated
                             // as already on the next lap, so its position code is not ranked
                             // behind cars that have not yet crossed.
                             if ((((Race.reverseMode == 1 && trackCollisionIndex < 100 && carModel.world.Translation.Z < 8) || (Race.reverseMode == -1 && (trackCollisionIndex > TrackConstants.trackCollision[Race.track].Length - 100 || trackCollisionIndex == 0) && carModel.world.Translation.Z > 0)) && lastCheckpoint == 2))
                             {
-                                lap2++;
+                                rankingLap++;
                             }
                             long lastRacePositionCode = racePositionCode;
                             // In reverse mode index 0 is the last quad reached on a lap, so it is
@@ -1295,7 +1295,7 @@ namespace AvatarGrandPrix
                             // value means further ahead. In reverse mode the index and progress
                             // terms are negated so that driving backwards through the array still
                             // increases the code.
-                            racePositionCode = (lap2 * 100000000000000) + ((((long)trackCollisionIndexFlip * 1000000000) + ((long)(percentageThroughQuad * 10000))) * Race.reverseMode);
+                            racePositionCode = (rankingLap * 100000000000000) + ((((long)trackCollisionIndexFlip * 1000000000) + ((long)(percentageThroughQuad * 10000))) * Race.reverseMode);
 
                             if (playerIndex >= 0)
                             {
@@ -1333,8 +1333,8 @@ namespace AvatarGrandPrix
                             // Barrier offset for this side, blended between the back entry (+5/+6)
                             // and the front entry (+12/+13). Which slot is used also depends on
                             // reverse mode, because left and right swap.
-                            float trackLeftBarrierOffset = (onRightSideOfTrack != (Race.reverseMode == -1) ? TrackConstants.trackCollision[Race.track][trackCollisionIndex + 5] : TrackConstants.trackCollision[Race.track][trackCollisionIndex + 6]) * (1 - percentageThroughQuad) + (onRightSideOfTrack != (Race.reverseMode == -1) ? TrackConstants.trackCollision[Race.track][trackCollisionIndex + 12] : TrackConstants.trackCollision[Race.track][trackCollisionIndex + 13]) * percentageThroughQuad;
-                            if (distanceFromCentre > TrackConstants.trackRadius[Race.track] + trackLeftBarrierOffset)
+                            float sideBarrierOffset = (onRightSideOfTrack != (Race.reverseMode == -1) ? TrackConstants.trackCollision[Race.track][trackCollisionIndex + 5] : TrackConstants.trackCollision[Race.track][trackCollisionIndex + 6]) * (1 - percentageThroughQuad) + (onRightSideOfTrack != (Race.reverseMode == -1) ? TrackConstants.trackCollision[Race.track][trackCollisionIndex + 12] : TrackConstants.trackCollision[Race.track][trackCollisionIndex + 13]) * percentageThroughQuad;
+                            if (distanceFromCentre > TrackConstants.trackRadius[Race.track] + sideBarrierOffset)
                             {
                                 currentDrift = 0;
                                 speedBoost = 1;
@@ -1342,90 +1342,90 @@ namespace AvatarGrandPrix
                                 // away from the wall.
                                 move(0, 0, -speed);
 
-                                float carToAngleDifference = trackAngleActual;
+                                float foldedTrackAngle = trackAngleActual;
                                 // Both angles are folded into [-Pi/2, Pi/2), so a car facing
                                 // either way along the track is compared as the same direction.
-                                while (carToAngleDifference >= MathHelper.PiOver2)
+                                while (foldedTrackAngle >= MathHelper.PiOver2)
                                 {
-                                    carToAngleDifference -= MathHelper.Pi;
+                                    foldedTrackAngle -= MathHelper.Pi;
                                 }
-                                while (carToAngleDifference < -MathHelper.PiOver2)
+                                while (foldedTrackAngle < -MathHelper.PiOver2)
                                 {
-                                    carToAngleDifference += MathHelper.Pi;
+                                    foldedTrackAngle += MathHelper.Pi;
                                 }
-                                float carToAngleDifference2 = carModel.yaw + driftAmount / 100;
-                                while (carToAngleDifference2 >= MathHelper.PiOver2)
+                                float foldedCarYaw = carModel.yaw + driftAmount / 100;
+                                while (foldedCarYaw >= MathHelper.PiOver2)
                                 {
-                                    carToAngleDifference2 -= MathHelper.Pi;
+                                    foldedCarYaw -= MathHelper.Pi;
                                 }
-                                while (carToAngleDifference2 < -MathHelper.PiOver2)
+                                while (foldedCarYaw < -MathHelper.PiOver2)
                                 {
-                                    carToAngleDifference2 += MathHelper.Pi;
+                                    foldedCarYaw += MathHelper.Pi;
                                 }
-                                float carToAngleDifference3 = carToAngleDifference - carToAngleDifference2;
-                                while (carToAngleDifference3 >= MathHelper.PiOver2)
+                                float wallAngleDifference = foldedTrackAngle - foldedCarYaw;
+                                while (wallAngleDifference >= MathHelper.PiOver2)
                                 {
-                                    carToAngleDifference3 -= MathHelper.Pi;
+                                    wallAngleDifference -= MathHelper.Pi;
                                 }
-                                while (carToAngleDifference3 < -MathHelper.PiOver2)
+                                while (wallAngleDifference < -MathHelper.PiOver2)
                                 {
-                                    carToAngleDifference3 += MathHelper.Pi;
+                                    wallAngleDifference += MathHelper.Pi;
                                 }
 
                                 // A fast, steep hit (over 3/4 terminal velocity and more than 45
                                 // degrees) bounces back at 90% speed instead of sliding along the
                                 // wall.
-                                if (currentDrift == 0 && speed > terminalVelocity[Race.CC] * 3 / 4 && Math.Abs(carToAngleDifference3) > MathHelper.PiOver4)
+                                if (currentDrift == 0 && speed > terminalVelocity[Race.CC] * 3 / 4 && Math.Abs(wallAngleDifference) > MathHelper.PiOver4)
                                 {
                                     speed = -speed * 0.9f;
                                 }
                                 else
                                 {
-                                    if (driftAmount < 1 && carToAngleDifference3 >= MathHelper.PiOver4 && carToAngleDifference3 <= MathHelper.PiOver2 && desiredTurningAmount > 0.5 || carToAngleDifference3 <= -MathHelper.PiOver4 && carToAngleDifference3 >= -MathHelper.PiOver2 && desiredTurningAmount < -0.5)
+                                    if (driftAmount < 1 && wallAngleDifference >= MathHelper.PiOver4 && wallAngleDifference <= MathHelper.PiOver2 && desiredTurningAmount > 0.5 || wallAngleDifference <= -MathHelper.PiOver4 && wallAngleDifference >= -MathHelper.PiOver2 && desiredTurningAmount < -0.5)
                                     {
-                                        carToAngleDifference3 = -carToAngleDifference3;
+                                        wallAngleDifference = -wallAngleDifference;
                                         speed *= 0.5f;
                                     }
                                     // At least Pi/16 of correction is applied, so a shallow hit
                                     // still turns the car off the wall.
-                                    if (Math.Abs(carToAngleDifference3) < MathHelper.PiOver2 / 8)
+                                    if (Math.Abs(wallAngleDifference) < MathHelper.PiOver2 / 8)
                                     {
-                                        carToAngleDifference3 = Math.Sign(carToAngleDifference3) * MathHelper.PiOver2 / 8;
+                                        wallAngleDifference = Math.Sign(wallAngleDifference) * MathHelper.PiOver2 / 8;
                                     }
 
-                                    speed *= 1 - Math.Abs(carToAngleDifference3) / MathHelper.PiOver2;
-                                    turn(0, (carToAngleDifference3) * 1.25f, 0);
+                                    speed *= 1 - Math.Abs(wallAngleDifference) / MathHelper.PiOver2;
+                                    turn(0, (wallAngleDifference) * 1.25f, 0);
                                     // The turn is stored in yawTransition and removed again over
                                     // later frames (x0.925 per frame), so the mesh turns smoothly
                                     // while the heading has already changed.
-                                    yawTransition -= (carToAngleDifference3) * 1.25f;
+                                    yawTransition -= (wallAngleDifference) * 1.25f;
                                 }
 
                                 setHeightAndDistanceFromCentreAndTrackAngle(carModel.world.Translation, false);
-                                if (distanceFromCentre > TrackConstants.trackRadius[Race.track] + trackLeftBarrierOffset)
+                                if (distanceFromCentre > TrackConstants.trackRadius[Race.track] + sideBarrierOffset)
                                 {
                                     float orgDistanceFromCentre = distanceFromCentre;
                                     float orgYaw = carModel.yaw;
                                     rotate(null, trackAngleActual, null);
                                     // Pushes the car sideways by 1.25 times the overlap, measured
                                     // along the track angle; the real yaw is restored afterwards.
-                                    move((distanceFromCentre - (TrackConstants.trackRadius[Race.track] + trackLeftBarrierOffset)) * (onRightSideOfTrack ? 1.25f : -1.25f), 0, 0);
+                                    move((distanceFromCentre - (TrackConstants.trackRadius[Race.track] + sideBarrierOffset)) * (onRightSideOfTrack ? 1.25f : -1.25f), 0, 0);
                                     rotate(null, orgYaw, null);
                                     setHeightAndDistanceFromCentreAndTrackAngle(carModel.world.Translation, false);
-                                    if (distanceFromCentre > TrackConstants.trackRadius[Race.track] + trackLeftBarrierOffset)
+                                    if (distanceFromCentre > TrackConstants.trackRadius[Race.track] + sideBarrierOffset)
                                     {
                                         // If the first push made it worse, the direction is
                                         // reversed; each loop doubles the push and flips its sign,
                                         // widening the search until the car is back inside the
                                         // barrier.
-                                        int orgDistanceFromCentreMulBy = Math.Abs(distanceFromCentre) > Math.Abs(orgDistanceFromCentre) ? -1 : 1;
-                                        while (distanceFromCentre > TrackConstants.trackRadius[Race.track] + trackLeftBarrierOffset)
+                                        int pushMultiplier = Math.Abs(distanceFromCentre) > Math.Abs(orgDistanceFromCentre) ? -1 : 1;
+                                        while (distanceFromCentre > TrackConstants.trackRadius[Race.track] + sideBarrierOffset)
                                         {
                                             rotate(null, trackAngleActual, null);
-                                            move((distanceFromCentre - (TrackConstants.trackRadius[Race.track] + trackLeftBarrierOffset)) * (onRightSideOfTrack ? 1.25f : -1.25f) * orgDistanceFromCentreMulBy, 0, 0);
+                                            move((distanceFromCentre - (TrackConstants.trackRadius[Race.track] + sideBarrierOffset)) * (onRightSideOfTrack ? 1.25f : -1.25f) * pushMultiplier, 0, 0);
                                             rotate(null, orgYaw, null);
                                             setHeightAndDistanceFromCentreAndTrackAngle(carModel.world.Translation, false);
-                                            orgDistanceFromCentreMulBy *= 2;
+                                            pushMultiplier *= 2;
                                         }
                                     }
                                 }
@@ -1456,7 +1456,7 @@ namespace AvatarGrandPrix
                         position(-9999, height + (float)(Math.Sin(flyingThroughAirHeight) * 0.5f), -9999);
                         if (flyingThroughAirHeight > 0)
                         {
-                            flyingThroughAirHeight -= (float)Math.PI / 64;
+                            flyingThroughAirHeight -= MathHelper.Pi / 64;
                             if (flyingThroughAirHeight <= 0)
                             {
                                 flyingThroughAirHeight = 0;
@@ -1473,8 +1473,8 @@ namespace AvatarGrandPrix
                         //Vibration if the car is driving off the track
                         if (distanceFromCentre > TrackConstants.trackRadius[Race.track] - 0.1f)
                         {
-                            leftWheels += 0.25f;
-                            rightWheels += 0.25f;
+                            leftVibration += 0.25f;
+                            rightVibration += 0.25f;
                         }
                     }
                     else if (wheel == 1)
@@ -1482,7 +1482,7 @@ namespace AvatarGrandPrix
                         frontLeftHeight = height;
                         if (distanceFromCentre > TrackConstants.trackRadius[Race.track] - 0.1f)
                         {
-                            leftWheels += 0.125f;
+                            leftVibration += 0.125f;
                         }
                     }
                     else if (wheel == 2)
@@ -1490,7 +1490,7 @@ namespace AvatarGrandPrix
                         frontRightHeight = height;
                         if (distanceFromCentre > TrackConstants.trackRadius[Race.track] - 0.1f)
                         {
-                            rightWheels += 0.125f;
+                            rightVibration += 0.125f;
                         }
                     }
                     else if (wheel == 3)
@@ -1498,7 +1498,7 @@ namespace AvatarGrandPrix
                         backLeftHeight = height;
                         if (distanceFromCentre > TrackConstants.trackRadius[Race.track] - 0.1f)
                         {
-                            leftWheels += 0.125f;
+                            leftVibration += 0.125f;
                         }
                     }
                     else if (wheel == 4)
@@ -1506,7 +1506,7 @@ namespace AvatarGrandPrix
                         backRightHeight = height;
                         if (distanceFromCentre > TrackConstants.trackRadius[Race.track] - 0.1f)
                         {
-                            rightWheels += 0.125f;
+                            rightVibration += 0.125f;
                         }
                     }
 
@@ -1521,25 +1521,25 @@ namespace AvatarGrandPrix
                 // own index from the centre probe (wheel 0) is put back.
                 if (wheel != 0)
                 {
-                    trackCollisionIndex = wheelTrackCollisionIndex;
+                    trackCollisionIndex = savedTrackCollisionIndex;
                 }
 
                 if (playerIndex >= 0 && Game1.gameState == GameState.Race)
                 {
                     // Rumble only increases, never decreases, and is scaled by speed relative to
                     // the highest top speed.
-                    if (Input.controllerVibrationLeft[Input.playerControllers[playerIndex]] < leftWheels * (speed / terminalVelocity[2]))
+                    if (Input.controllerVibrationLeft[Input.playerControllers[playerIndex]] < leftVibration * (speed / terminalVelocity[2]))
                     {
-                        Input.controllerVibrationLeft[Input.playerControllers[playerIndex]] = (leftWheels * (speed / terminalVelocity[2]));
+                        Input.controllerVibrationLeft[Input.playerControllers[playerIndex]] = (leftVibration * (speed / terminalVelocity[2]));
                     }
-                    if (Input.controllerVibrationRight[Input.playerControllers[playerIndex]] < rightWheels * (speed / terminalVelocity[2]))
+                    if (Input.controllerVibrationRight[Input.playerControllers[playerIndex]] < rightVibration * (speed / terminalVelocity[2]))
                     {
-                        Input.controllerVibrationRight[Input.playerControllers[playerIndex]] = (rightWheels * (speed / terminalVelocity[2]));
+                        Input.controllerVibrationRight[Input.playerControllers[playerIndex]] = (rightVibration * (speed / terminalVelocity[2]));
                     }
                 }
             }
 
-            if (introspecial == false)
+            if (inFirstSecond == false)
             {
                 if (Race.raceStarted)
                 {
@@ -1561,16 +1561,15 @@ namespace AvatarGrandPrix
                 }
             }
 
-            if (introspecial == false)
+            if (inFirstSecond == false)
             {
-                float newX = (frontLeftHeight + frontRightHeight) / 2;
-                float newY = (backLeftHeight + backRightHeight) / 2;
-                float newZ = (frontLeftHeight + backLeftHeight) / 2;
-                float newW = (frontRightHeight + backRightHeight) / 2;
+                float frontHeight = (frontLeftHeight + frontRightHeight) / 2;
+                float backHeight = (backLeftHeight + backRightHeight) / 2;
+                float leftHeight = (frontLeftHeight + backLeftHeight) / 2;
+                float rightHeight = (frontRightHeight + backRightHeight) / 2;
                 // Pitch and roll come from the height differences front to back and left to right.
-                // 0.1879588842391968 and 0.16225 are close to 1.6 x halfWheelBase and 2 x
-                // halfAxleTrackBack.
-                rotate((float)Math.Atan((newY - newX) / 0.1879588842391968), null, (float)Math.Atan((newZ - newW) / 0.16225f));
+                // 0.1879588842391968 is close to 1.6 x halfWheelBase.
+                rotate((float)Math.Atan((backHeight - frontHeight) / 0.1879588842391968), null, (float)Math.Atan((leftHeight - rightHeight) / (2 * halfAxleTrackBack)));
 
                 if (flyingThroughAirHeight == 0 && extraFrameFallHeight <= 0)
                 {
@@ -1583,7 +1582,7 @@ namespace AvatarGrandPrix
             turn(0, 0, flyingThroughAirRoll);
 
 
-            if (introspecial == false)
+            if (inFirstSecond == false)
             {
                 if (Math.Abs(driftAmount) >= 12 || startLineWheelspin > 0)
                 {
@@ -1591,10 +1590,10 @@ namespace AvatarGrandPrix
                 }
             }
 
-            if ((introspecial == false && Game1.gameState == GameState.Intro && Game1.globalAnimationLoopCounter % 2 == 0) || (Game1.gameState == GameState.Race && Game1.animationLoopCounter % 4 == 0 && (!Race.qualifyingLap || carIndex < Camera.activeCameras)))
+            if ((inFirstSecond == false && Game1.gameState == GameState.Intro && Game1.globalAnimationLoopCounter % 2 == 0) || (Game1.gameState == GameState.Race && Game1.animationLoopCounter % 4 == 0 && (!Race.qualifyingLap || carIndex < Camera.activeCameras)))
             {
                 Vector3 smokePosition = carModel.getRelativePosition(-0.041f, 1.6f / 1000, -0.236f);
-                Game1.particleEngine.addParticle((speedBoost > 1) ? Particle.ParticleType.SmokeBig : Particle.ParticleType.Smoke, smokePosition, !Race.raceStarted ? new Vector3(0, 0, Race.reverseMode * revving / -16) : Vector3.Zero, carIndex);
+                Game1.particleEngine.addParticle((speedBoost > 1) ? Particle.ParticleType.ThickSmoke : Particle.ParticleType.Smoke, smokePosition, !Race.raceStarted ? new Vector3(0, 0, Race.reverseMode * revving / -16) : Vector3.Zero, carIndex);
             }
             if (speedBoost > 1)
             {
@@ -1603,11 +1602,11 @@ namespace AvatarGrandPrix
                     if (speed > 0)
                     {
                         Vector3 sparkPosition = carModel.getRelativePosition(-0.041f, 2.0f / 100, -0.216f);
-                        Vector3 sparksFollowMe = new Vector3(carModel.world.Translation.X - lastX, carModel.world.Translation.Y - lastY, carModel.world.Translation.Z - lastZ);
+                        Vector3 carMovement = new Vector3(carModel.world.Translation.X - lastX, carModel.world.Translation.Y - lastY, carModel.world.Translation.Z - lastZ);
 
                         for (int c = 0; c < 3; c++)
                         {
-                            Game1.particleEngine.addParticle(Particle.ParticleType.Spark, sparkPosition, sparksFollowMe, carIndex);
+                            Game1.particleEngine.addParticle(Particle.ParticleType.Spark, sparkPosition, carMovement, carIndex);
                         }
                     }
                 }
@@ -1621,7 +1620,7 @@ namespace AvatarGrandPrix
                 }
             }
 
-            if (introspecial == false)
+            if (inFirstSecond == false)
             {
                 avatar.avatarWorldTranslation = carModel.world.Translation;
                 avatar.pitch = carModel.pitch;
@@ -1629,7 +1628,7 @@ namespace AvatarGrandPrix
                 avatar.roll = carModel.roll;
             }
 
-            if ((introspecial == false && flyingThroughAirHeight <= 0))
+            if ((inFirstSecond == false && flyingThroughAirHeight <= 0))
             {
                 if (endOfRaceCounter > 0)
                 {
@@ -1790,22 +1789,22 @@ namespace AvatarGrandPrix
             carPositionVector2.X = carPosition.X;
             carPositionVector2.Y = carPosition.Z;
 
-            float percentagebehind, percentageinfront;
-            Vector2.Distance(ref collisionBehind, ref carPositionVector2, out percentagebehind);
-            Vector2.Distance(ref collisionInFront, ref carPositionVector2, out percentageinfront);
-            percentageThroughQuad = percentagebehind / (percentagebehind + percentageinfront);
+            float distanceBehind, distanceInFront;
+            Vector2.Distance(ref collisionBehind, ref carPositionVector2, out distanceBehind);
+            Vector2.Distance(ref collisionInFront, ref carPositionVector2, out distanceInFront);
+            percentageThroughQuad = distanceBehind / (distanceBehind + distanceInFront);
             if (float.IsNaN(percentageThroughQuad))
             {
                 percentageThroughQuad = 0.5f;
             }
 
-            float percentagecentrebehind, percentagecentreinfront;
-            Vector2.Distance(ref collisionBehind, ref centrePoint1, out percentagecentrebehind);
-            Vector2.Distance(ref collisionInFront, ref centrePoint2, out percentagecentreinfront);
+            float centreDistanceBehind, centreDistanceInFront;
+            Vector2.Distance(ref collisionBehind, ref centrePoint1, out centreDistanceBehind);
+            Vector2.Distance(ref collisionInFront, ref centrePoint2, out centreDistanceInFront);
             // The weights look crossed (the back distance is scaled by progress), but this matches
             // the height blend only at the midpoint; changing it shifts how far a car may reach
             // toward the barriers.
-            distanceFromCentre = (percentagecentrebehind * percentageThroughQuad + percentagecentreinfront * (1 - percentageThroughQuad));
+            distanceFromCentre = (centreDistanceBehind * percentageThroughQuad + centreDistanceInFront * (1 - percentageThroughQuad));
 
             height = percentageThroughQuad * TrackConstants.trackCollision[Race.track][localTrackCollisionIndex + 11] + (1 - percentageThroughQuad) * TrackConstants.trackCollision[Race.track][localTrackCollisionIndex + 4] + carYOffset + MathHelper.Clamp(distanceFromCentre - (TrackConstants.trackRadius[Race.track] - 0.1f), 0, 0.1f) * 0.25f;
 
@@ -1837,16 +1836,16 @@ namespace AvatarGrandPrix
             }
         }
 
-        public int getTrackCollisionIndex(Vector3 carPosition, int tempTrackCollisionIndex)
+        public int getTrackCollisionIndex(Vector3 carPosition, int startTrackCollisionIndex)
         {
-            if (tempTrackCollisionIndex == -1)
+            if (startTrackCollisionIndex == -1)
             {
                 return -1;
             }
             // Looks up from a given start index without changing this car's own
             // trackCollisionIndex; a start of -1 returns -1 at once.
             int oldTrackCollisionIndex = trackCollisionIndex;
-            trackCollisionIndex = tempTrackCollisionIndex;
+            trackCollisionIndex = startTrackCollisionIndex;
             getTrackCollisionIndex(carPosition);
             int returnValue = trackCollisionIndex;
             trackCollisionIndex = oldTrackCollisionIndex;
@@ -1859,13 +1858,13 @@ namespace AvatarGrandPrix
             // 7 floats per quad. Step 0 tests only the current quad, after which both directions
             // are tried, forward first. If nothing matches, the index becomes -1 and callers must
             // restore the old index before indexing the track array.
-            for (int tcii = 0; tcii <= 20; tcii++)
+            for (int quadOffset = 0; quadOffset <= 20; quadOffset++)
             {
-                // fbsd takes +reverseMode then -reverseMode. On the first pass the end value is
+                // direction takes +reverseMode then -reverseMode. On the first pass the end value is
                 // -reverseMode, so only the first direction runs.
-                for (int fbsd = Race.reverseMode; fbsd != (tcii == 0 ? -Race.reverseMode : -Race.reverseMode * 3); fbsd -= Race.reverseMode * 2)
+                for (int direction = Race.reverseMode; direction != (quadOffset == 0 ? -Race.reverseMode : -Race.reverseMode * 3); direction -= Race.reverseMode * 2)
                 {
-                    int calcScanTrackCollisionIndex = trackCollisionIndex + tcii * fbsd * 7;
+                    int calcScanTrackCollisionIndex = trackCollisionIndex + quadOffset * direction * 7;
                     if (calcScanTrackCollisionIndex < 0)
                     {
                         // Wraps around the closed loop. The final 7 floats are left out because
@@ -1945,16 +1944,15 @@ namespace AvatarGrandPrix
             backRightWheel.turn(pitch, yaw, roll);
         }
 
-        private void getLineIntersection(float line1X, float line1Y, float line1Z, float line1W, float line2X, float line2Y, float line2Z, float line2W, out Vector2 lineIntersectionPoint)
+        private void getLineIntersection(float line1X1, float line1Y1, float line1X2, float line1Y2, float line2X1, float line2Y1, float line2X2, float line2Y2, out Vector2 lineIntersectionPoint)
         {
             // Parametric intersection of line 1 with the infinite line through line 2. Parallel
             // lines divide by zero and give NaN or infinity, which the NaN check on the quad
             // progress allows for.
-            float uA = ((line2Z - line2X) * (line1Y - line2Y) - (line2W - line2Y) * (line1X - line2X)) /
-                       ((line2W - line2Y) * (line1Z - line1X) - (line2Z - line2X) * (line1W - line1Y));
-            lineIntersectionPoint = Vector2.Zero;
-            lineIntersectionPoint.X = uA * (line1Z - line1X) + line1X;
-            lineIntersectionPoint.Y = uA * (line1W - line1Y) + line1Y;
+            float uA = ((line2X2 - line2X1) * (line1Y1 - line2Y1) - (line2Y2 - line2Y1) * (line1X1 - line2X1)) /
+                       ((line2Y2 - line2Y1) * (line1X2 - line1X1) - (line2X2 - line2X1) * (line1Y2 - line1Y1));
+            lineIntersectionPoint.X = uA * (line1X2 - line1X1) + line1X1;
+            lineIntersectionPoint.Y = uA * (line1Y2 - line1Y1) + line1Y1;
         }
 
         private float getTerminalVelocityAfterDrift()
@@ -1993,27 +1991,27 @@ namespace AvatarGrandPrix
 
                 if (Game1.globalAnimationLoopCounter % 2 == 0)
                 {
-                    Game1.particleEngine.addParticle(doubleSmoke ? Particle.ParticleType.SmokeBig : Particle.ParticleType.Smoke, wheelWorldTranslation, Vector3.Zero, carIndex);
+                    Game1.particleEngine.addParticle(doubleSmoke ? Particle.ParticleType.ThickSmoke : Particle.ParticleType.Smoke, wheelWorldTranslation, Vector3.Zero, carIndex);
                 }
                 if (c >= 2)
                 {
-                    Game1.particleEngine.addParticle((driftFrames >= 60 || doubleSmoke) ? Particle.ParticleType.SmokeBig : Particle.ParticleType.Smoke, new Vector3(wheelWorldTranslation.X + (float)(Game1.random.NextDouble() * 0.8f / 10 - 0.4f / 10), wheelWorldTranslation.Y - (float)(Game1.random.NextDouble() * 0.8f / 10), wheelWorldTranslation.Z + (float)(Game1.random.NextDouble() * 0.8f / 10 - 0.4f / 10)), Vector3.Zero, carIndex);
+                    Game1.particleEngine.addParticle((driftFrames >= 60 || doubleSmoke) ? Particle.ParticleType.ThickSmoke : Particle.ParticleType.Smoke, new Vector3(wheelWorldTranslation.X + (float)(Game1.random.NextDouble() * 0.8f / 10 - 0.4f / 10), wheelWorldTranslation.Y - (float)(Game1.random.NextDouble() * 0.8f / 10), wheelWorldTranslation.Z + (float)(Game1.random.NextDouble() * 0.8f / 10 - 0.4f / 10)), Vector3.Zero, carIndex);
                 }
                 if (driftFrames >= 60 || doubleSmoke)
                 {
-                    Vector3 sparksFollowMe = new Vector3(carModel.world.Translation.X - lastX, carModel.world.Translation.Y - lastY, carModel.world.Translation.Z - lastZ);
+                    Vector3 carMovement = new Vector3(carModel.world.Translation.X - lastX, carModel.world.Translation.Y - lastY, carModel.world.Translation.Z - lastZ);
                     Vector3 leftWheelPosition = carModel.getRelativePosition(-halfAxleTrackBack, -2.2f / 100, -halfWheelBase);
                     // 0 to 3 sparks per wheel, rising with drift length: (driftFrames - 50) / 15,
                     // so 60 frames gives 0 and 95 gives 3.
                     for (int c2 = 0; c2 < (doubleSmoke ? 2 : Math.Min((driftFrames - 50) / 15, 3)); c2++)
                     {
-                        Game1.particleEngine.addParticle(Particle.ParticleType.Spark, leftWheelPosition, sparksFollowMe, carIndex);
+                        Game1.particleEngine.addParticle(Particle.ParticleType.Spark, leftWheelPosition, carMovement, carIndex);
                     }
 
                     Vector3 rightWheelPosition = carModel.getRelativePosition(halfAxleTrackBack, -2.2f / 100, -halfWheelBase);
                     for (int c2 = 0; c2 < (doubleSmoke ? 2 : Math.Min((driftFrames - 50) / 15, 3)); c2++)
                     {
-                        Game1.particleEngine.addParticle(Particle.ParticleType.Spark, rightWheelPosition, sparksFollowMe, carIndex);
+                        Game1.particleEngine.addParticle(Particle.ParticleType.Spark, rightWheelPosition, carMovement, carIndex);
                     }
                 }
             }

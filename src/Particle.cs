@@ -8,7 +8,7 @@ namespace AvatarGrandPrix
 {
     public class Particle
     {
-        public enum ParticleType { Smoke = 0, Spark = 1, ThickSmoke = 2, SmokeBig = ThickSmoke, PowerUpOuter = 3, Explosion = 4, Mine = 5, Light = 6, QuestionMark = 7, Rocket = 8, Shield = 9, Lightning = 10 };
+        public enum ParticleType { Smoke = 0, Spark = 1, ThickSmoke = 2, PowerUpOuter = 3, Explosion = 4, Mine = 5, Light = 6, QuestionMark = 7, Rocket = 8, Shield = 9, Lightning = 10 };
         public enum ParticlePriority { High = 0, Low = 1 };
 
         public ParticleType particleType;
