@@ -13,7 +13,7 @@ namespace AvatarGrandPrix
         public enum CustomAnimationTypes { Idle1, Idle2, Idle3, Idle4, Idle5, Celebrate, CelebrateFull, Wave, WaveFull, Clap, Annoyed, Disgruntled, SlightlyUnhappy, Surprised, Yawn, StretchArm }
 
         // The preset played for each custom animation type, in the order of the enum.
-        static readonly AvatarAnimationPreset[] presets = { AvatarAnimationPreset.Stand0, AvatarAnimationPreset.Stand1, AvatarAnimationPreset.Stand2, AvatarAnimationPreset.Stand3, AvatarAnimationPreset.Stand4, AvatarAnimationPreset.Celebrate, AvatarAnimationPreset.Celebrate, AvatarAnimationPreset.Wave, AvatarAnimationPreset.Wave, AvatarAnimationPreset.Clap, AvatarAnimationPreset.Angry, AvatarAnimationPreset.Angry, AvatarAnimationPreset.Sad, AvatarAnimationPreset.Surprised, AvatarAnimationPreset.Yawn, AvatarAnimationPreset.Stretch };
+        static readonly AvatarAnimationPreset[] presets = { AvatarAnimationPreset.Stand0, AvatarAnimationPreset.Stand1, AvatarAnimationPreset.Stand2, AvatarAnimationPreset.Stand3, AvatarAnimationPreset.Stand4, AvatarAnimationPreset.Celebrate, AvatarAnimationPreset.Celebrate, AvatarAnimationPreset.Wave, AvatarAnimationPreset.Wave, AvatarAnimationPreset.Clap, AvatarAnimationPreset.MaleAngry, AvatarAnimationPreset.MaleAngry, AvatarAnimationPreset.MaleCry, AvatarAnimationPreset.MaleSurprised, AvatarAnimationPreset.MaleYawn, AvatarAnimationPreset.MaleIdleStretch };
 
         public bool active;
         public int camera;

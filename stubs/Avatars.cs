@@ -6,7 +6,7 @@ using System;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
-	public enum AvatarAnimationPreset { Stand0, Stand1, Stand2, Stand3, Stand4, Celebrate, Wave, Clap, Angry, Sad, Surprised, Yawn, Stretch }
+	public enum AvatarAnimationPreset { Stand0, Stand1, Stand2, Stand3, Stand4, Celebrate, Wave, Clap, MaleAngry, MaleCry, MaleSurprised, MaleYawn, MaleIdleStretch }
 
 	public class AvatarDescription
 	{

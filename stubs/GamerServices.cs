@@ -293,7 +293,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 			Console.WriteLine("Answered: " + box.buttons[answer]);
 			try
 			{
-				completed(box, (int?)answer);
+				completed(box, answer);
 			}
 			finally
 			{

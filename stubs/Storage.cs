@@ -29,7 +29,7 @@ namespace Microsoft.Xna.Framework.Storage
 		public StorageContainer OpenContainer(string titleName)
 		{
 			string owner = playerIndex.HasValue ? "Player" + ((int)playerIndex.Value + 1) : "AllPlayers";
-			return new StorageContainer(Directory.CreateDirectory(System.IO.Path.Combine(baseFolder, titleName, owner)).FullName);
+			return new StorageContainer(Directory.CreateDirectory(Path.Combine(baseFolder, titleName, owner)).FullName);
 		}
 	}
 

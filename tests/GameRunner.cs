@@ -187,12 +187,12 @@ namespace Tests
 		/// </summary>
 		public void leaveResults()
 		{
-			for (int i = 0; i < 10 && Game1.gameState == 4; i++)
+			for (int i = 0; i < 10 && Game1.gameState == GameState.RaceResults; i++)
 			{
 				press(KeyboardGamePad.Button.A);
 				frames(20);
 			}
-			runUntil(() => Game1.gameState != 4, 200, "the results close");
+			runUntil(() => Game1.gameState != GameState.RaceResults, 200, "the results close");
 		}
 
 		/// <summary>
@@ -214,7 +214,7 @@ namespace Tests
 			runUntil(() => Game1.gameState == 2 && Game1.animationLoopCounter >= 124, 600, "the player selection");
 			press(KeyboardGamePad.Button.A);
 			press(KeyboardGamePad.Button.A);
-			runUntil(() => Game1.gameState == 3, 600, "the race starts");
+			runUntil(() => Game1.gameState == GameState.Race, 600, "the race starts");
 		}
 
 		/// <summary>

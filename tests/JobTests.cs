@@ -28,7 +28,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J01_firstRunLoadsAndShowsTheSafeAreaScreen()
+		public void firstRunLoadsAndShowsTheSafeAreaScreen()
 		{
 			runner.runUntil(() => Game1.gameState == 5, 600, "reaches the safe-area screen");
 			Assert.Equal(Storage.StorageDeviceState.Idle, Game1.mainStorage.storageDeviceState);
@@ -37,14 +37,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J02_safeAreaIsSavedAndTheNextStartSkipsIt()
+		public void safeAreaIsSavedAndTheNextStartSkipsIt()
 		{
 			runner.press(Button.DPadRight);
 			Assert.Equal(65, Game1.mainStorage.gameSaveData.horizontalCutOff);
 			runner.press(Button.B);
 			runner.press(Button.DPadLeft);
 			runner.press(Button.A);
-			Assert.Equal(0, Game1.gameState);
+			Assert.Equal(GameState.Intro, Game1.gameState);
 			runner.runUntil(() => File.Exists(saveFile), 300, "save.dat is written");
 			runner.frames(10);
 
@@ -55,17 +55,17 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J03_introCanBeSkippedOnlyAfterFrame300()
+		public void introCanBeSkippedOnlyAfterFrame300()
 		{
 			runner.press(Button.Start);
-			Assert.Equal(0, Game1.gameState);
+			Assert.Equal(GameState.Intro, Game1.gameState);
 			runner.runUntil(() => Game1.animationLoopCounter > 300, 400, "the intro runs");
 			runner.press(Button.Start);
 			runner.runUntil(() => Game1.gameState == 1, 100, "the title screen");
 		}
 
 		[Fact]
-		public void J04_startJoinsAsPlayerOne()
+		public void startJoinsAsPlayerOne()
 		{
 			runner.runUntil(() => Game1.animationLoopCounter > 120, 200, "Press Start is shown");
 			runner.press(Button.Start);
@@ -75,7 +75,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J05_testDriveIsOfferedOnce()
+		public void testDriveIsOfferedOnce()
 		{
 			runner.answer("Test Drive", Button.B);
 			runner.answer("If You Change Your Mind...", Button.A);
@@ -93,7 +93,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J25_controlsScreen()
+		public void controlsScreen()
 		{
 			runner.choose(5, 11, "the controls screen");
 			runner.pressOnMenu(Button.B);
@@ -101,7 +101,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J24_optionsChangeVolumesAndAreSavedOnLeaving()
+		public void optionsChangeVolumesAndAreSavedOnLeaving()
 		{
 			runner.choose(4, 6, "the options menu");
 			runner.select(0);
@@ -145,7 +145,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J26_statisticsPages()
+		public void statisticsPages()
 		{
 			runner.choose(6, 14, "the statistics");
 			runner.choose(0);
@@ -162,7 +162,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J27_trialOffersPurchaseAndStaysInTrial()
+		public void trialOffersPurchaseAndStaysInTrial()
 		{
 			Assert.True(Guide.IsTrialMode);
 			Assert.Equal("Purchase Full Game", GameRunner.staticValue<string[]>("menuItems")[7]);
@@ -174,7 +174,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J06_quickRaceSettingsCycle()
+		public void quickRaceSettingsCycle()
 		{
 			runner.choose(0, 4, "the quick race settings");
 			Storage.GameSaveData before = Game1.mainStorage.gameSaveData;
@@ -200,7 +200,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J07_tracksLockedUntilUnlockedAndInTrial()
+		public void tracksLockedUntilUnlockedAndInTrial()
 		{
 			runner.choose(0, 1, "the track choice");
 			runner.choose(6);
@@ -222,7 +222,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J08_orientationsLockedUntilEarned()
+		public void orientationsLockedUntilEarned()
 		{
 			runner.choose(1);
 			runner.answer("Mirror Locked!", Button.A);
@@ -243,7 +243,7 @@ namespace Tests
 		}
 	
 		[Fact]
-		public void J09_playerSelectionStartsTheRace()
+		public void playerSelectionStartsTheRace()
 		{
 			runner.choose(0, 4, "the quick race settings");
 			runner.select(4);
@@ -256,14 +256,14 @@ namespace Tests
 			runner.press(Button.X);
 			Assert.NotEqual(avatar, Input.getAvatarDescription(0));
 			runner.press(Button.A);
-			runner.runUntil(() => Game1.gameState == 3, 600, "the race starts");
+			runner.runUntil(() => Game1.gameState == GameState.Race, 600, "the race starts");
 			Assert.Equal(1, Camera.activeCameras);
 			Assert.Equal(8, Car.activeCars);
 			Assert.Equal(0, Game1.cars[0].playerIndex);
 		}
 
 		[Fact]
-		public void J10_quickRaceRunsToTheResults()
+		public void quickRaceRunsToTheResults()
 		{
 			runner.driveUntil(() => Race.raceStarted, 600, "the lights go out");
 			// Revving from the first light is too early: wheelspin.
@@ -273,7 +273,7 @@ namespace Tests
 			Assert.True(Game1.mainStorage.gameSaveData.powerUpsCollectedHuman + Game1.mainStorage.gameSaveData.powerUpsCollectedCPU > 0);
 			Assert.Equal(2, Game1.cars[0].lap);
 			runner.press(Button.Start);
-			runner.runUntil(() => Game1.gameState == 4, 300, "the race results");
+			runner.runUntil(() => Game1.gameState == GameState.RaceResults, 300, "the race results");
 			int[] places = new int[8];
 			for (int i = 0; i < 8; i++)
 			{
@@ -289,7 +289,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J11_turboStartWhenRevvedAtTheLastLight()
+		public void turboStartWhenRevvedAtTheLastLight()
 		{
 			runner.choose(0, 4, "the quick race settings");
 			runner.select(2);
@@ -308,7 +308,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J12_driftBoostAndBarriers()
+		public void driftBoostAndBarriers()
 		{
 			Car car = Game1.cars[0];
 			int drifts = Game1.playerStorage[0].playerSaveData.drifts;
@@ -335,7 +335,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J13_powerUpsInInsaneMode()
+		public void powerUpsInInsaneMode()
 		{
 			Assert.True(Race.insanePowerups);
 			runner.driveUntil(() => Game1.cars[0].powerUp != 0, 1500, "a power-up with no box");
@@ -394,7 +394,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J14_wrongWay()
+		public void wrongWay()
 		{
 			Game1.cars[0].rotate(null, Game1.cars[0].carModel.yaw + MathHelper.Pi, null);
 			runner.driveUntil(() => Game1.cars[0].drivingWrongWay == 20, 600, "Wrong Way!", true);
@@ -419,7 +419,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J15_cameraDistancesAndLookBehind()
+		public void cameraDistancesAndLookBehind()
 		{
 			int cameraAngle = Game1.playerStorage[0].playerSaveData.cameraAngle;
 			runner.press(Button.LeftShoulder);
@@ -433,7 +433,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J16_pauseMenu()
+		public void pauseMenu()
 		{
 			runner.press(Button.Start);
 			Assert.Equal(0, Game1.paused);
@@ -448,7 +448,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J17_aRecordLapSavesItsGhostCar()
+		public void aRecordLapSavesItsGhostCar()
 		{
 			runner.choose(0, 4, "the quick race settings");
 			runner.select(1);
@@ -482,7 +482,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J19_timeTrialAgainstTheRecordsGhostCar()
+		public void timeTrialAgainstTheRecordsGhostCar()
 		{
 			runner.choose(2, 9, "the time trial orientation");
 			runner.choose(0, 13, "the time trial speed");
@@ -501,12 +501,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J20_missingTheTargetLosesALife()
+		public void missingTheTargetLosesALife()
 		{
 			runner.choose(0);
 			runner.readyToRace();
 			// A lap after waiting this long on the grid misses track 2's target.
-			runner.driveRace((int)(Tournament.timeTrialTimes[Race.CC, 0, 1] / 166667));
+			runner.driveRace((int)(Tournament.timeTrialTimes[Race.CC, 0, 1] / runner.game.TargetElapsedTime.Ticks));
 			runner.runUntil(() => Game1.gameState == 6, 600, "a life lost");
 			Assert.Equal(2, Tournament.TTLives);
 			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 10, 600, "the retry menu");
@@ -529,7 +529,7 @@ namespace Tests
 			Tournament.tournamentPoints[0] = points;
 			Assert.True(Race.qualifyingLap);
 			runner.driveRace();
-			runner.runUntil(() => Game1.gameState == 4, 600, "the qualifying results");
+			runner.runUntil(() => Game1.gameState == GameState.RaceResults, 600, "the qualifying results");
 			runner.leaveResults();
 			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 5, 600, "Start Race");
 			runner.choose(0);
@@ -537,11 +537,11 @@ namespace Tests
 			Assert.False(Race.qualifyingLap);
 			Assert.Equal(3, Race.totalLaps);
 			runner.driveRace();
-			runner.runUntil(() => Game1.gameState == 4, 600, "the race results");
+			runner.runUntil(() => Game1.gameState == GameState.RaceResults, 600, "the race results");
 		}
 
 		[Fact]
-		public void J18_grandPrixEndsAfterTrack2InTrial()
+		public void grandPrixEndsAfterTrack2InTrial()
 		{
 			grandPrixStartedLate(1, 0);
 			runner.leaveResults();
@@ -552,14 +552,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J21_grandPrixEndsOnThePodium()
+		public void grandPrixEndsOnThePodium()
 		{
 			Guide.SimulateTrialMode = false;
 			try
 			{
 				// Far ahead on points, player one wins the tournament on the last track.
 				grandPrixStartedLate(7, 500);
-				System.DateTime beforePodium = System.DateTime.Now;
+				DateTime beforePodium = DateTime.Now;
 				runner.leaveResults();
 				runner.runUntil(() => Game1.gameState == 7, 600, "the podium");
 				runner.runUntil(() => File.GetLastWriteTime(saveFile) >= beforePodium, 300, "saved on the podium");
@@ -578,10 +578,10 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J23_testDriveLessons()
+		public void testDriveLessons()
 		{
 			runner.choose(3);
-			runner.runUntil(() => Game1.gameState == 3 && Tournament.tournamentType == Tournament.TournamentType.TestDrive, 300, "the test drive");
+			runner.runUntil(() => Game1.gameState == GameState.Race && Tournament.tournamentType == Tournament.TournamentType.TestDrive, 300, "the test drive");
 			Car car = Game1.cars[0];
 			bool repeated = false;
 			for (int i = 0; i < 20000 && Game1.message.getTitle() != "That's It!"; i++)
@@ -635,7 +635,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J29_whatPlayingChangedIsReadBackFromTheSave()
+		public void whatPlayingChangedIsReadBackFromTheSave()
 		{
 			Storage.GameSaveData played = Game1.mainStorage.gameSaveData;
 			Assert.True(played.track6Unlocked);
@@ -652,7 +652,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J31_signedInPlayerJoinsAndSavesInTheirOwnFolder()
+		public void signedInPlayerJoinsAndSavesInTheirOwnFolder()
 		{
 			runner.choose(0, 4, "the quick race settings");
 			runner.settingsToPlayerSelection();
@@ -671,14 +671,14 @@ namespace Tests
 			// Two players race on a split screen.
 			runner.press(Button.A);
 			runner.press(Button.A, 1);
-			runner.runUntil(() => Game1.gameState == 3, 600, "the race starts");
+			runner.runUntil(() => Game1.gameState == GameState.Race, 600, "the race starts");
 			Assert.Equal(2, Camera.activeCameras);
 			Assert.Equal(360, Camera.getViewport(0, false).Height);
 			int cameraAngle = Game1.playerStorage[1].playerSaveData.cameraAngle;
 			runner.runUntil(() => Game1.animationLoopCounter > 200, 300, "the lights");
 			runner.press(Button.LeftShoulder, 1);
 			runner.driveRace();
-			runner.runUntil(() => Game1.gameState == 4, 600, "the race results");
+			runner.runUntil(() => Game1.gameState == GameState.RaceResults, 600, "the race results");
 			runner.leaveResults();
 			runner.runUntil(() => Game1.gameState == 1 && GameRunner.menu == 3, 600, "the menu after a quick race");
 			runner.runUntil(() => File.Exists(Path.Combine(playerFolder, "save.dat")), 300, "the player's save");
@@ -701,7 +701,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void J30_storageErrorsAskWhatToDo()
+		public void storageErrorsAskWhatToDo()
 		{
 			Storage.GameSaveData played = Game1.mainStorage.gameSaveData;
 
@@ -771,7 +771,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Z_J28_quitGameSavesAndExits()
+		public void quitGameSavesAndExits()
 		{
 			File.Delete(saveFile);
 			runner.choose(8);
