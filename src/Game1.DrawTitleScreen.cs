@@ -41,18 +41,18 @@ namespace AvatarGrandPrix
             bool forceStatsUnavailable = statisticsSelected <= 1 || statisticsSelected == 10 || statisticsSelected == 13;
             // Counts joined players. Slot 0 always counts because menus only appear once
             // controller 0 is assigned. Slots 1 to 3 count when their controller index is not -1.
-            // The statistics player selector treats gamerNumber + 1 as the "Press Start" slot.
-            int gamerNumber = 1;
+            // The statistics player selector treats numberOfPlayers + 1 as the "Press Start" slot.
+            int numberOfPlayers = 1;
             for (int i = 1; i < 4; i++)
                 if (Input.playerControllers[i] != -1)
-                    gamerNumber += 1;
+                    numberOfPlayers += 1;
             // During intro frames 50 to 99 the black overlay fades from nearly opaque down to the
             // resting alpha of 64. For example, 60 gives (100 - 60) * 5 = 200. The Math.Max keeps
             // it from dropping below 64 before frame 100.
             if (animationLoopCounter >= 50 && animationLoopCounter < 100)
                 spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(Color.Black, (byte)Math.Max((100 - animationLoopCounter) * 5, 64)));
             else
-                spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(Color.Black, (byte)64));
+                spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(Color.Black, 64));
             // The logo is only drawn on the root menu (0) or while the intro has not finished
             // (counter below 130). On other menus it has already slid off screen.
             double scale;
@@ -129,7 +129,7 @@ namespace AvatarGrandPrix
                     }
                     else if (i == menuItemSelected)
                     {
-                        itemColour = new Color((byte)192, (byte)192, (byte)255);
+                        itemColour = new Color(192, 192, 255);
                         // The selected row pulses using the second animation counter, so its pulse
                         // runs separately from the transitions.
                         scale = getScale(animationLoopCounter2);
@@ -163,7 +163,7 @@ namespace AvatarGrandPrix
                     // The menu title is drawn only once, above row 0. Here offset is added to y,
                     // not x, so the title drops in vertically rather than sliding across.
                     if (i == 0)
-                        Text.drawText(menuNames[titleScreenMenu], (byte)1, xPosition, yPosition + offset - 50, new Color((byte)128, (byte)128, (byte)255));
+                        Text.drawText(menuNames[titleScreenMenu], (byte)1, xPosition, yPosition + offset - 50, new Color(128, 128, 255));
                     // Row width with a 7.5% margin plus 20 px, used to place the value text, icons
                     // and shoulder-button indicators to the right of the label.
                     int itemWidth = (int)(Text.mediumFont.MeasureString(menuItems[titleScreenMenu * 18 + i]).X * 1.075f) + 20;
@@ -190,7 +190,7 @@ namespace AvatarGrandPrix
                         // Icon frames are 48 px wide in menuIcons. CPU car levels use frames 3
                         // onward (0 becomes frame 3), after the three power-up frames 0 to 2.
                         spriteBatch.Draw(menuIcons, new Vector2(xPosition + offset + itemWidth + 119, yPosition + 7), new Rectangle((mainStorage.gameSaveData.quickRaceCPUCars + 3) * 48, 0, 48, 48), Color.White);
-                        Text.drawText(raceCarsOption, (byte)1, -1000314 + (int)(xPosition + offset + itemWidth), yPosition, itemColour);
+                        Text.drawText(raceCarsOption, (byte)1, -1000314 + xPosition + offset + itemWidth, yPosition, itemColour);
                         indicatorOffset = 487;
                     }
                     else if (titleScreenMenu == 4 && i == 2)
@@ -204,7 +204,7 @@ namespace AvatarGrandPrix
                             racePowerUpsOption = "Insane";
                         // Power-up setting 0 to 2 maps directly to icon frames 0 to 2.
                         spriteBatch.Draw(menuIcons, new Vector2(xPosition + offset + itemWidth + 119, yPosition + 7), new Rectangle(mainStorage.gameSaveData.quickRacePowerUps * 48, 0, 48, 48), Color.White);
-                        Text.drawText(racePowerUpsOption, (byte)1, -1000394 + (int)(xPosition + offset + itemWidth), yPosition, itemColour);
+                        Text.drawText(racePowerUpsOption, (byte)1, -1000394 + xPosition + offset + itemWidth, yPosition, itemColour);
                         indicatorOffset = 331;
                     }
                     else if (titleScreenMenu == 4 && i == 3)
@@ -216,19 +216,19 @@ namespace AvatarGrandPrix
                             raceStartingGridOption = "Random + Cycle";
                         else
                             raceStartingGridOption = "Qualifying Lap";
-                        Text.drawText(raceStartingGridOption, (byte)1, -1000344 + (int)(xPosition + offset + itemWidth), yPosition, itemColour);
+                        Text.drawText(raceStartingGridOption, (byte)1, -1000344 + xPosition + offset + itemWidth, yPosition, itemColour);
                         indicatorOffset = 481;
                     }
                     else if (titleScreenMenu == 4 && i == 4)
                     {
-                        Text.drawText(mainStorage.gameSaveData.quickRaceNumberOfLaps.ToString(), (byte)1, -1000485 + (int)(xPosition + offset + itemWidth), yPosition, itemColour);
+                        Text.drawText(mainStorage.gameSaveData.quickRaceNumberOfLaps.ToString(), (byte)1, -1000485 + xPosition + offset + itemWidth, yPosition, itemColour);
                         indicatorOffset = 200;
                     }
                     else if (titleScreenMenu == 4 && i == 5)
                     {
                         // Engine class index to cc: 0 is 50cc, 1 is 100cc, 2 is 150cc.
-                        int gameMode = mainStorage.gameSaveData.quickRaceCC * 50 + 50;
-                        Text.drawText(gameMode.ToString() + "cc", (byte)1, -1000435 + (int)(xPosition + offset + itemWidth), yPosition, itemColour);
+                        int cc = mainStorage.gameSaveData.quickRaceCC * 50 + 50;
+                        Text.drawText(cc.ToString() + "cc", (byte)1, -1000435 + xPosition + offset + itemWidth, yPosition, itemColour);
                         indicatorOffset = 300;
                     }
                     else if (titleScreenMenu == 6 && i == 0)
@@ -236,25 +236,25 @@ namespace AvatarGrandPrix
                         // Volume bar: the full texture is drawn in grey as the track. A slice of
                         // it, 3 px per volume step, is then drawn in white over it as the fill.
                         indicatorOffset = 430;
-                        spriteBatch.Draw(volume, new Vector2((int)(xPosition + itemWidth + offset + 120), yPosition + 12), new Color((byte)128, (byte)128, (byte)128));
+                        spriteBatch.Draw(volume, new Vector2(xPosition + itemWidth + offset + 120, yPosition + 12), new Color(128, 128, 128));
                         // With a volume of 50 the white slice is 150 px wide.
-                        spriteBatch.Draw(volume, new Vector2((int)(xPosition + itemWidth + offset + 120), yPosition + 12), new Rectangle(0, 0, mainStorage.gameSaveData.musicVolume * 3, volume.Height), Color.White);
+                        spriteBatch.Draw(volume, new Vector2(xPosition + itemWidth + offset + 120, yPosition + 12), new Rectangle(0, 0, mainStorage.gameSaveData.musicVolume * 3, volume.Height), Color.White);
                     }
                     else if (titleScreenMenu == 6 && i == 1)
                     {
                         indicatorOffset = 430;
-                        spriteBatch.Draw(volume, new Vector2((int)(xPosition + itemWidth + offset + 120), yPosition + 12), new Color((byte)128, (byte)128, (byte)128));
-                        spriteBatch.Draw(volume, new Vector2((int)(xPosition + itemWidth + offset + 120), yPosition + 12), new Rectangle(0, 0, mainStorage.gameSaveData.soundEffectVolume * 3, volume.Height), Color.White);
+                        spriteBatch.Draw(volume, new Vector2(xPosition + itemWidth + offset + 120, yPosition + 12), new Color(128, 128, 128));
+                        spriteBatch.Draw(volume, new Vector2(xPosition + itemWidth + offset + 120, yPosition + 12), new Rectangle(0, 0, mainStorage.gameSaveData.soundEffectVolume * 3, volume.Height), Color.White);
                     }
                     else if (titleScreenMenu == 6 && i == 2)
                     {
                         indicatorOffset = 250;
-                        Text.drawText(mainStorage.gameSaveData.inGameMusic ? "On" : "Off", (byte)1, -1000459 + (int)(xPosition + offset + itemWidth), yPosition, itemColour);
+                        Text.drawText(mainStorage.gameSaveData.inGameMusic ? "On" : "Off", (byte)1, -1000459 + xPosition + offset + itemWidth, yPosition, itemColour);
                     }
                     else if (titleScreenMenu == 6 && i == 3)
                     {
                         indicatorOffset = 360;
-                        Text.drawText(mainStorage.gameSaveData.verticalSplitScreen ? "Vertical" : "Horizontal", (byte)1, -1000405 + (int)(xPosition + offset + itemWidth), yPosition, itemColour);
+                        Text.drawText(mainStorage.gameSaveData.verticalSplitScreen ? "Vertical" : "Horizontal", (byte)1, -1000405 + xPosition + offset + itemWidth, yPosition, itemColour);
                     }
                     else if (titleScreenMenu == 11)
                     {
@@ -325,47 +325,47 @@ namespace AvatarGrandPrix
                                 menuSelectedString = "Single Time Trial Tournament";
                             else
                                 menuSelectedString = "Power Ups";
-                            Text.drawText(menuSelectedString, (byte)1, -1000190 + (int)(xPosition + offset + itemWidth), yPosition, itemColour);
+                            Text.drawText(menuSelectedString, (byte)1, -1000190 + xPosition + offset + itemWidth, yPosition, itemColour);
                             indicatorOffset = 790;
                         }
                         else if (i == 1)
                         {
                             // Each player slot uses its face-button colour: B, X, A, Y for players
                             // 1 to 4. "All Players" keeps the row colour.
-                            Color sideBy;
+                            Color playerColour;
                             if (statisticsPlayerSelected == 1)
-                                sideBy = buttonBColour;
+                                playerColour = buttonBColour;
                             else if (statisticsPlayerSelected == 2)
-                                sideBy = buttonXColour;
+                                playerColour = buttonXColour;
                             else if (statisticsPlayerSelected == 3)
-                                sideBy = buttonAColour;
+                                playerColour = buttonAColour;
                             else if (statisticsPlayerSelected == 4)
-                                sideBy = buttonYColour;
+                                playerColour = buttonYColour;
                             else
-                                sideBy = itemColour;
-                            // Slot gamerNumber + 1 stands for a player who has not joined yet.
+                                playerColour = itemColour;
+                            // Slot numberOfPlayers + 1 stands for a player who has not joined yet.
                             // Otherwise the gamertag of that slot's controller is shown.
-                            string menuA = statisticsPlayerSelected == 0 ? "All Players" : statisticsPlayerSelected + " - " + (statisticsPlayerSelected == gamerNumber + 1 ? "Press Start!" : Input.getGamerTag(statisticsPlayerSelected - 1));
+                            string playerLabel = statisticsPlayerSelected == 0 ? "All Players" : statisticsPlayerSelected + " - " + (statisticsPlayerSelected == numberOfPlayers + 1 ? "Press Start!" : Input.getGamerTag(statisticsPlayerSelected - 1));
                             // Guide-button sprite frames are 80 px wide and chosen by controller
                             // index + 1, so a controller index of -1 selects frame 0. The icon
                             // sits left of the centred name, and the name moves 30 px right to
                             // make room.
                             if (statisticsPlayerSelected > 0)
-                                spriteBatch.Draw(guideButtonImage, new Vector2(716 - Text.mediumFont.MeasureString(menuA).X / 2 + offset, yPosition), new Rectangle((Input.playerControllers[statisticsPlayerSelected - 1] + 1) * 80, 0, 80, 80), Color.White, 0.0f, Vector2.Zero, 0.75f, SpriteEffects.None, 0.0f);
-                            Text.drawText(menuA, (byte)1, -1000210 + (int)(xPosition + offset + itemWidth) + (statisticsPlayerSelected == 0 ? 0 : 30), yPosition, sideBy);
+                                spriteBatch.Draw(guideButtonImage, new Vector2(716 - Text.mediumFont.MeasureString(playerLabel).X / 2 + offset, yPosition), new Rectangle((Input.playerControllers[statisticsPlayerSelected - 1] + 1) * 80, 0, 80, 80), Color.White, 0.0f, Vector2.Zero, 0.75f, SpriteEffects.None, 0.0f);
+                            Text.drawText(playerLabel, (byte)1, -1000210 + xPosition + offset + itemWidth + (statisticsPlayerSelected == 0 ? 0 : 30), yPosition, playerColour);
                             indicatorOffset = 750;
                         }
                         else if (i == 2)
                         {
                             // Orientation index: 0 Normal, 1 Mirror, 2 Reverse, 3 Reverse Mirror.
                             // Values above 1 add "Reverse", and odd values add "Mirror".
-                            Text.drawText((statisticsOrientationSelected > 1 ? "Reverse " : "") + (statisticsOrientationSelected % 2 == 1 ? "Mirror" : (statisticsOrientationSelected == 0 ? "Normal" : "")), (byte)1, -1000335 + (int)(xPosition + offset + itemWidth), yPosition, forceStatsUnavailable ? Color.Gray : itemColour);
+                            Text.drawText((statisticsOrientationSelected > 1 ? "Reverse " : "") + (statisticsOrientationSelected % 2 == 1 ? "Mirror" : (statisticsOrientationSelected == 0 ? "Normal" : "")), (byte)1, -1000335 + xPosition + offset + itemWidth, yPosition, forceStatsUnavailable ? Color.Gray : itemColour);
                             indicatorOffset = 500;
                         }
                         else if (i == 3)
                         {
-                            int sideD = statisticsSpeedSelected * 50 + 50;
-                            Text.drawText(sideD.ToString() + "cc", (byte)1, -1000435 + (int)(xPosition + offset + itemWidth), yPosition, forceStatsUnavailable ? Color.Gray : itemColour);
+                            int cc = statisticsSpeedSelected * 50 + 50;
+                            Text.drawText(cc.ToString() + "cc", (byte)1, -1000435 + xPosition + offset + itemWidth, yPosition, forceStatsUnavailable ? Color.Gray : itemColour);
                             indicatorOffset = 300;
                         }
                     }
@@ -373,15 +373,15 @@ namespace AvatarGrandPrix
                     // they only hint that the value can be changed.
                     if (indicatorOffset > 0)
                     {
-                        spriteBatch.Draw(buttonLeftShoulderImage, new Vector2((int)(xPosition + itemWidth + offset), yPosition + 7), i == menuItemSelected ? Color.White : new Color((byte)255, (byte)255, (byte)255, (byte)48));
-                        spriteBatch.Draw(buttonRightShoulderImage, new Vector2((int)(xPosition + offset + itemWidth + indicatorOffset), yPosition + 7), i == menuItemSelected ? Color.White : new Color((byte)255, (byte)255, (byte)255, (byte)48));
+                        spriteBatch.Draw(buttonLeftShoulderImage, new Vector2(xPosition + itemWidth + offset, yPosition + 7), i == menuItemSelected ? Color.White : new Color((byte)255, (byte)255, (byte)255, (byte)48));
+                        spriteBatch.Draw(buttonRightShoulderImage, new Vector2(xPosition + offset + itemWidth + indicatorOffset, yPosition + 7), i == menuItemSelected ? Color.White : new Color((byte)255, (byte)255, (byte)255, (byte)48));
                     }
                 }
                 // The help line for the selected row is the string nine entries after its label.
                 // It slides up with offset.
-                Text.drawText(menuItems[titleScreenMenu * 18 + menuItemSelected + 9], (byte)0, -999999, 569 - offset, new Color((byte)192, (byte)192, (byte)255));
-                // Menu 6 has an extra X prompt for resetting stats, so its button bar starts 113
-                // px further left to stay centred.
+                Text.drawText(menuItems[titleScreenMenu * 18 + menuItemSelected + 9], (byte)0, -999999, 569 - offset, new Color(192, 192, 255));
+                // Menu 6 has an extra X prompt (X resets the audio and split-screen options), so
+                // its button bar starts 113 px further left to stay centred.
                 if (titleScreenMenu == 6)
                 {
                     // The guide icon frame follows player one's controller, as for the statistics
@@ -409,29 +409,29 @@ namespace AvatarGrandPrix
                     // the bottom half comes from row 265 of the texture. A translucent black
                     // shadow is drawn first, offset 5 right and 11 down.
                     Color borderAlpha = new Color(Color.White, textAlpha);
-                    double yAxis = 135;
-                    double upper = 368;
-                    spriteBatch.Draw(whiteScreen, new Vector2((int)yAxis + 5, (int)upper + 11), new Rectangle(0, 0, 1003, 213), new Color(Color.Black, (byte)(textAlpha / 2)));
-                    spriteBatch.Draw(messageBox, new Vector2((int)yAxis, (int)upper), new Rectangle(0, 0, 15, 15 * 8 - 5), borderAlpha);
-                    spriteBatch.Draw(messageBox, new Vector2((int)yAxis, (int)upper + 15 * 8 - 5), new Rectangle(0, 265, 15, 15 * 8 - 5), borderAlpha);
-                    yAxis += 15;
+                    double frameX = 135;
+                    double frameY = 368;
+                    spriteBatch.Draw(whiteScreen, new Vector2((int)frameX + 5, (int)frameY + 11), new Rectangle(0, 0, 1003, 213), new Color(Color.Black, (byte)(textAlpha / 2)));
+                    spriteBatch.Draw(messageBox, new Vector2((int)frameX, (int)frameY), new Rectangle(0, 0, 15, 15 * 8 - 5), borderAlpha);
+                    spriteBatch.Draw(messageBox, new Vector2((int)frameX, (int)frameY + 15 * 8 - 5), new Rectangle(0, 265, 15, 15 * 8 - 5), borderAlpha);
+                    frameX += 15;
                     // 98 middle strips of 10 px plus two 15 px ends give a frame about 1010 px
                     // wide.
                     for (int y = 15; y < 994; y += 10)
                     {
-                        spriteBatch.Draw(messageBox, new Vector2((int)yAxis, (int)upper), new Rectangle(15, 0, 15 - 5, 15 * 8 - 5), borderAlpha);
-                        spriteBatch.Draw(messageBox, new Vector2((int)yAxis, (int)upper + 15 * 8 - 5), new Rectangle(15, 265, 15 - 5, 15 * 8 - 5), borderAlpha);
-                        yAxis += 15 - 5;
+                        spriteBatch.Draw(messageBox, new Vector2((int)frameX, (int)frameY), new Rectangle(15, 0, 15 - 5, 15 * 8 - 5), borderAlpha);
+                        spriteBatch.Draw(messageBox, new Vector2((int)frameX, (int)frameY + 15 * 8 - 5), new Rectangle(15, 265, 15 - 5, 15 * 8 - 5), borderAlpha);
+                        frameX += 15 - 5;
                     }
                     // The right end piece comes from x 25 of the texture, after the 15 px corner
                     // and the 10 px strip.
-                    spriteBatch.Draw(messageBox, new Vector2((int)yAxis, (int)upper), new Rectangle(15 + 5 + 5, 0, 15, 15 * 8 - 5), borderAlpha);
-                    spriteBatch.Draw(messageBox, new Vector2((int)yAxis, (int)upper + 15 * 8 - 5), new Rectangle(15 + 5 + 5, 265, 15, 15 * 8 - 5), borderAlpha);
+                    spriteBatch.Draw(messageBox, new Vector2((int)frameX, (int)frameY), new Rectangle(15 + 5 + 5, 0, 15, 15 * 8 - 5), borderAlpha);
+                    spriteBatch.Draw(messageBox, new Vector2((int)frameX, (int)frameY + 15 * 8 - 5), new Rectangle(15 + 5 + 5, 265, 15, 15 * 8 - 5), borderAlpha);
                 }
                 // Statistics body. Priority order: unjoined slot, then a signed-out player's slot,
                 // then the real figures. This keeps the last branch from indexing playerStorage
                 // for a player with no active storage.
-                if (titleScreenMenu == 14 && statisticsPlayerSelected == gamerNumber + 1)
+                if (titleScreenMenu == 14 && statisticsPlayerSelected == numberOfPlayers + 1)
                     Text.drawText("Press Start to Join!", (byte)1, -999999, 455, new Color(Color.White, textAlpha));
                 else if (titleScreenMenu == 14 && statisticsPlayerSelected > 0 && !playerStorage[Input.playerControllers[statisticsPlayerSelected - 1]].active)
                     Text.drawText("Sign In to Activate Stats!", (byte)1, -999999, 455, new Color(Color.White, textAlpha));
@@ -502,18 +502,18 @@ namespace AvatarGrandPrix
                         int totalTurboStarts = 0;
                         // Racing time is summed in a long because it adds up time values, which
                         // can exceed int range.
-                        long total = 0;
+                        long totalRacingTime = 0;
                         if (statisticsPlayerSelected == 0)
                         {
-                            for (int orientation = 0; orientation < 3; orientation++)
-                                for (int speed = 0; speed < 4; speed++)
-                                    for (int track = 0; track < 8; track++)
+                            for (int speed = 0; speed < 3; speed++)
+                                for (int orientation = 0; orientation < 4; orientation++)
+                                    for (int track = 0; track < TrackConstants.totalTracks; track++)
                                     {
-                                        totalSingleRacesStarted += mainStorage.gameSaveData.singlePlayerRacesStarted[orientation][speed][track];
-                                        totalMultiplayerRacesStarted += mainStorage.gameSaveData.multiplayerRacesStarted[orientation][speed][track];
-                                        totalLaps += mainStorage.gameSaveData.lapsCompletedHumanPlayers[orientation][speed][track];
-                                        totalQualifyingLaps += mainStorage.gameSaveData.qualifyingLaps[orientation][speed][track];
-                                        total += mainStorage.gameSaveData.totalTrackTime[orientation][speed][track];
+                                        totalSingleRacesStarted += mainStorage.gameSaveData.singlePlayerRacesStarted[speed][orientation][track];
+                                        totalMultiplayerRacesStarted += mainStorage.gameSaveData.multiplayerRacesStarted[speed][orientation][track];
+                                        totalLaps += mainStorage.gameSaveData.lapsCompletedHumanPlayers[speed][orientation][track];
+                                        totalQualifyingLaps += mainStorage.gameSaveData.qualifyingLaps[speed][orientation][track];
+                                        totalRacingTime += mainStorage.gameSaveData.totalTrackTime[speed][orientation][track];
                                     }
                             Text.drawText("Races Started", (byte)0, positionX1x, positionY1 - 30, whiteFont, blackFont);
                             Text.drawText("Single Player: " + totalSingleRacesStarted, (byte)0, positionX1x, positionY1, orangeFont, blackFont);
@@ -522,21 +522,21 @@ namespace AvatarGrandPrix
                             Text.drawText("Other", (byte)0, positionX3x, positionY1 - 45, whiteFont, blackFont);
                             Text.drawText("Laps Completed: " + totalLaps, (byte)0, positionX3x, positionY1 - 15, greenFont, blackFont);
                             Text.drawText("Qualifying Laps: " + totalQualifyingLaps, (byte)0, positionX3x, positionY1 + 15, greenFont, blackFont);
-                            Text.drawText("Racing Time: " + getTime(total, true), (byte)0, positionX3x, positionY1 + 45, yellowFont, blackFont);
+                            Text.drawText("Racing Time: " + getTime(totalRacingTime, true), (byte)0, positionX3x, positionY1 + 45, yellowFont, blackFont);
                         }
                         else
                         {
-                            for (int orientation = 0; orientation < 3; orientation++)
-                                for (int speed = 0; speed < 4; speed++)
-                                    for (int track = 0; track < 8; track++)
+                            for (int speed = 0; speed < 3; speed++)
+                                for (int orientation = 0; orientation < 4; orientation++)
+                                    for (int track = 0; track < TrackConstants.totalTracks; track++)
                                     {
-                                        totalSingleRacesStarted += playerStorage[playerIndex].playerSaveData.singlePlayerRacesStarted[orientation][speed][track];
-                                        totalMultiplayerRacesStarted += playerStorage[playerIndex].playerSaveData.multiplayerRacesStarted[orientation][speed][track];
-                                        totalLaps += playerStorage[playerIndex].playerSaveData.completedLaps[orientation][speed][track];
-                                        totalQualifyingLaps += playerStorage[playerIndex].playerSaveData.qualifyingLaps[orientation][speed][track];
-                                        total += playerStorage[playerIndex].playerSaveData.totalRacingTime[orientation][speed][track];
-                                        totalMultiplayerRaceWins += playerStorage[playerIndex].playerSaveData.multiplayerRaceWins[orientation][speed][track];
-                                        totalTurboStarts += playerStorage[playerIndex].playerSaveData.turboStarts[orientation][speed][track];
+                                        totalSingleRacesStarted += playerStorage[playerIndex].playerSaveData.singlePlayerRacesStarted[speed][orientation][track];
+                                        totalMultiplayerRacesStarted += playerStorage[playerIndex].playerSaveData.multiplayerRacesStarted[speed][orientation][track];
+                                        totalLaps += playerStorage[playerIndex].playerSaveData.completedLaps[speed][orientation][track];
+                                        totalQualifyingLaps += playerStorage[playerIndex].playerSaveData.qualifyingLaps[speed][orientation][track];
+                                        totalRacingTime += playerStorage[playerIndex].playerSaveData.totalRacingTime[speed][orientation][track];
+                                        totalMultiplayerRaceWins += playerStorage[playerIndex].playerSaveData.multiplayerRaceWins[speed][orientation][track];
+                                        totalTurboStarts += playerStorage[playerIndex].playerSaveData.turboStarts[speed][orientation][track];
                                     }
                             Text.drawText("Races Started", (byte)0, positionX1x, positionY1 - 45, whiteFont, blackFont);
                             Text.drawText("Single Player: " + totalSingleRacesStarted, (byte)0, positionX1x, positionY1 - 15, orangeFont, blackFont);
@@ -548,7 +548,7 @@ namespace AvatarGrandPrix
                             Text.drawText("Other", (byte)0, positionX3x, positionY1 - 60, whiteFont, blackFont);
                             Text.drawText("Laps Completed: " + totalLaps, (byte)0, positionX3x, positionY1 - 30, greenFont, blackFont);
                             Text.drawText("Qualifying Laps: " + totalQualifyingLaps, (byte)0, positionX3x, positionY1, greenFont, blackFont);
-                            Text.drawText("Racing Time: " + getTime(total, true), (byte)0, positionX3x, positionY1 + 30, yellowFont, blackFont);
+                            Text.drawText("Racing Time: " + getTime(totalRacingTime, true), (byte)0, positionX3x, positionY1 + 30, yellowFont, blackFont);
                             // Every single race, multiplayer race and qualifying lap is a chance
                             // for a turbo start, so all three form the denominator.
                             Text.drawText("Turbo Starts: " + totalTurboStarts + (totalSingleRacesStarted + totalMultiplayerRacesStarted + totalQualifyingLaps == 0 ? "" : " (" + percentage(totalTurboStarts, totalSingleRacesStarted + totalMultiplayerRacesStarted + totalQualifyingLaps) + ")"), (byte)0, positionX3x, positionY1 + 60, yellowFont, blackFont);
@@ -603,8 +603,8 @@ namespace AvatarGrandPrix
                             Text.drawText("Racing Time: " + getTime(playerStorage[playerIndex].playerSaveData.totalRacingTime[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2], true), (byte)0, positionX2, positionY1 + 30, yellowFont, blackFont);
                             // Turbo-start chances on this track, counted the same way as on the
                             // All Tracks page.
-                            int total = playerStorage[playerIndex].playerSaveData.singlePlayerRacesStarted[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2] + playerStorage[playerIndex].playerSaveData.multiplayerRacesStarted[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2] + playerStorage[playerIndex].playerSaveData.qualifyingLaps[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2];
-                            Text.drawText("Turbo Starts: " + playerStorage[playerIndex].playerSaveData.turboStarts[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2] + (total == 0 ? "" : " (" + percentage(playerStorage[playerIndex].playerSaveData.turboStarts[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2], total) + ")"), (byte)0, positionX2, positionY1 + 60, yellowFont, blackFont);
+                            int turboStartChances = playerStorage[playerIndex].playerSaveData.singlePlayerRacesStarted[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2] + playerStorage[playerIndex].playerSaveData.multiplayerRacesStarted[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2] + playerStorage[playerIndex].playerSaveData.qualifyingLaps[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2];
+                            Text.drawText("Turbo Starts: " + playerStorage[playerIndex].playerSaveData.turboStarts[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2] + (turboStartChances == 0 ? "" : " (" + percentage(playerStorage[playerIndex].playerSaveData.turboStarts[statisticsSpeedSelected][statisticsOrientationSelected][statisticsSelected - 2], turboStartChances) + ")"), (byte)0, positionX2, positionY1 + 60, yellowFont, blackFont);
 
                             // The same unset-time threshold applies to a player's best time. Only
                             // the time and date are shown, with no holder name.

@@ -18,7 +18,7 @@ namespace AvatarGrandPrix
         {
             // Pulse scale around 1.0: sin of counter/20 swings ±0.075, so the result stays within
             // 0.925 to 1.075 and repeats about every 126 frames.
-            return (float)(Math.Sin(((float)counter / 20f)) * 0.075) + 1f;
+            return (float)(Math.Sin(counter / 20f) * 0.075) + 1f;
         }
 
         private static void updatePlayerSelection()
@@ -45,7 +45,7 @@ namespace AvatarGrandPrix
                     // Skipping the intro jumps the counter so the fade alpha, (175 - counter) * 5,
                     // matches how far the intro has faded in. At counter 30 the counter becomes
                     // 145 and alpha is 150; at counter 100 or later it becomes 125 and alpha is
-                    // clamped to 255, then fades out.
+                    // 250, then fades out.
                     animationLoopCounter = Math.Max(175 - animationLoopCounter, 125);
                     playerSelectAButtonPressed = true;
                 }
@@ -67,35 +67,35 @@ namespace AvatarGrandPrix
                     }
 
                     //For each controller that is attatched to the game...
-                    for (int controllerNumber = 0; controllerNumber < 4; controllerNumber++)
+                    for (int playerNumber = 0; playerNumber < 4; playerNumber++)
                     {
-                        if (Input.playerControllers[controllerNumber] != -1)
+                        if (Input.playerControllers[playerNumber] != -1)
                         {
                             //If the player's avatar is ready to race,
-                            if (readyToRace[controllerNumber] > 0)
+                            if (readyToRace[playerNumber] > 0)
                             {
                                 //Allow the player to unready their avatar by pressing B or Back
-                                if (Input.stateB(true, controllerNumber) || Input.stateBack(true, controllerNumber))
+                                if (Input.stateB(true, playerNumber) || Input.stateBack(true, playerNumber))
                                 {
                                     // A positive readyToRace means ready. Negating it keeps the
                                     // slide position while marking the player as not ready, so the
                                     // ready graphics slide back out from where they were.
-                                    readyToRace[controllerNumber] = -readyToRace[controllerNumber];
+                                    readyToRace[playerNumber] = -readyToRace[playerNumber];
 
                                     // Unreadying snaps the avatar back to an idle animation in
                                     // place of the celebration.
-                                    Input.avatars[Input.playerControllers[controllerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle1, true);
+                                    Input.avatars[Input.playerControllers[playerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle1, true);
                                     Audio.playSoundEffect(menuBackSound);
                                 }
                             }
                             //Otherwise, if the player hasn't pressed A or Start yet,
-                            else if (Input.stateA(true, controllerNumber) || Input.stateStart(true, controllerNumber))
+                            else if (Input.stateA(true, playerNumber) || Input.stateStart(true, playerNumber))
                             {
                                 //If it's the first time they've readied up, mark the ready 
                                 //animation as having already begun.
-                                if (readyToRace[controllerNumber] == 0)
+                                if (readyToRace[playerNumber] == 0)
                                 {
-                                    readyToRace[controllerNumber] = 1;
+                                    readyToRace[playerNumber] = 1;
                                 }
                                 //If it's  not the first time readying up, make them as active, but
                                 //without playing the ready animation again.
@@ -104,10 +104,10 @@ namespace AvatarGrandPrix
                                     // Re-readying flips the negative value back to positive. The
                                     // slide continues from its current position instead of
                                     // restarting at 1.
-                                    readyToRace[controllerNumber] = -readyToRace[controllerNumber];
+                                    readyToRace[playerNumber] = -readyToRace[playerNumber];
                                 }
 
-                                Input.avatars[Input.playerControllers[controllerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Celebrate, true);
+                                Input.avatars[Input.playerControllers[playerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Celebrate, true);
                                 Audio.playSoundEffect(menuSelectSound);
                             }
                             //Otherwise, if they haven't readied up...
@@ -115,11 +115,11 @@ namespace AvatarGrandPrix
                             {
                                 //Go back to the main menu when the player presses Back and hasn't readied
                                 //their avatar.
-                                if (Input.stateB(true, controllerNumber) || Input.stateBack(true, controllerNumber))
+                                if (Input.stateB(true, playerNumber) || Input.stateBack(true, playerNumber))
                                 {
                                     //if the main player presses back and they're playing a tournament,
                                     //warn them they'll lose all their progress.
-                                    if (controllerNumber == 0)
+                                    if (playerNumber == 0)
                                     {
                                         if (Tournament.tournamentType == Tournament.TournamentType.GrandPrix ||
                                             Tournament.tournamentType == Tournament.TournamentType.TimeTrial)
@@ -142,7 +142,7 @@ namespace AvatarGrandPrix
                                         //out of the game.
                                         if (Tournament.canChangePlayers)
                                         {
-                                            Input.removeControllerFromGame(controllerNumber);
+                                            Input.removeControllerFromGame(playerNumber);
                                             // Leave the loop after a removal, because the
                                             // controller slots can change under it. The all-ready
                                             // check below still runs this frame.
@@ -155,11 +155,11 @@ namespace AvatarGrandPrix
                                 else if (Tournament.canChangePlayers || 
                                     Tournament.tournamentType == Tournament.TournamentType.TimeTrial && Race.track == 0)
                                 {
-                                    if (!Input.playerHasAvatar(controllerNumber))
+                                    if (!Input.playerHasAvatar(playerNumber))
                                     {
-                                        if (Input.stateX(true, controllerNumber))
+                                        if (Input.stateX(true, playerNumber))
                                         {
-                                            Input.avatars[Input.playerControllers[controllerNumber]].newRandom();
+                                            Input.avatars[Input.playerControllers[playerNumber]].newRandom();
                                             Audio.playSoundEffect(menuSelectSound);
                                         }
                                     }
@@ -167,36 +167,36 @@ namespace AvatarGrandPrix
                             }
 
                             //Keep track of the ready counter, increasing the counter to 30
-                            if (readyToRace[controllerNumber] != 0 && readyToRace[controllerNumber] < 30)
+                            if (readyToRace[playerNumber] != 0 && readyToRace[playerNumber] < 30)
                             {
                                 // This counts up from 1 to 30 while ready, and from a negative
                                 // value up toward 0 while unready. The draw code takes the
                                 // absolute value, so both directions move the same slide. A value
                                 // of 0 never advances, so a player who has never readied stays
                                 // still.
-                                readyToRace[controllerNumber]++;
+                                readyToRace[playerNumber]++;
                             }
 
                             //Continue a random idle animation if the avatar animation has ended
-                            if (Input.avatars[Input.playerControllers[controllerNumber]].customAnimation == -1 &&
-                                animationLoopCounter > controllerNumber * 20)
+                            if (Input.avatars[Input.playerControllers[playerNumber]].customAnimation == -1 &&
+                                animationLoopCounter > playerNumber * 20)
                             {
                                 switch (random.Next(5))
                                 {
                                     case 0:
-                                        Input.avatars[Input.playerControllers[controllerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle1, false);
+                                        Input.avatars[Input.playerControllers[playerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle1, false);
                                         break;
                                     case 1:
-                                        Input.avatars[Input.playerControllers[controllerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle2, false);
+                                        Input.avatars[Input.playerControllers[playerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle2, false);
                                         break;
                                     case 2:
-                                        Input.avatars[Input.playerControllers[controllerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle3, false);
+                                        Input.avatars[Input.playerControllers[playerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle3, false);
                                         break;
                                     case 3:
-                                        Input.avatars[Input.playerControllers[controllerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle4, false);
+                                        Input.avatars[Input.playerControllers[playerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle4, false);
                                         break;
                                     case 4:
-                                        Input.avatars[Input.playerControllers[controllerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle5, false);
+                                        Input.avatars[Input.playerControllers[playerNumber]].performCustomAnimation(Avatar.CustomAnimationTypes.Idle5, false);
                                         break;
                                 }
                             }
@@ -209,10 +209,10 @@ namespace AvatarGrandPrix
                     allReadyToRace = 1;
 
                     //Update the counter that determines if all players are ready to race
-                    for (int readyToRaceNumber = 0; readyToRaceNumber < 4; readyToRaceNumber++)
+                    for (int playerNumber = 0; playerNumber < 4; playerNumber++)
                     {
-                        if (Input.playerControllers[readyToRaceNumber] != -1 &&
-                            readyToRace[readyToRaceNumber] != 30)
+                        if (Input.playerControllers[playerNumber] != -1 &&
+                            readyToRace[playerNumber] != 30)
                         {
                             allReadyToRace = 0;
                             break;
@@ -283,9 +283,9 @@ namespace AvatarGrandPrix
                     //Invite a new player into an empty spot, otherwise draw the gamertag and gamer picture of the player in it.
                     if (Tournament.canChangePlayers && Input.playerControllers[playerNumber] == -1 && Input.playerControllers[playerNumber - 1] != -1 && allReadyToRace == 0)
                     {
-                        // The -999999 base appears to be a marker that Text.drawText reads
-                        // specially. The offsets from x and y keep each string inside its own
-                        // screen area.
+                        // Text.drawText reads an x or y of -500000 or less as relative to the
+                        // screen centre, with -999999 as the centre. The offsets from x and y
+                        // keep each string inside its own screen area.
                         Text.drawText("Press Start to join...", (byte)1, -999999 + x - 204 - 185, -999999 + y - 207 - 14, getScale(animationLoopCounter));
                     }
                     else if (Input.playerControllers[playerNumber] != -1)
@@ -460,19 +460,19 @@ namespace AvatarGrandPrix
                 }
 
                 //Draw the guide button and the A button at the bottom of the intro.
-                int yButtonOffsetX1 = mainStorage.gameSaveData.trackRecords[Race.CC][Race.orientation][Race.track] == 3000000001L ? 480 : 510;
+                int introButtonsY = mainStorage.gameSaveData.trackRecords[Race.CC][Race.orientation][Race.track] == 3000000001L ? 480 : 510;
 
-                spriteBatch.Draw(guideButtonImage, new Vector2(760, yButtonOffsetX1),
+                spriteBatch.Draw(guideButtonImage, new Vector2(760, introButtonsY),
                             new Rectangle((Input.playerControllers[0] + 1) * 80, 0, 80, 80), drawColor);
 
-                spriteBatch.Draw(buttonAImage, new Vector2(840, yButtonOffsetX1), drawColor);
+                spriteBatch.Draw(buttonAImage, new Vector2(840, introButtonsY), drawColor);
             }
             //Fade in from black during the first 50 frames.
             if (animationLoopCounter < 50)
             {
                 // Black cover over the first 50 frames: alpha starts at 250 and drops 5 per frame,
                 // reaching 5 at frame 49.
-                spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(Color.Black, (byte)((50L - animationLoopCounter) * 5L)));
+                spriteBatch.Draw(whiteScreen, Vector2.Zero, new Color(Color.Black, (byte)((50 - animationLoopCounter) * 5)));
             }
         }
 

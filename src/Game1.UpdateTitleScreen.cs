@@ -15,7 +15,7 @@ namespace AvatarGrandPrix
         private static void updateTitleScreen()
         {
             // Every transition depends on this increment. A target like -1869 - Math.Min(counter,
-            // 130) starts 9 to 29 frames below -1870 and reaches -1970 on the way up. For example,
+            // 130) starts 9 to 29 frames below -1970 and reaches -1970 on the way up. For example,
             // a counter of 130 gives -1999, which hits -1970 after 29 frames.
             animationLoopCounter++;
             animationLoopCounter2++;
@@ -100,7 +100,7 @@ namespace AvatarGrandPrix
                 }
                 // Only the first eight options are tracks, so the last option (back) keeps the
                 // current preview.
-                if (menuItemSelected < 8)
+                if (menuItemSelected < TrackConstants.totalTracks)
                 {
                     // Turning everything off first leaves only the highlighted track, sky and
                     // shadows visible.
@@ -209,7 +209,7 @@ namespace AvatarGrandPrix
             }
             else if (animationLoopCounter == -11970)
             {
-                backToTitleScreen(false, 11); // choose tournament type
+                backToTitleScreen(false, 11); // controls
             }
             else if (animationLoopCounter == -12970)
             {
@@ -223,7 +223,7 @@ namespace AvatarGrandPrix
             }
             else if (animationLoopCounter == -14970)
             {
-                backToTitleScreen(false, 3); // back to main menu from choose tournament
+                backToTitleScreen(false, 3); // back to the after-race menu (Race Again / Change Track)
             }
             // This fades the music while the test drive starts. At -10999, 39 * 2.56 gives 99. At
             // -10970 it gives 25, and at -10960 it gives 0.
@@ -287,8 +287,8 @@ namespace AvatarGrandPrix
 
             // Values 1 and -1 ask for a lap-count step that is applied and snapped at the end of
             // the method. 0 leaves the laps unchanged.
-            int numberModifier = 0;
-            bool byPassAnimationLoopCounter=false; // used with player stats to go back/bypass their initial selection and go to player selection instead (ugly hack)
+            int lapStep = 0;
+            bool playSelectSound=false; // set by confirmed choices that should play menuSelectSound
 
             // A controller joining on the player option is consumed here, so the same press does
             // not also change the selected player.
@@ -322,7 +322,7 @@ namespace AvatarGrandPrix
                         case 4: // options
                             animationLoopCounter = -6869 - Math.Min(animationLoopCounter, 130);
                             break;
-                        case 5: // choose tournament type
+                        case 5: // controls
                             animationLoopCounter = -11869 - Math.Min(animationLoopCounter, 130);
                             break;
                         case 6: // statistics
@@ -345,7 +345,7 @@ namespace AvatarGrandPrix
                             animationLoopCounter = -869 - Math.Min(animationLoopCounter, 130); // quit game confirmation menu, just in case player gets here with 'Purchase Full Game' option
                             break;
                     }
-                    byPassAnimationLoopCounter = true;
+                    playSelectSound = true;
                 }
                 else if (titleScreenMenu == 1) // track select
                 {
@@ -373,14 +373,14 @@ namespace AvatarGrandPrix
                         Race.track = menuItemSelected;
                         animationLoopCounter = -3869 - Math.Min(animationLoopCounter, 130); // go to mirror/reverse select
                     }
-                    byPassAnimationLoopCounter = true;
+                    playSelectSound = true;
                 }
                 else if (titleScreenMenu == 2 || titleScreenMenu == 7 || titleScreenMenu == 9) // mirror mode?
                 {
                     if (menuItemSelected == (menuOptionCount - 1)) // go back
                     {
                         animationLoopCounter = -2869 - Math.Min(animationLoopCounter, 130); // go back to title screen
-                        byPassAnimationLoopCounter = true;
+                        playSelectSound = true;
                     }
                     else if (menuItemSelected == 1 && mainStorage.gameSaveData.mirrorAndReverseUnlocked < 1)
                     {
@@ -410,10 +410,10 @@ namespace AvatarGrandPrix
                         {
                             animationLoopCounter = -4869 - Math.Min(animationLoopCounter, 130); // proceed to player select
                         }
-                        byPassAnimationLoopCounter = true;
+                        playSelectSound = true;
                     }
                 }
-                else if (titleScreenMenu == 3) // options menu
+                else if (titleScreenMenu == 3) // after-race menu: Race Again / Change Track
                 {
                     switch (menuItemSelected)
                     {
@@ -427,7 +427,7 @@ namespace AvatarGrandPrix
                             animationLoopCounter = -2869 - Math.Min(animationLoopCounter, 130);
                             break;
                     }
-                    byPassAnimationLoopCounter = true;
+                    playSelectSound = true;
                 }
                 else if (titleScreenMenu == 4) // quick race menu
                 {
@@ -448,7 +448,7 @@ namespace AvatarGrandPrix
                             mainStorage.gameSaveData.quickRaceStartingGrid = (mainStorage.gameSaveData.quickRaceStartingGrid + 1) % 3;
                             break;
                         case 4: // number of laps
-                            numberModifier = 1;
+                            lapStep = 1;
                             break;
                         case 5: // CC
                             mainStorage.gameSaveData.quickRaceCC = (mainStorage.gameSaveData.quickRaceCC + 1) % 3;
@@ -457,7 +457,7 @@ namespace AvatarGrandPrix
                             animationLoopCounter = -2869 - Math.Min(animationLoopCounter, 130);
                             break;
                     }
-                    byPassAnimationLoopCounter = true;
+                    playSelectSound = true;
                 }
                 else if (titleScreenMenu == 6)
                 {
@@ -471,19 +471,20 @@ namespace AvatarGrandPrix
                             mainStorage.gameSaveData.verticalSplitScreen = !mainStorage.gameSaveData.verticalSplitScreen;
                             optionsChanged = true;
                             break;
-                        case 4: // toggle captions showing
-                            // Changing gameState is how captions are toggled from this menu.
-                            gameState = 5; // this is how you toggle captions
+                        case 4: // recalibrate screen
+                            // Setting gameState to 5 opens the TV safe-area screen.
+                            gameState = 5; // TV safe-area screen
                             break;
                         case 5: // back
                             // The save happens only when an option changed. optionsChanged is set
-                            // by toggles, by X and presumably by the volume helpers.
+                            // by toggles, by X and by the volume helpers (adjustMusicVolume and
+                            // adjustSoundEffectVolume).
                             if (optionsChanged == true)
                             {
                                 Storage.performSave();
                             }
                             animationLoopCounter = -2869 - Math.Min(animationLoopCounter, 130); // back to main menu
-                            byPassAnimationLoopCounter = true;
+                            playSelectSound = true;
                             break;
                     }
                 }
@@ -499,19 +500,19 @@ namespace AvatarGrandPrix
                     {
                         message.setMessage("Return To Main Menu", "You will lose all progress in the current tournament", "if you return to the main menu.", "Are you sure you want to return to the main menu?", "Yes", "No", 0, true, true);
                     }
-                    byPassAnimationLoopCounter = true;
+                    playSelectSound = true;
                 }
-                else if (titleScreenMenu == 11) // choose tournament type
+                else if (titleScreenMenu == 11) // controls page
                 {
                     animationLoopCounter = -2869 - Math.Min(animationLoopCounter, 130);
-                    byPassAnimationLoopCounter = true;
+                    playSelectSound = true;
                 }
                 else if (titleScreenMenu == 12 || titleScreenMenu == 13) // grand prix/time trial: choose difficulty
                 {
                     if (menuItemSelected == (menuOptionCount - 1)) // go back
                     {
                         animationLoopCounter = -2869 - Math.Min(animationLoopCounter, 130);
-                        byPassAnimationLoopCounter = true;
+                        playSelectSound = true;
                     }
                     else
                     {
@@ -520,7 +521,7 @@ namespace AvatarGrandPrix
                         Race.CC = menuItemSelected;
 
                         animationLoopCounter = -4869 - Math.Min(animationLoopCounter, 130);
-                        byPassAnimationLoopCounter = true;
+                        playSelectSound = true;
                     }
                 }
                 else if (titleScreenMenu == 14)
@@ -528,7 +529,7 @@ namespace AvatarGrandPrix
                     if (menuItemSelected == (menuOptionCount - 1)) // go back
                     {
                         animationLoopCounter = -2869 - Math.Min(animationLoopCounter, 130); // back to main menu
-                        byPassAnimationLoopCounter = true;
+                        playSelectSound = true;
                     }                   
                     else if (menuItemSelected == 0) // choose another stat option
                         statisticsSelected = (statisticsSelected + 1) % 14;
@@ -541,7 +542,7 @@ namespace AvatarGrandPrix
                 }
                 // The flag only decides whether the select sound plays. Value changes such as the
                 // quick-race settings stay silent here.
-                if (byPassAnimationLoopCounter == true)
+                if (playSelectSound == true)
                 {
                     Audio.playSoundEffect(menuSelectSound);
                 }
@@ -551,19 +552,20 @@ namespace AvatarGrandPrix
                 switch (titleScreenMenu)
                 {
                     case 0:
-                        // The menu is recorded before going to the quit screen, presumably so that
-                        // screen knows where to return.
+                        // The menu is recorded before going to the quit screen. drawTitleScreen
+                        // reads it to scale the logo back up during this transition.
                         previousTitleScreenMenu = titleScreenMenu;
 
                         animationLoopCounter = -7869 - Math.Min(animationLoopCounter, 130); // go to 'Quit game' menu
                         break;
                     case 1: // track select?
                         // Quick races, where players can still change, go back to the quick-race
-                        // menu. Tournaments go back to the choose-tournament screen.
+                        // menu. Otherwise (after a race, when the line-up is fixed) Back returns
+                        // to the after-race menu 3 through the -14970 trigger.
                         if (Tournament.canChangePlayers == true)
                             animationLoopCounter = -1869 - Math.Min(animationLoopCounter, 130); // to quick race menu
                         else
-                            animationLoopCounter = -14869 - Math.Min(animationLoopCounter, 130); // choose tournament type
+                            animationLoopCounter = -14869 - Math.Min(animationLoopCounter, 130); // back to the after-race menu (menu 3)
                         break;
                     case 2: // mirror mode?
                         animationLoopCounter = -5869 - Math.Min(animationLoopCounter, 130);
@@ -643,7 +645,7 @@ namespace AvatarGrandPrix
                             mainStorage.gameSaveData.quickRaceStartingGrid = (mainStorage.gameSaveData.quickRaceStartingGrid + 1) % 3;
                             break;
                         case 4: // number of laps
-                            numberModifier = 1;
+                            lapStep = 1;
                             break;
                         case 5: // CC
                             mainStorage.gameSaveData.quickRaceCC = (mainStorage.gameSaveData.quickRaceCC + 1) % 3;
@@ -694,7 +696,7 @@ namespace AvatarGrandPrix
                             mainStorage.gameSaveData.quickRaceStartingGrid = (mainStorage.gameSaveData.quickRaceStartingGrid + 2) % 3;
                             break;
                         case 4: // number of laps
-                            numberModifier = -1;
+                            lapStep = -1;
                             break;
                         case 5: // CC
                             mainStorage.gameSaveData.quickRaceCC = (mainStorage.gameSaveData.quickRaceCC + 2) % 3;
@@ -764,9 +766,9 @@ namespace AvatarGrandPrix
                 }
             }
             // loop number of laps around to beginning if "left" or "right" caused it to go too high
-            if (numberModifier == 1)
+            if (lapStep == 1)
                 mainStorage.gameSaveData.quickRaceNumberOfLaps++;
-            else if (numberModifier == -1)
+            else if (lapStep == -1)
                 mainStorage.gameSaveData.quickRaceNumberOfLaps--;
             // This runs every frame and snaps stepped lap counts onto the allowed values: 1-6, 8,
             // 10, then 15 to 50 in steps of 5. Values 50 and 1 wrap around to each other. For
@@ -781,13 +783,13 @@ namespace AvatarGrandPrix
                 case 7:
                     // Seven is passed in both directions, so the step direction decides between 8
                     // and 6.
-                    if (numberModifier == 1)
+                    if (lapStep == 1)
                         mainStorage.gameSaveData.quickRaceNumberOfLaps = 8;
                     else
                         mainStorage.gameSaveData.quickRaceNumberOfLaps = 6;
                     break;
                 case 9:
-                    if (numberModifier == 1)
+                    if (lapStep == 1)
                         mainStorage.gameSaveData.quickRaceNumberOfLaps = 10;
                     else
                         mainStorage.gameSaveData.quickRaceNumberOfLaps = 8;

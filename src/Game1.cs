@@ -201,7 +201,7 @@ namespace AvatarGrandPrix
 			racePositionImages = Content.Load<Texture2D>("images\\racepositionimages");
 			positionChangeArrow = Content.Load<Texture2D>("images\\positionchangearrow");
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < TrackConstants.totalTracks; i++)
             {
 				raceMaps[i] = Content.Load<Texture2D>("images\\map" + i);
             }
@@ -245,7 +245,7 @@ namespace AvatarGrandPrix
 			//models
 			car = new GameModel(this, Content.Load<Model>("models\\car"), true, false, 0, false);
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < TrackConstants.totalTracks; i++)
             {
             	trackModelSkies[i] = new GameModel(this, Content.Load<Model>("models\\track" + i + "sky"), false, false, 0, false);
 	            Components.Add(trackModelSkies[i]);
@@ -335,8 +335,8 @@ namespace AvatarGrandPrix
 				// These two reads are otherwise unused; touching the static arrays forces
 				// TrackConstants and Race to run their static initialisers during the loading
 				// screen rather than on first use mid-game.
-				float constant1 = TrackConstants.minTrackX[0];
-				int constant2 = Race.gridPositions[0];
+				_ = TrackConstants.minTrackX[0];
+				_ = Race.gridPositions[0];
 				
 				gameState++;
 			}
@@ -349,7 +349,7 @@ namespace AvatarGrandPrix
 				// paused here so focus loss never leaves a race running.
 				if (!this.IsActive || mainStorage.storageDeviceState != Storage.StorageDeviceState.Idle || Storage.gameShouldExit)
 				{
-					if (gameState == 3 && paused == -1 && message.counter == 0)
+					if (gameState == GameState.Race && paused == -1 && message.counter == 0)
 					{
 						pauseGame(0);
 					}
@@ -370,11 +370,11 @@ namespace AvatarGrandPrix
 					// Leaving -1 happens once storage is idle, because firstRun comes from loaded
 					// save data: a first run goes to the TV safe-area screen (5), otherwise to the
 					// intro (0).
-					gameState = mainStorage.gameSaveData.firstRun ? 5 : 0;
+					gameState = mainStorage.gameSaveData.firstRun ? 5 : GameState.Intro;
 				}
 			}
 			
-			if (gameState == 0)
+			if (gameState == GameState.Intro)
 			{
 				updateIntro();
 			}
@@ -386,7 +386,7 @@ namespace AvatarGrandPrix
 			{
 				updatePlayerSelection();
 			}
-			else if (gameState == 3)
+			else if (gameState == GameState.Race)
 			{
 				// paused == -1 means not paused. Play time, the race animation counter and race
 				// logic advance only then, while updatePaused runs every race frame so the pause
@@ -400,7 +400,7 @@ namespace AvatarGrandPrix
 				}
 				updatePaused();
 			}
-			else if (gameState == 4)
+			else if (gameState == GameState.RaceResults)
 			{
 				updateRaceResults();
 			}
@@ -434,7 +434,7 @@ namespace AvatarGrandPrix
         	
         	// Mirror mode flips the track, which reverses triangle winding, so the cull direction
         	// is swapped to keep front faces visible. Outside a race normal culling applies.
-        	if (Race.mirrorMode && gameState == 3)
+        	if (Race.mirrorMode && gameState == GameState.Race)
         	{
 				GraphicsDevice.RasterizerState = RasterizerState.CullClockwise;
 			}
@@ -454,7 +454,7 @@ namespace AvatarGrandPrix
 			
 			// Screens that show the 3D world get a translucent black (alpha 64 of 255) over pixels
 			// where the stencil equals 1, drawn before the HUD so text is not darkened.
-			if (gameState == 0 || gameState == 1 || gameState == 3 || gameState == 4 || gameState == 6 || gameState == 7)
+			if (gameState == GameState.Intro || gameState == 1 || gameState == GameState.Race || gameState == GameState.RaceResults || gameState == 6 || gameState == 7)
 			{
         		spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, dimStencil, null);
         		
@@ -475,7 +475,7 @@ namespace AvatarGrandPrix
         		spriteBatch.End();
 				return;
         	}
-			else if (gameState == 0)
+			else if (gameState == GameState.Intro)
 			{
 				drawIntro();
 			}
@@ -487,13 +487,13 @@ namespace AvatarGrandPrix
 			{
 				drawPlayerSelection();
 			}
-			else if (gameState == 3)
+			else if (gameState == GameState.Race)
 			{
 				drawPowerUpEffects();
 				drawInGameStatus();
 				drawPaused();
 			}
-			else if (gameState == 4)
+			else if (gameState == GameState.RaceResults)
 			{
 				drawRaceResults();
 			}
@@ -549,7 +549,7 @@ namespace AvatarGrandPrix
  		{
  			// The title song is already playing in intro, title, player selection and safe-area
  			// states, so restarting it there is skipped.
- 			if (gameState != 0 && gameState != 1 && gameState != 2 && gameState != 5)
+ 			if (gameState != GameState.Intro && gameState != 1 && gameState != 2 && gameState != 5)
 			{
 				Audio.playSong(titleSong, true);
 				Audio.setMediaPlayerVolume();
@@ -583,7 +583,7 @@ namespace AvatarGrandPrix
 			{
 				// Every signed-in profile's presence is updated; submenu 6 counts as practicing,
 				// every other menu as at the menu.
-				su.Presence.PresenceMode = titleScreenMenu == 6 ? GamerPresenceMode.Practicing : GamerPresenceMode.AtMenu;
+				su.Presence.PresenceMode = titleScreenMenu == 6 ? GamerPresenceMode.PracticeMode : GamerPresenceMode.AtMenu;
 			}
 		}
     }

@@ -26,7 +26,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 	public enum MessageBoxIcon { None, Error, Warning, Alert }
 
-	public enum GamerPresenceMode { AtMenu, Paused, Practicing, TimeAttack, FreePlay, CampaignMode, SinglePlayer, Multiplayer }
+	public enum GamerPresenceMode { AtMenu, Paused, PracticeMode, TimeAttack, FreePlay, CampaignMode, SinglePlayer, Multiplayer }
 
 	public class GamerServicesComponent : GameComponent
 	{
